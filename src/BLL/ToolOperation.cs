@@ -6,7 +6,7 @@ using Common.Resource;
 using Microsoft.CSharp.RuntimeBinder;
 using Modbus.Device;
 using Network;
-using DorveMex.Methods.CaliMethodsEx;
+using static DorveMex.Methods.CaliMethodsEx;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

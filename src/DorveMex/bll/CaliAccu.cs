@@ -14,7 +14,7 @@ using Network;
 using Newtonsoft.Json;
 using DorveMex;
 using DorveMex.BLL;
-using DorveMex.Methods.CaliMethodsEx;
+using static DorveMex.Methods.CaliMethodsEx;
 using static DorveMex.Methods.ToolCognition;
 using Timer = System.Timers.Timer;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DorveMex.Methods.CaliMethodsEx;
+using static DorveMex.Methods.CaliMethodsEx;
 using Common;
 using Common.Cail;
 using Common.Cail.Calculate;

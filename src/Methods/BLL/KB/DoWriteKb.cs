@@ -1,4 +1,4 @@
-using DorveMex.Methods.CaliMethodsEx;
+using static DorveMex.Methods.CaliMethodsEx;
 using Common;
 using Common.Cail;
 using Common.Cail.CailEnum;

@@ -7,7 +7,7 @@ using Common.BramedorCalculation;
 using Common.Resource;
 using Network;
 using DorveMex.BLL.Export;
-using DorveMex.Methods.CaliMethodsEx;
+using static DorveMex.Methods.CaliMethodsEx;
 using System;
 using System.Collections.Generic;
 using System.Linq;

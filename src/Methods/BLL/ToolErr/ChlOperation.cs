@@ -3,7 +3,7 @@ using Common.Cail.Calculate;
 using Common.Cail;
 using Common.Cail.CailEnum;
 using System.Collections.Generic;
-using DorveMex.Methods.CaliMethodsEx;
+using static DorveMex.Methods.CaliMethodsEx;
 using Network;
 using Common.Log;
 

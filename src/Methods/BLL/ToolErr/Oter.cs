@@ -3,7 +3,7 @@ using Common.Cail;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DorveMex.Methods.CaliMethodsEx;
+using static DorveMex.Methods.CaliMethodsEx;
 using Network;
 using Common.Log;
 

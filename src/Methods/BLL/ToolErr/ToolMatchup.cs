@@ -1,6 +1,6 @@
 using Common;
 using Common.Cail;
-using DorveMex.Methods.CaliMethodsEx;
+using static DorveMex.Methods.CaliMethodsEx;
 using Network;
 using Common.Log;
 
