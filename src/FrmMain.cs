@@ -27,6 +27,7 @@ namespace DorveMex
             Controls.Add(split);
             Controls.Add(menu);
             MainMenuStrip = menu;
+            new SecondApiMenu(this);
         }
 
         /// <summary>

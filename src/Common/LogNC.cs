@@ -6,15 +6,25 @@ namespace Common
     /// <summary>
     /// 日志文件：程序目录下 Log\yyyyMMdd.log
     /// </summary>
-    public static class LogNC
+    public class LogNC
     {
         private static readonly object _lock = new object();
+        private static readonly LogNC _instance = new LogNC();
+
+        private LogNC() { }
+
+        public static LogNC GetInstance() { return _instance; }
+
+        /// <summary>
+        /// 日志即时写入文件，无缓存需刷新
+        /// </summary>
+        public void Flush() { }
 
         public static void LogHit(string msg) { Write("HIT", msg); }
 
         public static void LogErr(string msg) { Write("ERR", msg); }
 
-        private static void Write(string level, string msg)
+        internal static void Write(string level, string msg)
         {
             try
             {

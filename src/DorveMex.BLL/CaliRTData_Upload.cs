@@ -75,7 +75,7 @@ namespace DorveMex.BLL
                 };
                 string posJson = JsonConvert.SerializeObject(nsapLoginType);
 
-                string strUrl = $"https://gateway.example/api/Check/Login";
+                string strUrl = WebRoot.Url($"https://gateway.example/api/Check/Login");
                 LogNC.LogHit("ERP登录接口:" + strUrl);
                 RestClient client = new RestClient(strUrl);
                 client.Timeout = 3000;
@@ -282,7 +282,7 @@ namespace DorveMex.BLL
                     }
                     upload.data = values;
                     string posJson = JsonConvert.SerializeObject(upload);
-                    string strUrl = "https://api.calibration.example/calibration/api/Calibration/v4/sample";
+                    string strUrl = WebRoot.Url("https://api.calibration.example/calibration/api/Calibration/v4/sample");
                     LogNC.LogHit($"上传实时数据接口:{strUrl}\n上传参数为:{posJson}");
                     try
                     {
@@ -550,7 +550,7 @@ namespace DorveMex.BLL
                         dir.Create();
                     }
 
-                    DateTime time = Convert.ToDateTime(ReadIni_GetCaliTaskID("RTDataTime"));
+                    DateTime time = Convert.ToDateTime(ReadIni_GetCaliTaskID("RTDataTime", DateTime.MinValue.ToString()));
                     string filepath = CaliDataDir + $"\\CaliRTData{time.ToString("yyyyMMddHHmmss")}.ini";
                     _listUpFailedData.Add(calidata);
                     Serializer.SerializeBinary(_listUpFailedData, filepath, Encoding.UTF8);
@@ -581,7 +581,7 @@ namespace DorveMex.BLL
                             foreach (FileInfo NextFolder in TheFolder.GetFiles())
                             {
                                 List<string> list = new List<string>();
-                                DateTime time = Convert.ToDateTime(ReadIni_GetCaliTaskID("RTDataTime"));
+                                DateTime time = Convert.ToDateTime(ReadIni_GetCaliTaskID("RTDataTime", DateTime.MinValue.ToString()));
                                 string name = $"CaliRTData{time.ToString("yyyyMMddHHmmss")}.ini";
                                 if (NextFolder.Name != name)
                                 {
@@ -590,7 +590,7 @@ namespace DorveMex.BLL
                                     list = Serializer.DeserializeBinary<List<string>>(CaliDataDir + "\\" + NextFolder.Name, Encoding.UTF8, "CaliRTData_Upload.RunThreadUpFailedData");
                                     foreach (var json in list)
                                     {
-                                        string strUrl = "https://api.calibration.example/calibration/api/Calibration/v4/sample";
+                                        string strUrl = WebRoot.Url("https://api.calibration.example/calibration/api/Calibration/v4/sample");
                                         LogNC.LogHit(string.Format(Resource2.caliCmdTipFormat1, strUrl, json));
                                         try
                                         {

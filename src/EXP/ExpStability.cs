@@ -71,7 +71,7 @@ namespace DorveMex.BLL.Export
             //设置宽度
             SetSheetColIDWidth(_sheet_PrecisDate);
             //静态表格数据 写
-            _sheet_PrecisDate.GetCTWorksheet().sheetData.OnWriteSheet += SheetData_PrecisDate_OnWriteSheet;
+            _btsExcel.SetSheetWriter(_sheet_PrecisDate, SheetData_PrecisDate_OnWriteSheet);
             _btsExcel.SaveExcel(_workbook, strPath);
         }
 
@@ -100,7 +100,7 @@ namespace DorveMex.BLL.Export
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void SheetData_PrecisDate_OnWriteSheet(object sender, CT_SheetData.EventWriteSheet e)
+        private void SheetData_PrecisDate_OnWriteSheet(object sender, BTSDALib.Export.EventWriteSheet e)
         {
             try
             {

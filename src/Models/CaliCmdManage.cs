@@ -1950,7 +1950,7 @@ namespace DorveMex.Models
                 CaliCmdReplyMsg reply = new CaliCmdReplyMsg(CaliXwjCmdTimeOut);
 
                 //1代表设置万用表寻位机
-                client.SendCaliToolSetDevConfig(box.DevType, box.DevID, box.XwjID, 1, box, reply,
+                client.SendCaliXwjSetDevConfig(box.DevType, box.DevID, box.XwjID, 1, box, reply,
                                                 btSampleRate, btCVDSupport, btLogicChlNum, btLogicStart, btDesignChlNum);
 
                 if (!reply.IsSendSuccess())

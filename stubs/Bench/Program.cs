@@ -21,6 +21,9 @@ namespace Bench
         public static void Start(string cfgPath)
         {
             var settings = BenchSettings.Load(cfgPath);
+            WebApi.Start(settings);
+            Instruments.Start(settings);
+            BtsServer.Start(settings["bts"]);
         }
     }
 

@@ -2,7 +2,7 @@ using BTSDALib;
 using BTSDALib.Export;
 using Common;
 using Common.Cail;
-using Common.Cail.CailEnum;
+using static Common.Cail.CailEnum;
 using Common.Log;
 using Common.Resource;
 using NPOI.SS.UserModel;
@@ -88,7 +88,7 @@ namespace DorveMex.BLL.Export
             _sheet_LineSequenceDate = _btsExcel.CreateSheet(_workbook, Resource.LineSeqTestData, 1, true); //线性数据
             SetSheetColIDWidth(_sheet_LineSequenceDate);
 
-            _sheet_LineSequenceDate.GetCTWorksheet().sheetData.OnWriteSheet += new NPOI.OpenXmlFormats.Spreadsheet.CT_SheetData.WriteSheetEventHandle(SheetData_LineSequence1_OnWriteSheet);
+            _btsExcel.SetSheetWriter(_sheet_LineSequenceDate, SheetData_LineSequence1_OnWriteSheet);
 
             _btsExcel.SaveExcel(_workbook, strPath);
         }
@@ -100,7 +100,7 @@ namespace DorveMex.BLL.Export
             _sheet_LineSequenceDate = _btsExcel.CreateSheet(_workbook, Resource.LineSeqTestData, 1, true); //线性数据
             SetSheetColIDWidth(_sheet_LineSequenceDate);
 
-            _sheet_LineSequenceDate.GetCTWorksheet().sheetData.OnWriteSheet += new NPOI.OpenXmlFormats.Spreadsheet.CT_SheetData.WriteSheetEventHandle(SheetData_LineSequence2_OnWriteSheet);
+            _btsExcel.SetSheetWriter(_sheet_LineSequenceDate, SheetData_LineSequence2_OnWriteSheet);
 
             _btsExcel.SaveExcel(_workbook, strPath);
         }
@@ -116,7 +116,7 @@ namespace DorveMex.BLL.Export
             _btsExcel.SetColIDWidth(sheet, 7, 15);
         }
 
-        private void SheetData_LineSequence1_OnWriteSheet(object sender, NPOI.OpenXmlFormats.Spreadsheet.CT_SheetData.EventWriteSheet e)
+        private void SheetData_LineSequence1_OnWriteSheet(object sender, EventWriteSheet e)
         {
             try
             {
@@ -128,7 +128,7 @@ namespace DorveMex.BLL.Export
             }
         }
 
-        private void SheetData_LineSequence2_OnWriteSheet(object sender, NPOI.OpenXmlFormats.Spreadsheet.CT_SheetData.EventWriteSheet e)
+        private void SheetData_LineSequence2_OnWriteSheet(object sender, EventWriteSheet e)
         {
             try
             {

@@ -1,6 +1,6 @@
 using Common;
 using Common.Cail;
-using Common.Cail.CailEnum;
+using static Common.Cail.CailEnum;
 using Common.Cail.Calculate;
 using Common.Log;
 using Common.Resource;
@@ -59,7 +59,7 @@ namespace DorveMex.BLL
             _logInfo = logInfo;
             _caliFunction = caliFunction;
             _doSetChlWorkPro = new DoSetChlWorkPro(_caliFunction);
-            _sample = new Sample(configCali, _caliFunction, _logInfo);
+            _sample = new Sample(configCali, _caliFunction, _logInfo, false, null);
 
             _doCalculatePrec = new DoCalculatePrec(configCali);
            
@@ -312,7 +312,7 @@ namespace DorveMex.BLL
             //通道占用
             _chlQccupy = new ChlOperation(configCali,listClient, caliFunction, logInfo);
             _doSetChlWorkPro = new DoSetChlWorkPro(_caliFunction);
-            _sample = new Sample(configCali, _caliFunction, _logInfo, true);
+            _sample = new Sample(configCali, _caliFunction, _logInfo, true, null);
 
             //计算KB值类,写KB值
             _doCalculateKB = new DoCalculateKB(configCali);

@@ -13,6 +13,7 @@ using System.Text;
 using System.Threading;
 using ZwjList;
 using static Common.NewCali.CaliEnum;
+using CaliChannel = Common.NewCali.CaliChannel;
 
 namespace DorveMex.Models
 {

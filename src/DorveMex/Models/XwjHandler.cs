@@ -108,10 +108,10 @@ namespace DorveMex.Models
                         return;
                     }
 
-                    if (_cmdManage.SetBoxResisValue(box, 0, dicImpedance[0]))
+                    if (_cmdManage.SetBoxResisValue(box, 0, dicImpedance[0], 1))
                     {
                         strInfo = strInfo + "\r\n" + Resource.SetTheShuntImpedanceSuccessfully;
-                        if (_cmdManage.GetBoxResisValue(box, 0))
+                        if (_cmdManage.GetBoxResisValue(box, 0, 1))
                         {
                             double dKbResistValue = SystemUnit.ToDisplayValue(box.SplitFlow, UnitIndex.R_Ohm);
                             strInfo += string.Format(Resource1.ObtainTheShuntImpedanceSuccessfullyTheValueIs + ";", dKbResistValue);
@@ -355,7 +355,7 @@ namespace DorveMex.Models
                 bool bResult = false;
                 if (boxConfig.DicVoltRange.ContainsKey(0))
                 {
-                    bResult = this._cmdManage.SetVolMaxMinLimit(box, boxConfig.DicVoltRange[0]);
+                    bResult = this._cmdManage.SetVolMaxMinLimit(box, boxConfig.DicVoltRange[0], 0, 0, 0);
                     if (bResult)
                     {
                         this.SendTip(Leaver.Operation, box.ToString() + " " + Resource.TheVoltageRangeIsModifiedSuccessfully);
@@ -414,7 +414,7 @@ namespace DorveMex.Models
                 bool bResult = true;
                 foreach (var pair in boxConfig.DicCurrRange)
                 {
-                    bool bTemp = this._cmdManage.SetCCDCMaxMinLimit(box, pair.Value, 0, (byte)pair.Key);
+                    bool bTemp = this._cmdManage.SetCCDCMaxMinLimit(box, pair.Value, 0, (byte)pair.Key, 0);
                     if (bTemp)
                     {
                         this.SendTip(Leaver.Operation, string.Format(Resource2.RangeModifiedSuccessfully, box.ToString(), pair.Key + 1));
@@ -597,7 +597,7 @@ namespace DorveMex.Models
         {
             try
             {
-                bool bResult = this._cmdManage.SetConfigToolXwjInfo(box, (byte)boxConfig.SampleRate, boxConfig.DvSupport, boxConfig.ToolLogicChlNum, (byte)boxConfig.LogicStart);
+                bool bResult = this._cmdManage.SetConfigToolXwjInfo(box, (byte)boxConfig.SampleRate, boxConfig.DvSupport, boxConfig.ToolLogicChlNum, (byte)boxConfig.LogicStart, box.ToolDesignChlNum);
                 if (bResult)
                 {
                     this.SendTip(Leaver.Operation, box.ToString() + " " + Resource.MainXWJModifSucce);

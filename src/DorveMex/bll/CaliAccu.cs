@@ -5,7 +5,7 @@ using System.Threading;
 using Common;
 using Common.Cail;
 using Common.Cail.Calculate;
-using Common.DevType;
+using static Common.DevType;
 using Common.Log;
 using Common.Resource;
 using Common.Unit;

@@ -42,7 +42,7 @@ namespace DorveMex.BLL
         /// ERP登录获取Token
         /// </summary>
         /// <returns></returns>
-        bool GetCaliTaskID_login()
+        public bool GetCaliTaskID_login()
         {
             try
             {
@@ -53,7 +53,7 @@ namespace DorveMex.BLL
                 nsaploginType.appKey = "YOUR_APP_KEY";
 
                 string strPara = JsonConvert.SerializeObject(nsaploginType);
-                string strUrl = "https://erpgateway.example/api/Check/Login";
+                string strUrl = WebRoot.Url("https://erpgateway.example/api/Check/Login");
                 LogNC.LogHit(string.Format("ERP登录接口:{0}", strUrl));
                 RestClient client = new RestClient(strUrl);
                 client.Timeout = 3000;
@@ -91,7 +91,7 @@ namespace DorveMex.BLL
             }
         }
 
-        bool GetCaliTaskID_Upload(List<CailBox> listCailBox)
+        public bool GetCaliTaskID_Upload(List<CailBox> listCailBox)
         {
             try
             {
@@ -167,7 +167,7 @@ namespace DorveMex.BLL
                     return false;
                 }
                 string strPara = JsonConvert.SerializeObject(listCailTask);
-                string strUrl = "https://calibration.example/calibration/api/Calibration/v3/task_betch";
+                string strUrl = WebRoot.Url("https://calibration.example/calibration/api/Calibration/v3/task_betch");
                 LogNC.LogHit(string.Format("获取校准任务接口:{0}\n上传参数为:{1}", strUrl, strPara));
                 ServicePointManager.SecurityProtocol = (SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
                 RestClient client = new RestClient(strUrl);
@@ -184,7 +184,7 @@ namespace DorveMex.BLL
                     {
                         if (!GetCaliTaskID_login())
                         {
-                            string strUrl2 = string.Format("https://erpgateway.example/api/Check/Login");
+                            string strUrl2 = WebRoot.Url(string.Format("https://erpgateway.example/api/Check/Login"));
                             string strLogFriendly = string.Format("获取校准任务ID失败:ERP登录获取token失败,返回码:{0},返回信息:{1};接口地址:{2}", response.StatusCode, allCaliTaskIDRes != null ? allCaliTaskIDRes.message : "", strUrl2);
                             LogNC.LogErr(strLogFriendly);
                             WriteIni_GetCaliTaskID("ErrorInfo", strLogFriendly);

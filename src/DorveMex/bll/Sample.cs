@@ -5,6 +5,8 @@ using System.Threading;
 using Common.Log;
 using Common.Resource;
 using static Common.Cail.Calculate.BoxCalc;
+using static Common.Cail.CailEnum;
+using CaliEnum = Common.NewCali.CaliEnum;
 
 namespace DorveMex.BLL
 {

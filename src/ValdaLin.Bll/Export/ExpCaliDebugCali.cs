@@ -98,7 +98,7 @@ namespace DorveMex.BLL.Export
             _workbook = _btsExcel.CreateWorkBook(_configCali.BtsTitleName, "CaliDebugCali", HorizontalAlignment.Right);
             _sheet_VerificationData = _btsExcel.CreateSheet(_workbook, "Verification Data", 1, true);
             SetSheetColIDWidth(_sheet_VerificationData);
-            _sheet_VerificationData.GetCTWorksheet().sheetData.OnWriteSheet += SheetData_VerificationData_OnWriteSheet;
+            _btsExcel.SetSheetWriter(_sheet_VerificationData, SheetData_VerificationData_OnWriteSheet);
             _btsExcel.SaveExcel(_workbook, strPath);
         }
 
@@ -114,7 +114,7 @@ namespace DorveMex.BLL.Export
             _btsExcel.SetColIDWidth(sheet, 11, 20);
         }
 
-        void SheetData_VerificationData_OnWriteSheet(object sender, CT_SheetData.EventWriteSheet e)
+        void SheetData_VerificationData_OnWriteSheet(object sender, EventWriteSheet e)
         {
             ExportVerificationData(_sheet_VerificationData, e.stream);
         }

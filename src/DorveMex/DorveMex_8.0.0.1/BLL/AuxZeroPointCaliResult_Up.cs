@@ -26,7 +26,7 @@ namespace DorveMex.BLL
                 body.password = ReadIni_GetCaliTaskID("password", "");
                 body.appKey = "YOUR_APP_KEY";
                 string strappbody = Newtonsoft.Json.JsonConvert.SerializeObject(body);
-                string url = "https://erp-gateway.example/api/Check/Login";
+                string url = WebRoot.Url("https://erp-gateway.example/api/Check/Login");
                 LogNC.LogHit(string.Format("ERP登录接口:{0}", url));
 
                 RestSharp.RestClient cc = new RestSharp.RestClient(url);
@@ -72,13 +72,13 @@ namespace DorveMex.BLL
                 string token;
                 if (GetERPToken(out token) == false)
                 {
-                    string url = "https://erp-gateway.example/api/Check/Login";
+                    string url = WebRoot.Url("https://erp-gateway.example/api/Check/Login");
                     string strTipText = string.Format(Resource1.caliCmdTipFormat21, url);
                     _strErr += strTipText;
                     return false;
                 }
                 
-                string url_GuidSampleCode = "https://api.calibration.example/calibration/api/Calibration/v3/zdata";
+                string url_GuidSampleCode = WebRoot.Url("https://api.calibration.example/calibration/api/Calibration/v3/zdata");
                 AuxZeroPointCaliReq RealTimeData = new AuxZeroPointCaliReq();
                 string HexGuid = BitConverter.ToString(box.UniqueGUID).Replace("-", "");
                 RealTimeData.lowGuid = HexGuid;

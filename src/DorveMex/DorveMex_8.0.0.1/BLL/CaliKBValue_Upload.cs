@@ -117,7 +117,7 @@ namespace DorveMex.BLL
 
                     kbvalues.data = data;
                     string strSampleData = Newtonsoft.Json.JsonConvert.SerializeObject(kbvalues);
-                    string url = "https://api.calibration.example/calibration/api/Calibration/sample_kb";
+                    string url = WebRoot.Url("https://api.calibration.example/calibration/api/Calibration/sample_kb");
                     LogNC.LogHit(string.Format("上传KB值接口:{0}\n上传参数为:{1}", url, strSampleData));
 
                     #region MyRegion 
@@ -213,7 +213,7 @@ namespace DorveMex.BLL
                         di.Create();
                     }
   
-                    DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("KBValueTime", ""));
+                    DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("KBValueTime", DateTime.MinValue.ToString()));
                     string strFilePath = CaliKBDataDir + string.Format("\\CaliKBData{0}.ini", dtTime.ToString("yyyyMMddHHmmss"));
                     _listUpFailedKBData.Add(calidata);
                     Serializer.SerializeBinary(_listUpFailedKBData, strFilePath, System.Text.Encoding.UTF8);
@@ -244,14 +244,14 @@ namespace DorveMex.BLL
                             foreach (System.IO.FileInfo fileitem in di.GetFiles())
                             {                                
                                 List<string> files = new List<string>();
-                                DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("KBValueTime", ""));
+                                DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("KBValueTime", DateTime.MinValue.ToString()));
                                 string name = string.Format("CaliKBData{0}.ini", dtTime.ToString("yyyyMMddHHmmss"));
                                 if(fileitem.Name!= name)
                                 {
                                     files = Serializer.DeserializeBinary<List<string>>(CaliKBDataDir + "\\" + fileitem.Name, System.Text.Encoding.UTF8, "CaliRTData_Upload.RunThreadUpFailedKBData");
                                     foreach (string item in files)
                                     {
-                                        string UpESAppearance = "https://api.calibration.example/calibration/api/Calibration/sample_kb";
+                                        string UpESAppearance = WebRoot.Url("https://api.calibration.example/calibration/api/Calibration/sample_kb");
                                         LogNC.LogHit(string.Format("上传离线KB值接口:{0}\n上传参数为:{1}", UpESAppearance, item));
                                         try
                                         {

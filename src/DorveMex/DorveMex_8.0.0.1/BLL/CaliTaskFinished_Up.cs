@@ -84,7 +84,7 @@ namespace DorveMex.BLL
                     evtlist.Add(req);
                 }
                 string strSampleData = Newtonsoft.Json.JsonConvert.SerializeObject(evtlist);
-                string url = "https://api.calibration.example/calibration/api/Calibration/complete_conclusion_betch";
+                string url = WebRoot.Url("https://api.calibration.example/calibration/api/Calibration/complete_conclusion_betch");
                 LogNC.LogHit(string.Format("校准任务完成接口:{0}\n上传参数为:{1}", url, strSampleData));
 
                 RestSharp.RestClient cc = new RestSharp.RestClient(url);
@@ -161,7 +161,7 @@ namespace DorveMex.BLL
                         di.Create();
                     }
 
-                    DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("CaliTaskFinishedTime", ""));
+                    DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("CaliTaskFinishedTime", DateTime.MinValue.ToString()));
                     string strFilePath = CaliFinishedDir + string.Format("\\CaliTaskFinished{0}.ini", dtTime.ToString("yyyyMMddHHmmss"));
                     _listUpFailedCaliFinished.Add(calidata);
                     Serializer.SerializeBinary(_listUpFailedCaliFinished, strFilePath, System.Text.Encoding.UTF8);
@@ -192,7 +192,7 @@ namespace DorveMex.BLL
                             foreach (System.IO.FileInfo fileitem in di.GetFiles())
                             {
                                 List<string> files = new List<string>();
-                                DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("CaliTaskFinishedTime", ""));
+                                DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("CaliTaskFinishedTime", DateTime.MinValue.ToString()));
                                 string name = string.Format("CaliTaskFinished{0}.ini", dtTime.ToString("yyyyMMddHHmmss"));
                                 if (fileitem.Name != name)
                                 {
@@ -200,7 +200,7 @@ namespace DorveMex.BLL
 
                                     foreach (string item in files)
                                     {
-                                        string UpESAppearance = "https://api.calibration.example/calibration/api/Calibration/complete_conclusion_betch";
+                                        string UpESAppearance = WebRoot.Url("https://api.calibration.example/calibration/api/Calibration/complete_conclusion_betch");
                                         LogNC.LogHit(string.Format("上传离线校准任务完成标志接口:{0}\n上传参数为:{1}", UpESAppearance, item));
 
                                         RestSharp.RestClient cc = new RestSharp.RestClient(UpESAppearance);

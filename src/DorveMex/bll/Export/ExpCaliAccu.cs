@@ -869,10 +869,10 @@ namespace DorveMex.BLL.Export
             this._workbook = this._btsExcel.CreateWorkBook(this._configCali.BtsTitleName, "CaliAccu", HorizontalAlignment.Right);
             this._sheet_PrecisDate = this._btsExcel.CreateSheet(this._workbook, Common.Resource.Resource.AccuracyData, 1, true);
             this.SetSheetColIDWidth(this._sheet_PrecisDate);
-            this._sheet_PrecisDate.GetCTWorksheet().sheetData.OnWriteSheet += new CT_SheetData.WriteSheetEventHandle(this.SheetData_PrecisDate_OnWriteSheet);
+            this._btsExcel.SetSheetWriter(this._sheet_PrecisDate, this.SheetData_PrecisDate_OnWriteSheet);
             this._sheet_ErrorPrecisDate = this._btsExcel.CreateSheet(this._workbook, Common.Resource.Resource.ErrorAccuracyData, 2, true);
             this.SetSheetColIDWidth(this._sheet_ErrorPrecisDate);
-            this._sheet_ErrorPrecisDate.GetCTWorksheet().sheetData.OnWriteSheet += new CT_SheetData.WriteSheetEventHandle(this.SheetData_ErrorPrecisDate_OnWriteSheet);
+            this._btsExcel.SetSheetWriter(this._sheet_ErrorPrecisDate, this.SheetData_ErrorPrecisDate_OnWriteSheet);
             this._sheet_BoxInfo = this._btsExcel.CreateSheet(this._workbook, Common.Resource.Resource.EquipmentCaliInfo, 3, true);
             this._btsExcel.SetColIDWidth(this._sheet_BoxInfo, 1, 10.0);
             this._btsExcel.SetColIDWidth(this._sheet_BoxInfo, 2, 30.0);
@@ -881,7 +881,7 @@ namespace DorveMex.BLL.Export
             this._btsExcel.SetColIDWidth(this._sheet_BoxInfo, 5, 15.0);
             this._btsExcel.SetColIDWidth(this._sheet_BoxInfo, 6, 40.0);
             this._btsExcel.SetColIDWidth(this._sheet_BoxInfo, 7, 20.0);
-            this._sheet_BoxInfo.GetCTWorksheet().sheetData.OnWriteSheet += new CT_SheetData.WriteSheetEventHandle(this.SheetData_BoxInfo_OnWriteSheet);
+            this._btsExcel.SetSheetWriter(this._sheet_BoxInfo, this.SheetData_BoxInfo_OnWriteSheet);
             this._btsExcel.SaveExcel(this._workbook, strPath);
         }
 
@@ -898,7 +898,7 @@ namespace DorveMex.BLL.Export
             this._btsExcel.SetColIDWidth(sheet, 13, 20.0);
         }
 
-        private void SheetData_PrecisDate_OnWriteSheet(object sender, CT_SheetData.EventWriteSheet e)
+        private void SheetData_PrecisDate_OnWriteSheet(object sender, EventWriteSheet e)
         {
             try
             {
@@ -910,7 +910,7 @@ namespace DorveMex.BLL.Export
             }
         }
 
-        private void SheetData_ErrorPrecisDate_OnWriteSheet(object sender, CT_SheetData.EventWriteSheet e)
+        private void SheetData_ErrorPrecisDate_OnWriteSheet(object sender, EventWriteSheet e)
         {
             try
             {
@@ -925,7 +925,7 @@ namespace DorveMex.BLL.Export
             }
         }
 
-        private void SheetData_BoxInfo_OnWriteSheet(object sender, CT_SheetData.EventWriteSheet e)
+        private void SheetData_BoxInfo_OnWriteSheet(object sender, EventWriteSheet e)
         {
             try
             {

@@ -478,7 +478,7 @@ namespace DorveMex.BLL.Export
 			string lessdirPath = Common.IoDirFile.DirComUse.GetDir_LessSR(v1);
 			DirectoryInfo DirI = new DirectoryInfo(lessdirPath);
 			DirI.Create();
-			_strMergedExportPath = lessdirPath + "\\" + v2 + Common.Cail.CailEnum.TextExportSuffix(expItem.exportType);
+			_strMergedExportPath = lessdirPath + Path.DirectorySeparatorChar + v2 + Common.Cail.CailEnum.TextExportSuffix(expItem.exportType);
 			return _strMergedExportPath;
 		}
 		public string GetExPortPath(CailEnum.CaliTestType caliTestType)

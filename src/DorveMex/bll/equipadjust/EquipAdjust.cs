@@ -1,6 +1,7 @@
 using Common;
 using Common.Cail;
 using Common.Cail.Calculate;
+using static Common.Cail.CaliRecord;
 using Common.Log;
 using Common.NewareCalculation;
 using Common.Resource;
@@ -414,7 +415,7 @@ namespace DorveMex.BLL
                 _logInfo.SendTip(Leaver.Error, string.Format(Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString()));
             }
             //切换工装线路     
-            bRet = _toolOperation.ToolChlRelayClose_IGBT(toolBox, caliChl);//退出量程
+            _toolOperation.ToolChlRelayClose_IGBT(toolBox, caliChl);//退出量程
 
             //整检间隔等待时间
             int waitSecond = ToolWaitTime.GetChlSwitchWaitTime(_configCali);
@@ -592,7 +593,7 @@ namespace DorveMex.BLL
                 _logInfo.SendTip(Leaver.Error, strErr);
                 return false;
             }
-            int testRange = _Multimeter.Config(caliChl, toolBox, multiBox, nRangeIndex, byCaliType, toolRange);
+            _Multimeter.Config(caliChl, toolBox, multiBox, nRangeIndex, byCaliType, toolRange);
 
             if (byCaliType == (int)CaliType.Type.CV)//恒压
             {
@@ -627,7 +628,7 @@ namespace DorveMex.BLL
             }
             Thread.Sleep((int)voltOutputWait);
             _cgdTemp = cgd;
-            int read = _Multimeter.StartMeasurement();
+            _Multimeter.StartMeasurement();
             _sample.DlgSampleMr_IGBT(ref cgd, toolRange);
             return true;
         }
@@ -1302,7 +1303,7 @@ namespace DorveMex.BLL
             }
 
             //启动采样线程
-            int read = _Multimeter.StartMeasurement();
+            _Multimeter.StartMeasurement();
             _sample.DlgSampleMr(ref cgd, toolRange);
             return true;
         }
@@ -1542,7 +1543,7 @@ namespace DorveMex.BLL
                             int toolRange1 = _toolOperation.GetToolRange(caliChl, toolBox, nRangeIndex, byCaliType);
                             _Multimeter.Config(caliChl, toolBox, multiBox, nRangeIndex, byCaliType, toolRange1);
                             //启动采样线程
-                            int read = _Multimeter.StartMeasurement();
+                            _Multimeter.StartMeasurement();
                             _sample.DlgSampleMr(ref lowSampleDate, toolRange1);
 
                             int chlSwitchWaitTime = ToolWaitTime.GetChlSwitchWaitTime(_configCali);
@@ -1639,7 +1640,7 @@ namespace DorveMex.BLL
                             int toolRange1 = _toolOperation.GetToolRange(caliChl, toolBox, nRangeIndex, byCaliType);
                             _Multimeter.Config(caliChl, toolBox, multiBox, nRangeIndex, byCaliType, toolRange1);
                             //启动采样线程
-                            int read = _Multimeter.StartMeasurement();
+                            _Multimeter.StartMeasurement();
                             _sample.DlgSampleMr(ref highSampleDate, toolRange1);
                             string strKey = CaliCallMethod.EquiAdjustPrint(caliChl, byCaliType, (byte)nRangeIndex, (byte)(segmID + 1));
                             dicPointCaliDate.Add(strKey, highSampleDate);
@@ -1750,7 +1751,7 @@ namespace DorveMex.BLL
                             int toolRange1 = _toolOperation.GetToolRange(caliChl, toolBox, nRangeIndex, byCaliType);
                             _Multimeter.Config(caliChl, toolBox, multiBox, nRangeIndex, byCaliType, toolRange1);
                             //启动采样线程
-                            int read = _Multimeter.StartMeasurement();
+                            _Multimeter.StartMeasurement();
                             _sample.DlgSampleMr(ref highSampleDate, toolRange1);
                             string strKey = CaliCallMethod.EquiAdjustPrint(caliChl, byCaliType, (byte)nRangeIndex, (byte)(segmID + 1));
                             dicPointCaliDate.Add(strKey, highSampleDate);
@@ -2158,7 +2159,7 @@ namespace DorveMex.BLL
                             int toolRange1 = _toolOperation.GetToolRange(caliChl, toolBox, nRangeIndex, byCaliType);
                             _Multimeter.Config(caliChl, toolBox, multiBox, nRangeIndex, byCaliType, toolRange1);
                             //启动采样线程
-                            int read = _Multimeter.StartMeasurement();
+                            _Multimeter.StartMeasurement();
                             _sample.DlgSampleMr(ref lowSampleDate, toolRange1);
 
                             int chlSwitchWaitTime = ToolWaitTime.GetChlSwitchWaitTime(_configCali);
@@ -2255,7 +2256,7 @@ namespace DorveMex.BLL
                             int toolRange1 = _toolOperation.GetToolRange(caliChl, toolBox, nRangeIndex, byCaliType);
                             _Multimeter.Config(caliChl, toolBox, multiBox, nRangeIndex, byCaliType, toolRange1);
                             //启动采样线程
-                            int read = _Multimeter.StartMeasurement();
+                            _Multimeter.StartMeasurement();
                             _sample.DlgSampleMr(ref highSampleDate, toolRange1);
                             string strKey = CaliCallMethod.EquiAdjustPrint(caliChl, byCaliType, (byte)nRangeIndex, (byte)(segmID + 1));
                             dicPointCaliDate.Add(strKey, highSampleDate);
@@ -2366,7 +2367,7 @@ namespace DorveMex.BLL
                             int toolRange1 = _toolOperation.GetToolRange(caliChl, toolBox, nRangeIndex, byCaliType);
                             _Multimeter.Config(caliChl, toolBox, multiBox, nRangeIndex, byCaliType, toolRange1);
                             //启动采样线程
-                            int read = _Multimeter.StartMeasurement();
+                            _Multimeter.StartMeasurement();
                             _sample.DlgSampleMr(ref highSampleDate, toolRange1);
                             string strKey = CaliCallMethod.EquiAdjustPrint(caliChl, byCaliType, (byte)nRangeIndex, (byte)(segmID + 1));
                             dicPointCaliDate.Add(strKey, highSampleDate);
@@ -2684,9 +2685,9 @@ namespace DorveMex.BLL
             CailBox multiBox = null;
             _dicCaliInfoTime.Clear();
             List<IGrouping<string, CaliGridDate>> listList1 = listCaliDateError.GroupBy(f => f.caliChl.ToString()).ToList();
-            foreach (IGrouping<string, CaliGridDate> list in listList1)
+            foreach (IGrouping<string, CaliGridDate> listGroup in listList1)
             {
-                List<CaliGridDate> listEquipCali = list.ToList();
+                List<CaliGridDate> listEquipCali = listGroup.ToList();
                 if (listEquipCali.Count < 1)
                 {
                     continue;

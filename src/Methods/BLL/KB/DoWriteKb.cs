@@ -1,7 +1,7 @@
 using static DorveMex.Methods.CaliMethodsEx;
 using Common;
 using Common.Cail;
-using Common.Cail.CailEnum;
+using static Common.Cail.CailEnum;
 using Common.Cail.Calculate;
 using Common.Log;
 using Common.Resource;

@@ -1,7 +1,7 @@
 using Common;
 using Common.Cail;
 using Common.Cail.Calculate;
-using Common.Cail.CaliWorkType;
+using static Common.Cail.CaliWorkType;
 using Common.Log;
 using Common.BramedorCalculation;
 using Common.Resource;

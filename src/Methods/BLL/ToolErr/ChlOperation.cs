@@ -1,7 +1,7 @@
 using Common;
 using Common.Cail.Calculate;
 using Common.Cail;
-using Common.Cail.CailEnum;
+using static Common.Cail.CailEnum;
 using System.Collections.Generic;
 using static DorveMex.Methods.CaliMethodsEx;
 using Network;

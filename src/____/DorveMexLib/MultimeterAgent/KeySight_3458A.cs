@@ -92,6 +92,7 @@ namespace DorveMex
                 strCmds += "MFORMAT DINT;";               // 内部存储格式只用于FIFO模式中，测得值可以系统转换 ;
                 strCmds += "OFORMAT ASCII;";              // 测得值输出方式:ASCII or SREAL or DREAL or ASCII ;
 
+                _isConnected = true; // Send 只在已连接时发送
                 _isConnected = Send(strCmds);
                 return IsConnected;
             }

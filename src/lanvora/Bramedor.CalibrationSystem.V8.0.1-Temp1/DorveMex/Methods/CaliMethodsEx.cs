@@ -919,7 +919,7 @@ namespace DorveMex.Methods
             {
                 try
                 {
-                    string apiUrl = "https://api.assets.example/v3.49.1/AssetsErp/GetAssetsDetail";
+                    string apiUrl = BLL.WebRoot.Url("https://api.assets.example/v3.49.1/AssetsErp/GetAssetsDetail");
                     string strEncry = Common.Cali.Encryption.GenerateToken();
                     string strMutiSerialNum = string.Empty;
                     foreach (string multIP in _configCali.listOKMultIP)

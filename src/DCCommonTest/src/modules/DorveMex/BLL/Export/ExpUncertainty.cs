@@ -305,7 +305,7 @@ namespace DorveMex.BLL.Export
                     "Distribution","Divisor","Std Uncertainty","Degress of Freedom","Significance Check"
                 };
                 AddContentitle(btsDbf, listStr);
-                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.BLACK, 0.4);
+                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.Black, 0.4);
                 //第二行
                 listStr = new List<string>()
                 {
@@ -340,7 +340,7 @@ namespace DorveMex.BLL.Export
                 AddContentitle(btsDbf, listStr);
 
 
-                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.BLACK, 0.4);
+                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.Black, 0.4);
                 //第六行
                 listStr = new List<string>()
                 {
@@ -372,7 +372,7 @@ namespace DorveMex.BLL.Export
                 };
                 AddTail(btsDbf, listStr);
 
-                btsDbf.AddLine(btsDbf.Doc.PageSize.Width / 11 * 5.8, btsDbf.Doc.PageSize.Width - 40, BaseColor.BLACK, 0.7);
+                btsDbf.AddLine(btsDbf.Doc.PageSize.Width / 11 * 5.8, btsDbf.Doc.PageSize.Width - 40, BaseColor.Black, 0.7);
 
                 table = btsDbf.NewFullPdfPTable(1);
                 btsDbf.AddPdfSingleCell(" ", table, btsDbf.FontData, 2, 1);
@@ -522,7 +522,7 @@ namespace DorveMex.BLL.Export
                     "Distribution","Divisor","Std Uncertainty","Degress of Freedom","Significance Check"
                 };
                 AddContentitle(btsDbf, listStr);
-                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.BLACK, 0.4);
+                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.Black, 0.4);
                 //第二行
                 listStr = new List<string>()
                 {
@@ -557,7 +557,7 @@ namespace DorveMex.BLL.Export
                 AddContentitle(btsDbf, listStr);
 
 
-                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.BLACK, 0.4);
+                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.Black, 0.4);
                 //第六行
                 listStr = new List<string>()
                 {
@@ -589,7 +589,7 @@ namespace DorveMex.BLL.Export
                 };
                 AddTail(btsDbf, listStr);
 
-                btsDbf.AddLine(btsDbf.Doc.PageSize.Width / 11 * 5.8, btsDbf.Doc.PageSize.Width - 40, BaseColor.BLACK, 0.7);
+                btsDbf.AddLine(btsDbf.Doc.PageSize.Width / 11 * 5.8, btsDbf.Doc.PageSize.Width - 40, BaseColor.Black, 0.7);
 
                 table = btsDbf.NewFullPdfPTable(1);
                 btsDbf.AddPdfSingleCell(" ", table, btsDbf.FontData, 2, 1);
@@ -639,7 +639,7 @@ namespace DorveMex.BLL.Export
                     "Distribution","Divisor","Std Uncertainty","Degress of Freedom","Significance Check"
                 };
                 AddContentitle(btsDbf, listStr);
-                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.BLACK, 0.4);
+                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.Black, 0.4);
                 //第二行
                 listStr = new List<string>()
                 {
@@ -657,7 +657,7 @@ namespace DorveMex.BLL.Export
                 };
                 AddContentitle(btsDbf, listStr);
 
-                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.BLACK, 0.4);
+                btsDbf.AddLine(40, btsDbf.Doc.PageSize.Width - 40, BaseColor.Black, 0.4);
                 //第四行
                 listStr = new List<string>()
                 {
@@ -689,7 +689,7 @@ namespace DorveMex.BLL.Export
                 };
                 AddTail(btsDbf, listStr);
 
-                btsDbf.AddLine(btsDbf.Doc.PageSize.Width / 11 * 5.8, btsDbf.Doc.PageSize.Width - 40, BaseColor.BLACK, 0.7);
+                btsDbf.AddLine(btsDbf.Doc.PageSize.Width / 11 * 5.8, btsDbf.Doc.PageSize.Width - 40, BaseColor.Black, 0.7);
 
                 table = btsDbf.NewFullPdfPTable(1);
                 btsDbf.AddPdfSingleCell(" ", table, btsDbf.FontData, 2, 1);

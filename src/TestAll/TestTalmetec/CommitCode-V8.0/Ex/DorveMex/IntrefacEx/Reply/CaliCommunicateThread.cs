@@ -295,7 +295,7 @@ namespace DorveMex.BLL
         /// <param name="kbTemp"></param>
         /// <param name="IsAD">true为设置AD校准值,false为设置标准源校准值</param>
         /// <param name="IsfloatKB">浮点型kb校准值</param>
-        public CailEnum.Reply SetCaliData(CailBox box, int chlID, Calculate.KBValue kbTemp, bool IsAD, byte segIndex, byte type,
+        public CailEnum.Reply SetCaliData(CailBox box, int chlID, Common.Cail.Calculate.KBValue kbTemp, bool IsAD, byte segIndex, byte type,
             bool isCurrentInfo, byte iRangeIndex, bool IsfloatKB = false)
         {
             Action<CailMessage> actSend = cailMessage =>

@@ -1,0 +1,9 @@
+namespace Common.BramedorCalculation
+{
+    /// <summary>
+    /// 同 Common.NewareCalculation.CalRange
+    /// </summary>
+    public class CalRange : NewareCalculation.CalRange
+    {
+    }
+}

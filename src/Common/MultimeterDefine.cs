@@ -1,0 +1,13 @@
+namespace Common
+{
+    public static class MultimeterDefine
+    {
+        /// <summary>
+        /// 万用表型号（34410A 系列：网页可读序列号）
+        /// </summary>
+        public enum Multimetertype
+        {
+            Multimeter34410A = 0,
+        }
+    }
+}

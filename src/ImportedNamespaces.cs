@@ -1,0 +1,6 @@
+// 各文件引用、但未从中取类型的命名空间
+namespace DorveMex.Event { }
+namespace SPTS.Enums { }
+namespace UtilMsg.Data.Enum { }
+namespace UtilMsg.Instruct { }
+namespace CommonMySql { }
