@@ -102,6 +102,7 @@ namespace DorveMex.Tests
             Assert.True(login.WaitOne(10000));
             Assert.False(ok);
             login.Reset();
+            Thread.Sleep(1000);   // 上一个登录线程结束后才能再登录
             proc.ErpLogin("cali", "pw");
             Assert.True(login.WaitOne(10000));
             Assert.True(ok);
