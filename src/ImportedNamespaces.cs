@@ -4,3 +4,5 @@ namespace SPTS.Enums { }
 namespace UtilMsg.Data.Enum { }
 namespace UtilMsg.Instruct { }
 namespace CommonMySql { }
+namespace ComMySql { }
+namespace Frm.Setup { }

@@ -8,6 +8,7 @@ namespace Common
         public enum Multimetertype
         {
             Multimeter34410A = 0,
+            Multimeter3458A = 1, // GPIB, VISA_InterfaceID::VISA_Address
         }
     }
 }

@@ -121,7 +121,7 @@ namespace DorveMex.BLL
         {
             try
             {
-                var groupByDev = listOutPutData.GroupBy(f => f.Dev.ToString()).ToList();
+                var groupByDev = listOutPutData.GroupBy(f => $"{f.IP}_{f.Dev}").ToList();
                 foreach (var tb in groupByDev)
                 {
                     var RTDataGroup = tb.ToList();
@@ -308,6 +308,7 @@ namespace DorveMex.BLL
                                 break;
                             }
                             RTData_Upload(listOutPutData, ref dicSeqId);
+                            break;
                         }
                         else
                         {

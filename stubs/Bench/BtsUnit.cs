@@ -380,22 +380,24 @@ namespace Bench
             return Mode == 17 || Mode == 19 ? Output() : Box.BatteryVolt;
         }
 
+        /// <summary>Current: negative when discharging (DC).</summary>
         public double TrueCurrent()
         {
-            return CurrentMode ? Output() : 0;
+            return Mode == 18 ? Output() : Mode == 20 ? -Output() : 0;
         }
 
-        /// <summary>Reading of voltage or current in counts: reading error, then the AD K/B.</summary>
+        /// <summary>Reading of voltage or current in counts: reading error, then the AD K/B (on the magnitude).</summary>
         public long SampleCount(bool current)
         {
             string kind = KindOfMode(Mode, current);
             int rng = current ? CurrRange : VoltRange;
             double range = Box.RangeOf(kind, rng);
             int e = current ? 3 : 2;
-            double read = Gain[e] * (current ? TrueCurrent() : TrueVoltage()) + Offset[e] * range;
+            double t = current ? TrueCurrent() : TrueVoltage();
+            double read = Gain[e] * Math.Abs(t) + Offset[e] * range;
             int[] kb = KbOf(kind, rng);
             double ad = read / range * BtsBox.FullCount;
-            return (long)Math.Round(ad * kb[2] / BtsBox.StdK + kb[3]);
+            return (long)Math.Round((t < 0 ? -1 : 1) * (ad * kb[2] / BtsBox.StdK + kb[3]));
         }
 
         public override string ToString()

@@ -45,9 +45,9 @@ namespace DorveMex.Tests
             _web.Stop();
         }
 
-        static CailBox NewBox()
+        static CailBox NewBox(string ip = "127.0.0.2")
         {
-            var box = new CailBox(DevType.type.BRAMEDOR_CDC, 1, 3, new Device { IP = "127.0.0.2", ZwjGuid = "ZWJ-1", ZwjVer = "1.0" })
+            var box = new CailBox(DevType.type.BRAMEDOR_CDC, 1, 3, new Device { IP = ip, ZwjGuid = "ZWJ-1", ZwjVer = "1.0" })
             {
                 LogicChannelNum = 2,
                 SerialNumber = "SN0001",
@@ -77,13 +77,14 @@ namespace DorveMex.Tests
         [Fact]
         public void TaskIds_Then_SampleAndKBBodies_FromRows()
         {
-            CailBox box = NewBox();
+            // 两台中位机上箱号相同的下位机
+            CailBox box = NewBox(), other = NewBox("127.0.0.3");
             var getTask = new GetCaliTaskID(new CaliSystemConfig());
             // 无Token: 平台返回401, 登录后重发
-            Assert.True(getTask.GetCaliTaskID_Upload(new List<CailBox> { box }));
+            Assert.True(getTask.GetCaliTaskID_Upload(new List<CailBox> { box, other }));
             long taskId = box.dicCaliTaskID["127.0.0.2_3"];
             long sub2 = box.dicCaliTaskID["127.0.0.2_3_2"];
-            Assert.NotEqual(taskId, sub2);
+            Assert.NotEqual(taskId, other.dicCaliTaskID["127.0.0.3_3"]);
 
             var chl = new CaliChannel(box, 2);
             var row = new CaliGridDate
@@ -92,8 +93,11 @@ namespace DorveMex.Tests
                 ShowValue = 10.02, bError = true, err_code = 7, cali_count = 1, StartTime = DateTime.Now
             };
             var seq = new Dictionary<long, short>();
-            CaliRTData_Upload.RTData_Upload(new List<CaliGridDate> { row, row }, ref seq);
-            var sample = JObject.Parse(Received(_web, "v4/sample").Last().Value);
+            var rowOther = new CaliGridDate { caliChl = new CaliChannel(other, 1), byCaliType = (byte)CAIL_STEP_NAME.CAIL_Step_Vol, dRangeVal = 5, SetValue = 1, StartTime = DateTime.Now };
+            CaliRTData_Upload.RTData_Upload(new List<CaliGridDate> { row, rowOther, row }, ref seq);
+            var bodies = Received(_web, "v4/sample").Select(f => JObject.Parse(f.Value)).ToList();
+            Assert.Equal(other.dicCaliTaskID["127.0.0.3_3_1"], (long)bodies.Last()["data"][0]["task_sub_id"]);
+            var sample = bodies[bodies.Count - 2];
             Assert.Equal(taskId, (long)sample["task_id"]);
             var d = (JArray)sample["data"];
             Assert.Equal(sub2, (long)d[0]["task_sub_id"]);

@@ -48,7 +48,7 @@ namespace DorveMex.BLL
             _logInfo = logInfo;
             _TemperatureCaliTool = new TemperatureCaliTool(_configCali, _logInfo);
             _sample = new Sample(configCali, _caliFunction, _logInfo, false, null);
-            _sample.actSampleEvent += _sample_actSampleEvent;
+            _sample.actSampleEventForTemp += t => _sample_actSampleEvent(t, 0);
             _chlQccupy = new ChlOperation(torsalixConfig, listClient, _caliFunction, logInfo);
         }
 
@@ -87,6 +87,7 @@ namespace DorveMex.BLL
                     {
                         _caliDateTemp = CaliCallMethod.GetInitCaliDate(chl, tempBox, 0, indPoints, 0x51, cpt.dValue);
                         _caliDateTemp.StartTime = DateTime.Now;
+                        _TemperatureCaliTool.SetTempValue(cpt.dValue);
                         _sample.DlgSampleMr_TempCali(ref _caliDateTemp, out string strErr);
                         if (Math.Abs(cpt.dValue - _caliDateTemp.ShowValue) > 1)
                         {

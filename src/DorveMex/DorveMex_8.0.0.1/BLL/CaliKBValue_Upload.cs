@@ -73,7 +73,7 @@ namespace DorveMex.BLL
         {
             try
             {
-                var result = listOutPutData.GroupBy(f => f.Devid.ToString());
+                var result = listOutPutData.GroupBy(f => f.ZwjIP + "_" + f.Devid);
                 foreach (var item_dev in result)
                 {
                     List<KBValue> itembox = item_dev.ToList();
@@ -146,6 +146,7 @@ namespace DorveMex.BLL
 
                             //重新上传数据
                             KBValue_Upload(listOutPutData);                         
+                            break;
                         }
                         else if (GetToken_res != null)
                         {

@@ -88,7 +88,7 @@ namespace DorveMex.BLL
                     double dSetCur = BoxCalc.GetBoxMaxCurrRangeVal(caliChl.Box) * _configCali.WireSeqOutPutCurrPerc2 / 100;
                     CaliGridDate date = CaliCallMethod.GetInitCaliDate(caliChl, null, null, iMaxRange, 0, CaliType.TYPE_CC, dSetCur);
                     date.StartTime = DateTime.Now;
-                    if (!_doSetChlWorkPro.DoSetChl(WorkProcessType.WORKMODE_CV, caliChl.Box, caliChl.ChlID, iMaxRange, dSetCur))
+                    if (!_doSetChlWorkPro.DoSetChl(WorkProcessType.SETCONST_CURR_CHARGE, caliChl.Box, caliChl.ChlID, iMaxRange, dSetCur))
                     {
                         _logInfo.SendTip(Leaver.POINT_ERR, string.Format(Resource1.FailedToSetChannelWorkingStatus, WorkProcessType.WORKMODE_CV.ToString()));
                         return;

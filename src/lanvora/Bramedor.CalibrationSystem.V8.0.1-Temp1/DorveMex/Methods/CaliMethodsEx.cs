@@ -66,7 +66,7 @@ namespace DorveMex.Methods
                 {
                     var listZwjDev = client.LookForAllDev(DevType.type.ZWJ);
                     if (listZwjDev == null)
-                        return;
+                        continue;
                     foreach (var dev in listZwjDev)
                     {
                         if (dev.IP == "127.0.0.1")
@@ -128,11 +128,11 @@ namespace DorveMex.Methods
                         //电压及电流为针对硅片，碳化硅的值需要加一个倍数
                         double PresVoltage = SystemUnit.ToBaseValue(50, Unit.UnitIndex.Volt);
                         double PresCurrent = SystemUnit.ToBaseValue(120, Unit.UnitIndex.Current);
-                        netToolBox.CCRangeHigh.Add(0, PresVoltage);
-                        netToolBox.CVRangeHigh.Add(0, PresCurrent);
+                        netToolBox.CCRangeHigh.Add(0, PresCurrent);
+                        netToolBox.CVRangeHigh.Add(0, PresVoltage);
 
                         var boxNode = new BoxNode(netToolBox);
-                        boxNode.Text = boxNode.Text;
+                        boxNode.Text = boxNode.ToString();
 
                         node.Nodes.Add(boxNode);
 
@@ -212,7 +212,7 @@ namespace DorveMex.Methods
                 {
                     var listZwjDev = client.LookForAllDev(DevType.type.ZWJ);
                     if (listZwjDev == null)
-                        return;
+                        continue;
                     foreach (var dev in listZwjDev)
                     {
                         if (dev.IP == "127.0.0.1")

@@ -1,0 +1,297 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Common;
+using Common.Cail;
+using DorveMex.BLL.Export;
+using MSA;
+using Newtonsoft.Json;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using Xunit;
+
+namespace DorveMex.Tests
+{
+    public class ExportTests
+    {
+        private class TipLog : ITipLog
+        {
+            public List<string> listTip = new List<string>();
+            public void SendTip(Common.Log.Leaver leaver, string text) { listTip.Add(leaver + ":" + text); }
+        }
+
+        private readonly CaliSystemConfig _cfg = new CaliSystemConfig();
+        private readonly TipLog _tip = new TipLog();
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "exp_" + Guid.NewGuid().ToString("N"));
+        private readonly DigitalMeterDevInfo _dinfo;
+        private readonly ResisDevInfo _rinfo;
+
+        public ExportTests()
+        {
+            Directory.CreateDirectory(_dir);
+            // 模板与标准器数据在程序目录
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            _dinfo = JsonConvert.DeserializeObject<DigitalMeterDevInfo>(File.ReadAllText("devinfo/34461A.dinfo"));
+            _rinfo = JsonConvert.DeserializeObject<ResisDevInfo>(File.ReadAllText("devinfo/Shunt.rinfo"));
+        }
+
+        /// <summary>
+        /// 一个5V/1A箱子两个通道的精度点（CV 17、CC 18，20%/50%/100%），通道2的1A点超差
+        /// </summary>
+        private static List<CaliGridDate> Rows()
+        {
+            var box = new CailBox(DevType.type.ZWJ, 1, 1, new Device { IP = "127.0.0.2" });
+            box._boxType = CailEnum.BoxType.MainChl;
+            box.SerialNumber = "SN001";
+            box.UniqueGUID = new byte[] { 1, 2, 3, 4 };
+            box.CVRangeHigh[0] = 5;
+            box.CCRangeHigh[0] = 1;
+            var tool = new CailBox(DevType.type.IGBT_TOOL, 1, 2, new Device { IP = "127.0.0.3" });
+            var list = new List<CaliGridDate>();
+            for (int chl = 1; chl <= 2; chl++)
+            {
+                var caliChl = new CaliChannel(box, chl);
+                double[] points = { 0.2, 0.5, 1.0 };
+                for (int i = 0; i < points.Length; i++)
+                {
+                    var v = CaliCallMethod.GetInitCaliDate(caliChl, tool, tool, 0, i, 17, 5 * points[i]);
+                    v.MeterValue = v.SetValue * 1.0001;
+                    v.ShowValue = v.MeterValue * 1.0002;
+                    var a = CaliCallMethod.GetInitCaliDate(caliChl, tool, tool, 0, i, 18, points[i]);
+                    a.MeterValue = a.SetValue * (chl == 2 && i == 2 ? 1.01 : 1.0002);
+                    a.ShowValue = a.MeterValue;
+                    a.bError = chl == 2 && i == 2;
+                    foreach (var cgd in new[] { v, a })
+                    {
+                        cgd.listMeterValue.Add(cgd.MeterValue);
+                        cgd.listshowValue.Add(cgd.ShowValue);
+                        list.Add(cgd);
+                    }
+                }
+            }
+            return list;
+        }
+
+        private static XSSFWorkbook ReadXlsx(string path)
+        {
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+            {
+                return new XSSFWorkbook(fs);
+            }
+        }
+
+        /// <summary>
+        /// pdf 各页文字（按字体的 ToUnicode 表还原 Tj 字符串）
+        /// </summary>
+        private static string PdfText(string path)
+        {
+            var reader = new iTextSharp.text.pdf.PdfReader(path);
+            var map = new Dictionary<int, char>();
+            for (int i = 1; i < reader.XrefSize; i++)
+            {
+                var stream = reader.GetPdfObject(i) as iTextSharp.text.pdf.PrStream;
+                if (stream == null) continue;
+                string cmap = Encoding.ASCII.GetString(iTextSharp.text.pdf.PdfReader.GetStreamBytes(stream));
+                foreach (Match m in Regex.Matches(cmap, @"<([0-9a-fA-F]{4})><([0-9a-fA-F]{4})><([0-9a-fA-F]{4})>"))
+                    map[Convert.ToInt32(m.Groups[1].Value, 16)] = (char)Convert.ToInt32(m.Groups[3].Value, 16);
+            }
+            var sb = new StringBuilder();
+            for (int p = 1; p <= reader.NumberOfPages; p++)
+            {
+                string content = Encoding.GetEncoding("ISO-8859-1").GetString(reader.GetPageContent(p));
+                foreach (Match m in Regex.Matches(content, @"\(((?:\\.|[^\\)])*)\)Tj", RegexOptions.Singleline))
+                {
+                    string s = Regex.Replace(m.Groups[1].Value, @"\\([0-7]{1,3}|.)", e =>
+                        char.IsDigit(e.Groups[1].Value[0]) ? ((char)Convert.ToInt32(e.Groups[1].Value, 8)).ToString()
+                        : e.Groups[1].Value == "n" ? "\n" : e.Groups[1].Value == "r" ? "\r" : e.Groups[1].Value == "t" ? "\t" : e.Groups[1].Value);
+                    for (int i = 0; i + 1 < s.Length; i += 2)
+                    {
+                        char c;
+                        sb.Append(map.TryGetValue((s[i] << 8) | s[i + 1], out c) ? c : '?');
+                    }
+                    sb.Append('\n');
+                }
+            }
+            reader.Close();
+            return sb.ToString();
+        }
+
+        [Fact]
+        public void AccuracyExport_Excel_StreamsRowsAndStylesIntoFile()
+        {
+            string path = Path.Combine(_dir, "accu.xlsx");
+            var exp = new ExpCaliAccu(_cfg, _tip);
+            string err;
+            Assert.True(exp.ExportPrecisDate(Rows(), path, DateTime.Now, DateTime.Now, CailEnum.eExportType.Excel, CailEnum.CustomExpTemplate.NoCali, out err));
+
+            var wb = ReadXlsx(path);
+            ISheet data = wb.GetSheet(Common.Resource.Resource.AccuracyData);
+            IRow first = data.GetRow(10);             // 表头在第9、10行，数据从第11行
+            Assert.Equal(1.0, first.GetCell(4).NumericCellValue, 6);
+            Assert.Equal(1.0001, first.GetCell(5).NumericCellValue, 6);
+            Assert.Equal("0.000000", first.GetCell(5).CellStyle.GetDataFormatString());
+            ISheet errSheet = wb.GetSheet(Common.Resource.Resource.ErrorAccuracyData);
+            IRow errRow = errSheet.GetRow(10);
+            Assert.Equal(1.0, errRow.GetCell(4).NumericCellValue, 6);
+            Assert.Null(errSheet.GetRow(11));
+            var fill = ((XSSFCellStyle)errRow.GetCell(4).CellStyle).FillForegroundXSSFColor.RGB;
+            Assert.Equal(new byte[] { 255, 128, 128 }, fill);
+            Assert.Equal("01020304", wb.GetSheet(Common.Resource.Resource.EquipmentCaliInfo).GetRow(2).GetCell(1).StringCellValue);
+        }
+
+        [Fact]
+        public void AccuracyExport_Pdf_HasExtractableText()
+        {
+            string path = Path.Combine(_dir, "accu.pdf");
+            string err;
+            Assert.True(new ExpCaliAccu(_cfg, _tip).ExportPrecisDate(Rows(), path, DateTime.Now, DateTime.Now, CailEnum.eExportType.Pdf, CailEnum.CustomExpTemplate.NoCali, out err));
+            string text = PdfText(path);
+            Assert.Contains(Common.Resource.Resource.AccuracyData, text);
+            Assert.Contains("127.0.0.2", text);
+            Assert.Contains("1.0100", text);
+        }
+
+        [Fact]
+        public void AccuracyExport_NoData_ReportsError()
+        {
+            string err;
+            Assert.False(new ExpCaliAccu(_cfg, _tip).ExportPrecisDate(new List<CaliGridDate>(), Path.Combine(_dir, "none.xlsx"), DateTime.Now, DateTime.Now,
+                CailEnum.eExportType.Excel, CailEnum.CustomExpTemplate.NoCali, out err));
+            Assert.Equal(Common.Resource.Resource.ExportFailedNoCalibrationAccuracyData, err);
+            Assert.Contains(Common.Log.Leaver.Error + ":" + err, _tip.listTip);
+            Assert.False(File.Exists(Path.Combine(_dir, "none.xlsx")));
+        }
+
+        [Fact]
+        public void Certificate_MarksFailAndAllowedDeviation_RemovesPlaceholderRows()
+        {
+            string path = Path.Combine(_dir, "cert.xlsx");
+            _cfg.currentPrecisRange = 0.5;
+            var exp = new ExpCaliAccu(_cfg, _tip) { experTemplInfo_C = _cfg.experTemplInfo_C };
+            string err;
+            Assert.True(exp.ExportPrecisDate(Rows(), path, DateTime.Now, DateTime.Now, CailEnum.eExportType.Excel, CailEnum.CustomExpTemplate.CALI_C, out err));
+
+            ISheet sheet = ReadXlsx(path).GetSheet("校准报告模板");
+            var rows = Enumerable.Range(50, 12).Select(r => sheet.GetRow(r)).ToList();
+            Assert.Equal("FAIL", rows[11].GetCell(9).StringCellValue);
+            Assert.Equal(11, rows.Count(r => r.GetCell(9).StringCellValue == "PASS"));
+            Assert.Equal("0.0025", rows[0].GetCell(7).StringCellValue);   // 0.5‰ × 5V
+            // 不确定度块随数据行上移：556 行落到 56+12
+            Assert.Equal("2*SQRT((D68/SQRT(3)+STDEV(C76:L76))^2+(L68/SQRT(3)+STDEV(C82:L82))^2)/L70", sheet.GetRow(86).GetCell(7).CellFormula);
+        }
+
+        [Fact]
+        public void CaliDebugCali_Csv_CarriesExpandedUncertaintyOfEachPoint()
+        {
+            string path = Path.Combine(_dir, "dc.csv");
+            var rows = Rows();
+            var exp = new ExpCaliDebugCali(_cfg, _tip)
+            {
+                box = rows[0].caliChl.Box,
+                digitalMeterDevInfo = _dinfo,
+                meterCalInfo = _dinfo.lCalInfo[0],
+                dicResisDevInfo = new Dictionary<int, ResisDevInfo> { { 0, _rinfo } },
+                dicResisCalInfo = new Dictionary<int, ResisCalInfo> { { 0, _rinfo.lCalInfo[1] } },
+            };
+            exp.ExportCaliDebugCali_csv(path, rows, rows);
+
+            var lines = File.ReadAllLines(path).Select(l => l.Split(',')).ToList();
+            var volt1 = lines.First(l => l[0] == "Post-Calibration" && l[1] == "Volts");
+            var mu = new MultUncer();
+            mu.Calculate(ExpUncertainty.GetmuConfig(1.0, _cfg, _dinfo, _dinfo.lCalInfo[0], 1.0001));
+            Assert.Equal(mu.dExtendedUncertainty, double.Parse(volt1.Last(s => s != "")), 8);
+            Assert.Equal(24, lines.Count(l => l[0].EndsWith("-Calibration")));
+        }
+
+        [Fact]
+        public void MultUncer_BudgetOfDmmPoint()
+        {
+            var cfg = ExpUncertainty.GetmuConfig(1.0, _cfg, _dinfo, _dinfo.lCalInfo[0], 1.0);
+            var mu = new MultUncer();
+            mu.Calculate(cfg);
+            // 1V 量程：(0.0040%读数+0.0007%量程)/√3，分辨力 1µV/√12，五位半(NPLC 1)噪声 0.0001%量程，证书 0.0012%/2，k=2
+            double uAcc = (0.0040 + 0.0007) / 100 / 1.732;
+            double uRes = 1e-6 / Math.Sqrt(12);
+            double uRep = 0.0001 / 100;
+            double uCal = 0.0012 / 100 / 2;
+            Assert.Equal(1, mu.multVolRangeValues);
+            Assert.Equal(2 * Math.Sqrt(uAcc * uAcc + uRes * uRes + uRep * uRep + uCal * uCal), mu.dExtendedUncertainty, 12);
+
+            // 超出 Tcal±DeltaTCal 时加温度系数项
+            _cfg.laboratoryConfig.Temperature = 23 + 8;
+            var hot = new MultUncer();
+            hot.Calculate(ExpUncertainty.GetmuConfig(1.0, _cfg, _dinfo, _dinfo.lCalInfo[0], 1.0));
+            Assert.Equal((0.0040 + 0.0007 + (0.0005 + 0.0001) * 3) / 100, hot.dComponentStabilityValues, 12);
+        }
+
+        [Fact]
+        public void CurrentUncer_CombinesMeterAndShuntBySensitivity()
+        {
+            ResisCalInfo shunt = _rinfo.lCalInfo[1];               // 0.1Ω，1A
+            double I = 0.5, V = I * shunt.MeasureR;
+            var cu = new CurrentUncer();
+            cu.Calculate(ExpUncertainty.GetmuConfig(V, _cfg, _dinfo, _dinfo.lCalInfo[0], V), ExpUncertainty.GetsuConfig(I, _cfg, _rinfo, shunt), shunt.Range);
+
+            Assert.Equal(1 / shunt.MeasureR, cu.dSenCoMult, 9);
+            Assert.Equal(V / (shunt.MeasureR * shunt.MeasureR), cu.dSenCoShunt, 9);
+            // 分流器：稳定性20ppm、温度系数3ppm/℃×2℃、功率系数5ppm×(0.5/1)²（均匀分布），证书15ppm/2
+            double R = shunt.MeasureR;
+            double uShunt = Math.Sqrt(Math.Pow(R * 20e-6 / Math.Sqrt(3), 2) + Math.Pow(R * 3e-6 * 2 / Math.Sqrt(3), 2)
+                + Math.Pow(R * 5e-6 * 0.25 / Math.Sqrt(3), 2) + Math.Pow(R * 15e-6 / 2, 2));
+            Assert.Equal(2 * uShunt, cu.su.dExtendedUncertainty, 12);
+            double u = Math.Sqrt(Math.Pow(cu.mu.dExtendedUncertainty / 2 / R, 2) + Math.Pow(2 * uShunt / 2 * V / (R * R), 2));
+            Assert.Equal(2 * u, cu.dExtendedUncertainty, 12);
+        }
+
+        [Fact]
+        public void UncertaintyExport_Pdf_ListsBudgets()
+        {
+            string path = Path.Combine(_dir, "u.pdf");
+            var exp = new ExpUncertainty(_cfg)
+            {
+                digitalMeterDevInfo = _dinfo,
+                meterCalInfo = _dinfo.lCalInfo[0],
+                dicResisDevInfo = new Dictionary<int, ResisDevInfo> { { 0, _rinfo } },
+                dicResisCalInfo = new Dictionary<int, ResisCalInfo> { { 0, _rinfo.lCalInfo[1] } },
+            };
+            string err;
+            Assert.True(exp.Export_pdf(path, Rows()[0].caliChl.Box, out err), err);
+            string text = PdfText(path);
+            Assert.Contains("Uncertainty Budget", text);
+            Assert.Contains("DMM Uncertainty", text);
+            Assert.Contains("Expanded Uncertainty[μA / A]", text);
+        }
+
+        [Fact]
+        public void StabilityExport_Excel_OneRowPerSample()
+        {
+            string path = Path.Combine(_dir, "st.xlsx");
+            string err;
+            Assert.True(new ExpStability(_cfg, _tip).ExportPrecisDate(Rows(), path, out err));
+            ISheet sheet = ReadXlsx(path).GetSheetAt(0);
+            Assert.Equal(Common.Resource.Resource.PrecisionSamplingData, sheet.SheetName);
+            Assert.Equal(8 + 12, sheet.LastRowNum);
+        }
+
+        [Fact]
+        public void EquipAdjustExport_AllFormats()
+        {
+            var rows = Rows();
+            rows[1].err_code = 3;
+            string err;
+            foreach (var t in new[] { CailEnum.eExportType.Excel, CailEnum.eExportType.Pdf, CailEnum.eExportType.Txt })
+            {
+                string path = Path.Combine(_dir, "adj" + CailEnum.TextExportSuffix(t));
+                Assert.True(new ExpEquipAdjust(_cfg, _tip).ExportEquipAdjustData(rows, path, DateTime.Now, DateTime.Now, t, out err), err);
+            }
+            IRow row = ReadXlsx(Path.Combine(_dir, "adj.xlsx")).GetSheetAt(0).GetRow(10);    // 第10行起为数据
+            Assert.Equal(0.20004, row.GetCell(5).NumericCellValue, 6);
+            Assert.Equal(Common.Resource.Resource.error, row.GetCell(9).StringCellValue);
+            Assert.Contains(Common.Resource.Resource.EquipmentAdjustInfo, PdfText(Path.Combine(_dir, "adj.pdf")));
+            Assert.Equal(12, File.ReadAllLines(Path.Combine(_dir, "adj.txt")).Count(l => l.Contains("127") == false && Regex.IsMatch(l, @"^\s+1\s+[12]\s")));
+        }
+    }
+}
