@@ -124,6 +124,17 @@ namespace DorveMex.Tests
         }
 
         [Fact]
+        public void AuxZeroPointResult_LogsInAndUploads()
+        {
+            CailBox box = NewBox();
+            box.IsZeroPointCaliSuccess = true;
+            Assert.True(AuxZeroPointCaliResult_Up.ZeroPointCaliResult_Upload(box));
+            var body = JObject.Parse(Received(_web, "v3/zdata").Single().Value);
+            Assert.Equal("A1B2", (string)body["lowGuid"]);
+            Assert.True((bool)body["pass"]);
+        }
+
+        [Fact]
         public void Upload_ServerDown_SavedAndResentOnceServerAnswers()
         {
             CailBox box = NewBox();
