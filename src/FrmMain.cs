@@ -40,7 +40,10 @@ namespace DorveMex
             StartOnline();
             new SecondApiMenu(this);
             new MesMenu(this);
+            new CaliMenu(this);
             new MeterMenu(this);
+            new BoxInfoMenu(this);
+            new ExportMenu(this);
         }
 
         #region 启动：设置、BTS服务器、设备树
@@ -51,6 +54,10 @@ namespace DorveMex
         public CaliFunction caliFunction;
         public CaliOnline caliOnline;
         public UpdateTreeViewBox updateTree;
+        public CaliAccu caliAccu;
+        public EquipAdjust equipAdjust;
+        public LineSequence lineSequence;
+        public LineSequence2 lineSequence2;
 
         /// <summary>
         /// 读设置，连接各BTS服务器；窗口显示后搜索在线设备、仪器并显示设备树，设备上下线时更新

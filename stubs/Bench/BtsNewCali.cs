@@ -22,7 +22,7 @@ namespace Bench
                     box.Handle(cmd, req, reply);
                     var b = (JObject)reply["box"];
                     b["CurrRangeNum"] = (int?)box.Info["ValidCurrRangeNum"] ?? box.ChgCurrRanges.Length;
-                    b["GUID"] = new JArray(BitConverter.GetBytes(((long)box.Unit.DevID << 32) | (uint)box.XwjID).Select(f => (int)f));
+                    b["GUID"] = new JArray(box.Guid.Select(f => (int)f));
                     b["LogicStart"] = (int?)box.Info["LogicStart"] ?? 0;
                     b["DesignChlNum"] = (int?)box.Info["DesignChlNum"] ?? box.Chls.Count;
                     b["LogicChlNum"] = (int?)box.Info["LogicChlNum"] ?? box.Chls.Count;

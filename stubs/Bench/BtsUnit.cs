@@ -18,11 +18,15 @@ namespace Bench
         public int DevID;
         public int DevType = 1;
         public bool Online = true;
+        /// <summary>Middle-machine GUID and version (bench.json "zwjGuid", "zwjVer").</summary>
+        public string ZwjGuid, ZwjVer;
         public List<BtsBox> Boxes = new List<BtsBox>();
 
         public static BtsUnit Load(JToken u)
         {
             var unit = new BtsUnit { IP = (string)u["ip"], DevID = (int)u["devID"], DevType = (int?)u["devType"] ?? 1 };
+            unit.ZwjGuid = (string)u["zwjGuid"] ?? string.Concat(System.Net.IPAddress.Parse(unit.IP).GetAddressBytes().Select(f => f.ToString("X2"))) + unit.DevID.ToString("X4");
+            unit.ZwjVer = (string)u["zwjVer"] ?? "1.0.0.8";
             foreach (JToken b in u["boxes"])
                 unit.Boxes.Add(BtsBox.Load(unit, b));
             return unit;
@@ -33,6 +37,7 @@ namespace Bench
             return new JObject
             {
                 ["IP"] = IP, ["DevID"] = DevID, ["DevType"] = DevType, ["IsOnline"] = Online,
+                ["ZwjGuid"] = ZwjGuid, ["ZwjVer"] = ZwjVer,
                 ["boxes"] = new JArray(Boxes.Select(f => f.XwjID))
             };
         }
@@ -106,6 +111,9 @@ namespace Bench
         public double BatteryVolt = 3.7;
         public double Temperature = 25.0;
         public string[] Wires = new string[0];
+        /// <summary>Serial number and unique GUID of the box (bench.json "serial", "guid" as hex).</summary>
+        public string Serial;
+        public byte[] Guid;
         /// <summary>Settings the PC writes and reads back.</summary>
         public JObject Info = new JObject();
 
@@ -117,6 +125,10 @@ namespace Bench
             box.DisChgCurrRanges = b["disChgCurrRanges"] != null ? b["disChgCurrRanges"].ToObject<double[]>() : box.ChgCurrRanges;
             if (b["wires"] != null) box.Wires = b["wires"].ToObject<string[]>();
             if (b["batteryVolt"] != null) box.BatteryVolt = (double)b["batteryVolt"];
+            box.Serial = (string)b["serial"] ?? string.Format("SN{0:D3}{1:D2}", unit.DevID, box.XwjID);
+            string guid = (string)b["guid"];
+            box.Guid = guid != null ? Enumerable.Range(0, guid.Length / 2).Select(i => Convert.ToByte(guid.Substring(i * 2, 2), 16)).ToArray()
+                : BitConverter.GetBytes(((long)unit.DevID << 32) | (uint)box.XwjID);
             double gainErr = (double?)b["gainErr"] ?? 0.01, offsetErr = (double?)b["offsetErr"] ?? 0.003;
             int n = (int?)b["chls"] ?? 8;
             for (int i = 1; i <= n; i++)
@@ -161,6 +173,10 @@ namespace Bench
                     box["CurrRangeNum"] = ChgCurrRanges.Length;
                     box["SoftVer"] = Info["SoftVer"];
                     box["MutiChlTool"] = BoxType == "NewToolIT6802" && Chls.Count > 1;
+                    box["VoltPeriodNumber"] = (int?)Info["Seg_CV"] ?? 1;
+                    box["CurrPeriodNumber"] = (int?)Info["Seg_CC"] ?? 1;
+                    box["SerialNumber"] = Serial;
+                    box["UniqueGUID"] = new JArray(Guid.Select(f => (int)f));
                     break;
                 case "SendCaliXWJGetVoltBaseInfo":
                     box["CVRangeHigh"] = new JObject { [rng.ToString()] = RangeOf("CV", rng) };

@@ -168,6 +168,8 @@ namespace Network
                     _listDev.Add(dev);
                 }
                 dev.IP = (string)d["IP"];
+                dev.ZwjGuid = (string)d["ZwjGuid"];
+                dev.ZwjVer = (string)d["ZwjVer"];
                 _dicDevBoxID[dev] = d["boxes"].ToObject<List<int>>();
             }
             SetDev(dev, (bool)d["IsOnline"]);

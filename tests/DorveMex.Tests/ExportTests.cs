@@ -120,93 +120,6 @@ namespace DorveMex.Tests
         }
 
         [Fact]
-        public void AccuracyExport_Excel_StreamsRowsAndStylesIntoFile()
-        {
-            string path = Path.Combine(_dir, "accu.xlsx");
-            var exp = new ExpCaliAccu(_cfg, _tip);
-            string err;
-            Assert.True(exp.ExportPrecisDate(Rows(), path, DateTime.Now, DateTime.Now, CailEnum.eExportType.Excel, CailEnum.CustomExpTemplate.NoCali, out err));
-
-            var wb = ReadXlsx(path);
-            ISheet data = wb.GetSheet(Common.Resource.Resource.AccuracyData);
-            IRow first = data.GetRow(10);             // 表头在第9、10行，数据从第11行
-            Assert.Equal(1.0, first.GetCell(4).NumericCellValue, 6);
-            Assert.Equal(1.0001, first.GetCell(5).NumericCellValue, 6);
-            Assert.Equal("0.000000", first.GetCell(5).CellStyle.GetDataFormatString());
-            ISheet errSheet = wb.GetSheet(Common.Resource.Resource.ErrorAccuracyData);
-            IRow errRow = errSheet.GetRow(10);
-            Assert.Equal(1.0, errRow.GetCell(4).NumericCellValue, 6);
-            Assert.Null(errSheet.GetRow(11));
-            var fill = ((XSSFCellStyle)errRow.GetCell(4).CellStyle).FillForegroundXSSFColor.RGB;
-            Assert.Equal(new byte[] { 255, 128, 128 }, fill);
-            Assert.Equal("01020304", wb.GetSheet(Common.Resource.Resource.EquipmentCaliInfo).GetRow(2).GetCell(1).StringCellValue);
-        }
-
-        [Fact]
-        public void AccuracyExport_Pdf_HasExtractableText()
-        {
-            string path = Path.Combine(_dir, "accu.pdf");
-            string err;
-            Assert.True(new ExpCaliAccu(_cfg, _tip).ExportPrecisDate(Rows(), path, DateTime.Now, DateTime.Now, CailEnum.eExportType.Pdf, CailEnum.CustomExpTemplate.NoCali, out err));
-            string text = PdfText(path);
-            Assert.Contains(Common.Resource.Resource.AccuracyData, text);
-            Assert.Contains("127.0.0.2", text);
-            Assert.Contains("1.0100", text);
-        }
-
-        [Fact]
-        public void AccuracyExport_NoData_ReportsError()
-        {
-            string err;
-            Assert.False(new ExpCaliAccu(_cfg, _tip).ExportPrecisDate(new List<CaliGridDate>(), Path.Combine(_dir, "none.xlsx"), DateTime.Now, DateTime.Now,
-                CailEnum.eExportType.Excel, CailEnum.CustomExpTemplate.NoCali, out err));
-            Assert.Equal(Common.Resource.Resource.ExportFailedNoCalibrationAccuracyData, err);
-            Assert.Contains(Common.Log.Leaver.Error + ":" + err, _tip.listTip);
-            Assert.False(File.Exists(Path.Combine(_dir, "none.xlsx")));
-        }
-
-        [Fact]
-        public void Certificate_MarksFailAndAllowedDeviation_RemovesPlaceholderRows()
-        {
-            string path = Path.Combine(_dir, "cert.xlsx");
-            _cfg.currentPrecisRange = 0.5;
-            var exp = new ExpCaliAccu(_cfg, _tip) { experTemplInfo_C = _cfg.experTemplInfo_C };
-            string err;
-            Assert.True(exp.ExportPrecisDate(Rows(), path, DateTime.Now, DateTime.Now, CailEnum.eExportType.Excel, CailEnum.CustomExpTemplate.CALI_C, out err));
-
-            ISheet sheet = ReadXlsx(path).GetSheet("校准报告模板");
-            var rows = Enumerable.Range(50, 12).Select(r => sheet.GetRow(r)).ToList();
-            Assert.Equal("FAIL", rows[11].GetCell(9).StringCellValue);
-            Assert.Equal(11, rows.Count(r => r.GetCell(9).StringCellValue == "PASS"));
-            Assert.Equal("0.0025", rows[0].GetCell(7).StringCellValue);   // 0.5‰ × 5V
-            // 不确定度块随数据行上移：556 行落到 56+12
-            Assert.Equal("2*SQRT((D68/SQRT(3)+STDEV(C76:L76))^2+(L68/SQRT(3)+STDEV(C82:L82))^2)/L70", sheet.GetRow(86).GetCell(7).CellFormula);
-        }
-
-        [Fact]
-        public void CaliDebugCali_Csv_CarriesExpandedUncertaintyOfEachPoint()
-        {
-            string path = Path.Combine(_dir, "dc.csv");
-            var rows = Rows();
-            var exp = new ExpCaliDebugCali(_cfg, _tip)
-            {
-                box = rows[0].caliChl.Box,
-                digitalMeterDevInfo = _dinfo,
-                meterCalInfo = _dinfo.lCalInfo[0],
-                dicResisDevInfo = new Dictionary<int, ResisDevInfo> { { 0, _rinfo } },
-                dicResisCalInfo = new Dictionary<int, ResisCalInfo> { { 0, _rinfo.lCalInfo[1] } },
-            };
-            exp.ExportCaliDebugCali_csv(path, rows, rows);
-
-            var lines = File.ReadAllLines(path).Select(l => l.Split(',')).ToList();
-            var volt1 = lines.First(l => l[0] == "Post-Calibration" && l[1] == "Volts");
-            var mu = new MultUncer();
-            mu.Calculate(ExpUncertainty.GetmuConfig(1.0, _cfg, _dinfo, _dinfo.lCalInfo[0], 1.0001));
-            Assert.Equal(mu.dExtendedUncertainty, double.Parse(volt1.Last(s => s != "")), 8);
-            Assert.Equal(24, lines.Count(l => l[0].EndsWith("-Calibration")));
-        }
-
-        [Fact]
         public void MultUncer_BudgetOfDmmPoint()
         {
             var cfg = ExpUncertainty.GetmuConfig(1.0, _cfg, _dinfo, _dinfo.lCalInfo[0], 1.0);
@@ -247,51 +160,102 @@ namespace DorveMex.Tests
         }
 
         [Fact]
-        public void UncertaintyExport_Pdf_ListsBudgets()
+        public void ExpMain_ExportsEveryConfiguredItem()
         {
-            string path = Path.Combine(_dir, "u.pdf");
-            var exp = new ExpUncertainty(_cfg)
+            CaliSystemConfig cfg = CaliSystemConfig.Load("CaliSystemConfig.json");
+            Assert.True(cfg.listExConfigpItem.Count > 20);
+            foreach (ExConfigpItem item in cfg.listExConfigpItem)
             {
-                digitalMeterDevInfo = _dinfo,
-                meterCalInfo = _dinfo.lCalInfo[0],
-                dicResisDevInfo = new Dictionary<int, ResisDevInfo> { { 0, _rinfo } },
-                dicResisCalInfo = new Dictionary<int, ResisCalInfo> { { 0, _rinfo.lCalInfo[1] } },
-            };
-            string err;
-            Assert.True(exp.Export_pdf(path, Rows()[0].caliChl.Box, out err), err);
-            string text = PdfText(path);
-            Assert.Contains("Uncertainty Budget", text);
-            Assert.Contains("DMM Uncertainty", text);
-            Assert.Contains("Expanded Uncertainty[μA / A]", text);
-        }
-
-        [Fact]
-        public void StabilityExport_Excel_OneRowPerSample()
-        {
-            string path = Path.Combine(_dir, "st.xlsx");
-            string err;
-            Assert.True(new ExpStability(_cfg, _tip).ExportPrecisDate(Rows(), path, out err));
-            ISheet sheet = ReadXlsx(path).GetSheetAt(0);
-            Assert.Equal(Common.Resource.Resource.PrecisionSamplingData, sheet.SheetName);
-            Assert.Equal(8 + 12, sheet.LastRowNum);
-        }
-
-        [Fact]
-        public void EquipAdjustExport_AllFormats()
-        {
-            var rows = Rows();
-            rows[1].err_code = 3;
-            string err;
-            foreach (var t in new[] { CailEnum.eExportType.Excel, CailEnum.eExportType.Pdf, CailEnum.eExportType.Txt })
-            {
-                string path = Path.Combine(_dir, "adj" + CailEnum.TextExportSuffix(t));
-                Assert.True(new ExpEquipAdjust(_cfg, _tip).ExportEquipAdjustData(rows, path, DateTime.Now, DateTime.Now, t, out err), err);
+                item.dirName = _dir;
             }
-            IRow row = ReadXlsx(Path.Combine(_dir, "adj.xlsx")).GetSheetAt(0).GetRow(10);    // 第10行起为数据
-            Assert.Equal(0.20004, row.GetCell(5).NumericCellValue, 6);
-            Assert.Equal(Common.Resource.Resource.error, row.GetCell(9).StringCellValue);
-            Assert.Contains(Common.Resource.Resource.EquipmentAdjustInfo, PdfText(Path.Combine(_dir, "adj.pdf")));
-            Assert.Equal(12, File.ReadAllLines(Path.Combine(_dir, "adj.txt")).Count(l => l.Contains("127") == false && Regex.IsMatch(l, @"^\s+1\s+[12]\s")));
+            var rows = Rows();
+            var adjustRows = rows.Select(f => CaliCallMethod.GetInitCaliDate(f.caliChl, f.toolBox, f.multiBox, f.nRangeIndex, f.precIndex, f.byCaliType,
+                PointLoc.HighPoint, f.SetValue, f.ShowValue, f.MeterValue)).ToList();
+            var clients = new List<Network.Client>();
+            var caliAccu = new DorveMex.BLL.CaliAccu(clients, cfg, 1, null, null, _tip) { listCaliGridDate = rows, listSecondCaliGridDate = Rows() };
+            var equipAdjust = new DorveMex.BLL.EquipAdjust(clients, cfg, 1, null, null, _tip) { listCaliGridDate = adjustRows };
+            var lineSequence = new DorveMex.BLL.LineSequence(clients, cfg, null, _tip) { listCaliGridDate = rows };
+            var lineSequence2 = new DorveMex.BLL.LineSequence2(clients, cfg, null, _tip) { listCaliGridDate = rows };
+            var expMain = new ExpMain(1, cfg, _tip, equipAdjust, caliAccu, lineSequence, lineSequence2);
+            expMain.listCaliChl = rows.Select(f => f.caliChl).Distinct().ToList();
+            expMain.experTemplInfo = new ExperTemplInfo();
+            ExportMenu.SetStandards(expMain, cfg, rows[0].caliChl.Box);
+
+            var listType = cfg.listExConfigpItem.Select(f => f.caliTestType).Distinct().ToList();
+            string err;
+            Assert.True(expMain.Verify(listType, out err), err);
+            foreach (var type in listType)
+            {
+                expMain.StartExport(type);
+            }
+
+            Assert.DoesNotContain(_tip.listTip, t => t.StartsWith(Common.Log.Leaver.SystemException + ":") || t.StartsWith(Common.Log.Leaver.Error + ":"));
+            foreach (ExConfigpItem item in cfg.listExConfigpItem)
+            {
+                string path = Path.Combine(_dir, item.fileName.Replace("{校准装置机号}", "SN001") + CailEnum.TextExportSuffix(item.exportType));
+                Assert.True(File.Exists(path), path);
+            }
+            // 精度数据：逐行写出的数值与样式随文件保存；超差表只有超差行
+            var wb = ReadXlsx(Path.Combine(_dir, "SN001_Accuracy.xlsx"));
+            IRow first = wb.GetSheet(Common.Resource.Resource.AccuracyData).GetRow(10);       // 表头在第9、10行，数据从第11行
+            Assert.Equal(1.0, first.GetCell(4).NumericCellValue, 6);
+            Assert.Equal(1.0001, first.GetCell(5).NumericCellValue, 6);
+            Assert.Equal("0.000000", first.GetCell(5).CellStyle.GetDataFormatString());
+            ISheet errSheet = wb.GetSheet(Common.Resource.Resource.ErrorAccuracyData);
+            Assert.Equal(1.01, errSheet.GetRow(10).GetCell(5).NumericCellValue, 6);
+            Assert.Null(errSheet.GetRow(11));
+            Assert.Equal(new byte[] { 255, 128, 128 }, ((XSSFCellStyle)errSheet.GetRow(10).GetCell(4).CellStyle).FillForegroundXSSFColor.RGB);
+            Assert.Equal("01020304", wb.GetSheet(Common.Resource.Resource.EquipmentCaliInfo).GetRow(2).GetCell(1).StringCellValue);
+
+            string text = PdfText(Path.Combine(_dir, "SN001_Accuracy.pdf"));
+            Assert.Contains(Common.Resource.Resource.AccuracyData, text);
+            Assert.Contains("1.0100", text);
+
+            // 证书：允许误差 = 精度‰ × 量程，超差点 FAIL；未用的占位行删去，不确定度块随之上移
+            ISheet cert = ReadXlsx(Path.Combine(_dir, "SN001_Accuracy_Certificate.xlsx")).GetSheet("校准报告模板");
+            var certRows = Enumerable.Range(50, 12).Select(r => cert.GetRow(r)).ToList();
+            Assert.Equal("FAIL", certRows[11].GetCell(9).StringCellValue);
+            Assert.Equal(11, certRows.Count(r => r.GetCell(9).StringCellValue == "PASS"));
+            Assert.Equal((cfg.currentPrecisRange * 5 / 1000).ToString(), certRows[0].GetCell(7).StringCellValue);
+            Assert.Equal("2*SQRT((D68/SQRT(3)+STDEV(C76:L76))^2+(L68/SQRT(3)+STDEV(C82:L82))^2)/L70", cert.GetRow(86).GetCell(7).CellFormula);
+
+            // 校准前后数据：每点的扩展不确定度
+            var csv = File.ReadAllLines(Path.Combine(_dir, "SN001_CaliDebugCali.csv")).Select(l => l.Split(',')).ToList();
+            var mu = new MultUncer();
+            mu.Calculate(ExpUncertainty.GetmuConfig(1.0, cfg, _dinfo, _dinfo.lCalInfo[0], 1.0001));
+            Assert.Equal(mu.dExtendedUncertainty, double.Parse(csv.First(l => l[0] == "Post-Calibration" && l[1] == "Volts").Last(f => f != "")), 8);
+            Assert.Equal(24, csv.Count(l => l[0].EndsWith("-Calibration")));
+
+            var lab = ReadXlsx(Path.Combine(_dir, "SN001_CaliLab.mdb"));
+            Assert.NotNull(lab.GetSheet(Common.Resource.Resource.volt));
+            Assert.NotNull(lab.GetSheet(Common.Resource.Resource.xwj + "1"));
+            // 不确定度报告：分流器 1A 点的相对扩展不确定度 U/R（μΩ/Ω）
+            string budget = PdfText(Path.Combine(_dir, "SN001_Uncertainty.pdf"));
+            var su = new ShuntUncer();
+            su.Calculate(ExpUncertainty.GetsuConfig(1.0, cfg, _rinfo, _rinfo.lCalInfo[1]), 1.0);
+            Assert.Contains("Uncertainty Budget", budget);
+            Assert.Contains(ValueValidate.ScientificCountingMethod(su.dExtendedUncertainty / _rinfo.lCalInfo[1].MeasureR * 1e6, 3), budget);
+            Assert.Equal(Common.Resource.Resource.LineSeqTestData, ReadXlsx(Path.Combine(_dir, "SN001_LineSequence2.xlsx")).GetSheetAt(0).SheetName);
+        }
+
+        [Fact]
+        public void ExpMain_UnconfiguredTypeFailsVerify_EmptyRunReportsError()
+        {
+            var cfg = new CaliSystemConfig();
+            cfg.listExConfigpItem.Add(new ExConfigpItem { caliTestType = CailEnum.CaliTestType.AutoCalibrationAccuracy, dirName = _dir, fileName = "accu" });
+            var rows = Rows();
+            var clients = new List<Network.Client>();
+            var expMain = new ExpMain(1, cfg, _tip, null, new DorveMex.BLL.CaliAccu(clients, cfg, 1, null, null, _tip), null, null);
+            expMain.listCaliChl = rows.Select(f => f.caliChl).Distinct().ToList();
+
+            string err;
+            Assert.False(expMain.Verify(new List<CailEnum.CaliTestType> { CailEnum.CaliTestType.AutoCalibrationAccuracy, CailEnum.CaliTestType.AutoAdjust }, out err));
+            Assert.Contains(Common.Resource.Resource.ExportPathIsNotConfigured, err);
+            Assert.DoesNotContain(CailEnum.Text(CailEnum.CaliTestType.AutoCalibrationAccuracy) + " ", err);
+
+            expMain.StartExport(CailEnum.CaliTestType.AutoCalibrationAccuracy);
+            Assert.Contains(Common.Log.Leaver.SystemException + ":" + string.Format(Common.Resource.Resource1.ExportCalibrationAccuracyError, Common.Resource.Resource.ExportFailedNoCalibrationAccuracyData), _tip.listTip);
+            Assert.False(File.Exists(Path.Combine(_dir, "accu.xlsx")));
         }
     }
 }

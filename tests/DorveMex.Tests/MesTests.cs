@@ -124,6 +124,22 @@ namespace DorveMex.Tests
         }
 
         [Fact]
+        public void TaskIds_BoxIdentityFromUnitBaseInfo()
+        {
+            // 下位机序列号、GUID来自基本信息回复，中位机GUID来自设备信息
+            Network.Client.Port = 9771;
+            BtsServer.Start(JToken.Parse("{'servers':[{'ip':'127.0.0.71','port':9771,'units':[{'ip':'127.0.0.72','devID':3,'zwjGuid':'Z3','boxes':[{'xwjID':1,'chls':2,'serial':'SN-A1','guid':'0A0B'}]}]}]}"));
+            var listClient = new List<Network.Client> { new Network.Client("127.0.0.71") };
+            CailBox box = listClient[0].LookForBox(DevType.type.ZWJ, 3).Single();
+            Assert.True(new CaliFunction(listClient, 31).GetBoxBaseInfo(box));
+            Assert.True(new GetCaliTaskID(new CaliSystemConfig()).GetCaliTaskID_Upload(new List<CailBox> { box }));
+            var body = JArray.Parse(Received(_web, "task_betch").Last().Value).Single();
+            Assert.Equal("SN-A1", (string)body["production_code"]);
+            Assert.Equal(new[] { "Z3:0A0B", "Z3:0A0B" }, body["works"].Select(f => f["mid_guid"] + ":" + f["low_guid"]).ToArray());
+            Assert.True(box.dicCaliTaskID.ContainsKey("127.0.0.72_1_2"));
+        }
+
+        [Fact]
         public void AuxZeroPointResult_LogsInAndUploads()
         {
             CailBox box = NewBox();

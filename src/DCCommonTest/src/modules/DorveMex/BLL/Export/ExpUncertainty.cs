@@ -585,7 +585,7 @@ namespace DorveMex.BLL.Export
                 //第十行百分比
                 listStr = new List<string>()
                 {
-                    "Expanded Uncertainty[μΩ / Ω]",ValueValidate.ScientificCountingMethod(model.dExtendedUncertainty /SetValues * Math.Pow(10,6),3),"",""
+                    "Expanded Uncertainty[μΩ / Ω]",ValueValidate.ScientificCountingMethod(model.dExtendedUncertainty /_resisCalInfo.MeasureR * Math.Pow(10,6),3),"",""
                 };
                 AddTail(btsDbf, listStr);
 
