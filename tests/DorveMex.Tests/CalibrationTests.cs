@@ -26,7 +26,7 @@ namespace DorveMex.Tests
         static readonly object _lock = new object();
         static List<Client> _listClient;
         static CaliFunction _caliFunction;
-        static CailBox _mainBox, _auxBox, _toolBox;
+        static CailBox _mainBox, _auxBox, _toolBox, _tBox;
 
         class Tips : ITipLog
         {
@@ -45,7 +45,8 @@ namespace DorveMex.Tests
                 BtsServer.Start(JToken.Parse("{'port':" + BtsPort + ",'servers':[{'ip':'" + SvrIP + "','units':[{'ip':'" + UnitIP + "','devID':5,'boxes':[" +
                     "{'xwjID':1,'boxType':'Std','chls':4,'voltRanges':[5.0],'chgCurrRanges':[6.0],'gainErr':0.01,'offsetErr':0.003}," +
                     "{'xwjID':2,'boxType':'Aux','chls':2,'voltRanges':[5.0]}," +
-                    "{'xwjID':3,'boxType':'NewToolIT6802','chls':4,'voltRanges':[5.0],'chgCurrRanges':[6.0]}]}]}]}"));
+                    "{'xwjID':3,'boxType':'NewToolIT6802','chls':4,'voltRanges':[5.0],'chgCurrRanges':[6.0]}," +
+                    "{'xwjID':4,'boxType':'T','chls':2,'voltRanges':[5.0],'gainErr':0.001,'offsetErr':0.0005}]}]}]}"));
                 Client.Port = BtsPort;
                 var list = new List<Client> { new Client(SvrIP) };
                 _caliFunction = new CaliFunction(list, 41);
@@ -55,6 +56,7 @@ namespace DorveMex.Tests
                 _mainBox = boxes.Single(f => f.xwjID == 1);
                 _auxBox = boxes.Single(f => f.xwjID == 2);
                 _toolBox = boxes.Single(f => f.xwjID == 3);
+                _tBox = boxes.Single(f => f.xwjID == 4);
                 _listClient = list;
             }
         }
@@ -157,6 +159,150 @@ namespace DorveMex.Tests
             accu.StartPrecisCali(new List<CaliChannel> { chl }, Tools(cfg, chl), MultBox());
             Assert.True(10 == accu.listCaliGridDate.Count, string.Join("\n", log.Lines));
             Assert.All(accu.listCaliGridDate, r => Assert.False(r.bError, r.strErr + " " + r.SetValue + " " + r.ShowValue + " " + r.MeterValue));
+        }
+
+        [Fact]
+        public void AccuracyCheck_StopEndsTheRunMidway()
+        {
+            StartBench();
+            var cfg = NewConfig();
+            var log = new Tips();
+            CaliChannel chl = Chl(_mainBox, 3);
+            var accu = NewCaliAccu(cfg, log);
+            var thread = new Thread(() => accu.StartPrecisCali(new List<CaliChannel> { chl }, Tools(cfg, chl), MultBox()));
+            thread.Start();
+            Assert.True(WaitFor(() => accu.listCaliGridDate.Count >= 2));
+
+            accu.Stop();
+            thread.Abort();
+            Assert.True(thread.Join(5000));
+
+            int rows = accu.listCaliGridDate.Count;
+            Thread.Sleep(500);
+            Assert.InRange(accu.listCaliGridDate.Count, rows, 9);
+            BtsChannel benchChl = BtsServer.FindChl(UnitIP, 1, 3);
+            Assert.False(benchChl.Occupied);
+            Assert.Equal(0, benchChl.Mode);
+        }
+
+        /// <summary>操作员读万用表：台架上通道的真实输出</summary>
+        static double MeterRead(CaliChannel chl, bool current)
+        {
+            return BtsServer.TrueOutput(UnitIP, chl.Box.xwjID, chl.ChlID, current);
+        }
+
+        [Fact]
+        public void ManualAccuracy_FreshChannelPointFailsWithErrorCode()
+        {
+            StartBench();
+            var cfg = NewConfig();
+            CaliChannel chl = Chl(_mainBox, 4);
+            var manual = new ManualCaliAccuracy(_listClient, cfg, _caliFunction, new Tips());
+            var shown = new List<string>();
+            manual.actAutoCaliSamp += f => { lock (shown) shown.Add(f); };
+            CaliGridDate cgd = CaliCallMethod.GetInitCaliDate(chl, null, null, 0, 0, CaliType.TYPE_CV, 3.0);
+            try
+            {
+                manual.Run(cgd);
+                Assert.True(WaitFor(() => cgd.ShowValue != 0 && shown.Count > 0));
+                cgd.MeterValue = MeterRead(chl, false);
+                string err = manual.CalculatePrec(cgd);
+                Assert.False(string.IsNullOrEmpty(err), cgd.ShowValue + " " + cgd.MeterValue);
+                Assert.NotEqual(0, manual.Error_code());
+            }
+            finally
+            {
+                manual.Stop(chl);
+            }
+            Assert.False(BtsServer.FindChl(UnitIP, 1, 4).Occupied);
+        }
+
+        [Fact]
+        public void ManualAdjust_TwoPointKBIsWritten_ThenManualAccuracyPasses()
+        {
+            StartBench();
+            var cfg = NewConfig();
+            CaliChannel chl = Chl(_mainBox, 4);
+            var adjust = new ManualEquipAdjust(_listClient, cfg, _caliFunction, new Tips());
+            var data = new ManualEquipAdjustData
+            {
+                lowCaliDate = CaliCallMethod.GetInitCaliDate(chl, null, null, 0, 0, CaliType.TYPE_CV, PointLoc.LowPoint, 1.0),
+                highCaliDate = CaliCallMethod.GetInitCaliDate(chl, null, null, 0, 0, CaliType.TYPE_CV, PointLoc.HighPoint, 4.0),
+            };
+            string err = string.Empty;
+            adjust.RunLow(data, ref err);
+            Assert.True(WaitFor(() => data.lowCaliDate.ShowValue != 0), err);
+            data.lowCaliDate.MeterValue = MeterRead(chl, false);
+            adjust.Stop(null);
+            adjust.RunHigh(data, ref err);
+            Assert.True(WaitFor(() => data.highCaliDate.ShowValue > 2), err);
+            data.highCaliDate.MeterValue = MeterRead(chl, false);
+            adjust.Stop(null);
+            adjust.CalculateKB(data);
+            adjust.Stop(chl);
+
+            KBValue kb = BoxKBCalc.GetChlCVKBVal(chl.Box, 4, 0, 0);
+            Assert.Equal(new[] { kb.lDA_K, kb.lDA_B, kb.lAD_K, kb.lAD_B }, BtsServer.FindChl(UnitIP, 1, 4).Kb["CV_0"]);
+
+            var manual = new ManualCaliAccuracy(_listClient, cfg, _caliFunction, new Tips());
+            CaliGridDate cgd = CaliCallMethod.GetInitCaliDate(chl, null, null, 0, 0, CaliType.TYPE_CV, 3.0);
+            manual.Run(cgd);
+            Assert.True(WaitFor(() => cgd.ShowValue != 0));
+            Thread.Sleep(100);
+            manual.Stop(chl);
+            cgd.MeterValue = MeterRead(chl, false);
+            Assert.Equal("", manual.CalculatePrec(cgd) ?? "");
+        }
+
+        [Fact]
+        public void LineSequence1_EachChannelOutputsItsCurrent()
+        {
+            StartBench();
+            var cfg = NewConfig();
+            var log = new Tips();
+            var line = new LineSequence(_listClient, cfg, _caliFunction, log);
+            line.StartLine(new List<CaliChannel> { Chl(_mainBox, 1), Chl(_mainBox, 2) });
+
+            Assert.True(2 == line.listCaliGridDate.Count, string.Join("\n", log.Lines));
+            Assert.All(line.listCaliGridDate, r => Assert.False(r.bError, r.strErr + " " + r.CurrSampleValue + " " + r.VolSampleValue));
+            Assert.InRange(line.listCaliGridDate[0].CurrSampleValue, 0.5, 0.7);
+        }
+
+        [Fact]
+        public void LineSequence2_MainAndAuxVoltagesThroughTheFixture()
+        {
+            StartBench();
+            var cfg = NewConfig();
+            cfg.CheckWireSeqTestByCC = true;
+            cfg.WireSeq2LowRangeLimitValueCC = -0.2;
+            cfg.WireSeq2HighRangeLimitValueCC = 0.2;
+            var log = new Tips();
+            var line = new LineSequence2(_listClient, cfg, _caliFunction, log);
+            var chls = new List<CaliChannel> { Chl(_mainBox, 1), Chl(_mainBox, 2), Chl(_tBox, 1), Chl(_tBox, 2) };
+            string err = string.Empty;
+            line.StartLine(chls, Tools(cfg, chls.ToArray()), ref err);
+
+            Assert.True(2 == line.listCaliGridDate.Count, err + string.Join("\n", log.Lines));
+            Assert.All(line.listCaliGridDate, r => Assert.False(r.bError, r.strErr + " " + r.VolSampleValue + " " + r.AuxVolSampleValue));
+            Assert.InRange(line.listCaliGridDate[0].AuxVolSampleValue, 3.5, 3.9);
+        }
+
+        [Fact]
+        public void AuxTemperature_ChannelFollowsTheCalibrator()
+        {
+            StartBench();
+            var cfg = NewConfig();
+            var log = new Tips();
+            var temp = new AuxTemperatureCali(_listClient, cfg, _caliFunction, log);
+            var shown = new List<string>();
+            temp.actAutoCaliSamp += f => { lock (shown) shown.Add(f); };
+            temp.StartLine(new List<CaliChannel> { Chl(_auxBox, 1) },
+                new CailBox(DevType.type.unknow, 1, 1, new Device { IP = TempIP }) { conTempIP = TempIP });
+
+            Assert.True(7 == temp.listCaliGridDate.Count, string.Join("\n", log.Lines));
+            Assert.All(temp.listCaliGridDate, r => Assert.False(r.bError, r.SetValue + " " + r.ShowValue));
+            Assert.Equal(-40, temp.listCaliGridDate[0].ShowValue, 0);
+            Assert.True(shown.Count >= 7);
         }
     }
 }
