@@ -110,6 +110,8 @@ namespace Bench
         public double[] DisChgCurrRanges = { 6.0 };
         public double BatteryVolt = 3.7;
         public double Temperature = 25.0;
+        /// <summary>Output of the temperature calibrator (°C), read by the aux channels' probes; null until it is set.</summary>
+        public static double? ProbeC;
         public string[] Wires = new string[0];
         /// <summary>Serial number and unique GUID of the box (bench.json "serial", "guid" as hex).</summary>
         public string Serial;
@@ -175,6 +177,12 @@ namespace Bench
                     box["MutiChlTool"] = BoxType == "NewToolIT6802" && Chls.Count > 1;
                     box["VoltPeriodNumber"] = (int?)Info["Seg_CV"] ?? 1;
                     box["CurrPeriodNumber"] = (int?)Info["Seg_CC"] ?? 1;
+                    if (BoxType == "Aux" || BoxType == "T")
+                    {
+                        // temperature counts of 0.1 °C: range ±3276.75 °C over the 16-bit count
+                        box["TempRangeHigh"] = new JObject { ["0"] = 3276.75 };
+                        box["TempRangeLow"] = new JObject { ["0"] = -3276.75 };
+                    }
                     box["SerialNumber"] = Serial;
                     box["UniqueGUID"] = new JArray(Guid.Select(f => (int)f));
                     break;
@@ -237,7 +245,8 @@ namespace Bench
                 case "SendCaliXWJGetVoltCurr":
                 case "SendCaliXWJGetAucChannelValue":
                     msg["VolValue"] = c.SampleCount(false);
-                    msg["TempValue"] = (long)(Temperature * 10);
+                    // the aux channel's probe sits in the temperature calibrator once it has been set
+                    msg["TempValue"] = (long)Math.Round(((ProbeC ?? Temperature) + c.Offset[2] * 10) * 10);
                     break;
                 case "SendCaliXWJGetMeterValue":
                     var mc = BtsUnit.MeterChl;
@@ -370,7 +379,7 @@ namespace Bench
             Range = rng;
             SetCount = da;
             if (mode == 18 || mode == 20) CurrRange = rng;
-            else if (mode != 0) VoltRange = rng;
+            else if (mode != 0) { CurrRange = rng; VoltRange = 0; } // CV/DV: the range byte is that of the current limit
         }
 
         private bool CurrentMode { get { return Mode == 18 || Mode == 20; } }
@@ -379,8 +388,9 @@ namespace Bench
         private double Output()
         {
             string kind = KindOfMode(Mode, CurrentMode);
-            double range = Box.RangeOf(kind, Range);
-            int[] kb = KbOf(kind, Range);
+            int rng = CurrentMode ? CurrRange : VoltRange;
+            double range = Box.RangeOf(kind, rng);
+            int[] kb = KbOf(kind, rng);
             double da = (double)SetCount * kb[0] / BtsBox.StdK + kb[1];
             int e = CurrentMode ? 1 : 0;
             return Gain[e] * da * range / BtsBox.FullCount + Offset[e] * range;

@@ -54,6 +54,7 @@ namespace Bench
             uint raw = (uint)(frame[4] << 24 | frame[5] << 16 | frame[6] << 8 | frame[7]);
             double value = (raw & 0x7FFFFFFF) / 100.0;
             OutputC = (raw & 0x80000000) != 0 ? -value : value;
+            BtsBox.ProbeC = OutputC;
             Probe = frame[3] & 0x1F;
             Compensation = (frame[3] & 0x20) != 0;
             BenchLog.Write(Part, string.Format("output {0} °C, probe {1}, compensation {2}", OutputC, Probe == 3 ? "PT100" : "other", Compensation));

@@ -43,7 +43,7 @@ namespace DorveMex.Tests
                 InstrMeter34461A.Start(JToken.Parse("{'ip':'" + MeterIP + "','port':5025,'webPort':18092}"), "MY60012399");
                 InstrTempCalibrator.Start(JToken.Parse("{'ip':'" + TempIP + "','port':8080}"));
                 BtsServer.Start(JToken.Parse("{'port':" + BtsPort + ",'servers':[{'ip':'" + SvrIP + "','units':[{'ip':'" + UnitIP + "','devID':5,'boxes':[" +
-                    "{'xwjID':1,'boxType':'Std','chls':4,'voltRanges':[5.0],'chgCurrRanges':[6.0],'gainErr':0.01,'offsetErr':0.003}," +
+                    "{'xwjID':1,'boxType':'Std','chls':4,'voltRanges':[5.0],'chgCurrRanges':[0.5,6.0],'gainErr':0.01,'offsetErr':0.003}," +
                     "{'xwjID':2,'boxType':'Aux','chls':2,'voltRanges':[5.0]}," +
                     "{'xwjID':3,'boxType':'NewToolIT6802','chls':4,'voltRanges':[5.0],'chgCurrRanges':[6.0]}," +
                     "{'xwjID':4,'boxType':'T','chls':2,'voltRanges':[5.0],'gainErr':0.001,'offsetErr':0.0005}]}]}]}"));
@@ -61,14 +61,14 @@ namespace DorveMex.Tests
             }
         }
 
-        /// <summary>短等待、1个调整段（10%~90%）、万用表直接测电流</summary>
+        /// <summary>短等待、1个调整段（10%~90%）、第2电流量程、万用表直接测电流</summary>
         static CaliSystemConfig NewConfig()
         {
             var cfg = new CaliSystemConfig
             {
-                ToolWaitTime = 0, VoltOutputWait = 50, ChlSwitchWaitTime = 0, RetestWaitTimeInter = 150, nTestOKInterval = 50,
+                ToolWaitTime = 0, VoltOutputWait = 200, ChlSwitchWaitTime = 0, RetestWaitTimeInter = 150, nTestOKInterval = 50,
                 MaxRetestCount = 4, nCranialCount = 0, IsGetDCI = true,
-                listCaliAccuNeedCaliRange = new List<int> { 1 }, listEquipAdjustNeedCaliRange = new List<int> { 1 },
+                listCaliAccuNeedCaliRange = new List<int> { 2 }, listEquipAdjustNeedCaliRange = new List<int> { 2 },
             };
             cfg.PrecisDefault = false;
             cfg.CalTypeDefault = false;
@@ -78,7 +78,7 @@ namespace DorveMex.Tests
                 sel.bDV = sel.bDC = sel.bAuxDV = sel.bAuxTemp = false;
             }
             foreach (var t in new[] { CailEnum.CaliStype.CV, CailEnum.CaliStype.CC })
-                cfg.CaliSegmGather_1.listCaliSegm.Add(new CaliSegm { sType = t, RangeID = 1, SegmID = 1, IsSelect = true, lowValueRatio = 10, HighValueRatio = 90 });
+                cfg.CaliSegmGather_1.listCaliSegm.Add(new CaliSegm { sType = t, RangeID = t == CailEnum.CaliStype.CV ? 1 : 2, SegmID = 1, IsSelect = true, lowValueRatio = 10, HighValueRatio = 90 });
             return cfg;
         }
 
@@ -151,7 +151,7 @@ namespace DorveMex.Tests
             Assert.True(4 == adjust.listCaliGridDate.Count, string.Join("\n", log.Lines));
             Assert.All(adjust.listCaliGridDate, r => Assert.False(r.bError, r.strErr));
             BtsChannel benchChl = BtsServer.FindChl(UnitIP, 1, 2);
-            Assert.True(benchChl.Kb.ContainsKey("CV_0") && benchChl.Kb.ContainsKey("CC_0"));
+            Assert.True(benchChl.Kb.ContainsKey("CV_0") && benchChl.Kb.ContainsKey("CC_1"));
             KBValue kb = BoxKBCalc.GetChlCVKBVal(chl.Box, 2, 0, 0);
             Assert.Equal(new[] { kb.lDA_K, kb.lDA_B, kb.lAD_K, kb.lAD_B }, benchChl.Kb["CV_0"]);
 
@@ -248,9 +248,8 @@ namespace DorveMex.Tests
             CaliGridDate cgd = CaliCallMethod.GetInitCaliDate(chl, null, null, 0, 0, CaliType.TYPE_CV, 3.0);
             manual.Run(cgd);
             Assert.True(WaitFor(() => cgd.ShowValue != 0));
-            Thread.Sleep(100);
-            manual.Stop(chl);
             cgd.MeterValue = MeterRead(chl, false);
+            manual.Stop(chl);
             Assert.Equal("", manual.CalculatePrec(cgd) ?? "");
         }
 
@@ -303,6 +302,70 @@ namespace DorveMex.Tests
             Assert.All(temp.listCaliGridDate, r => Assert.False(r.bError, r.SetValue + " " + r.ShowValue));
             Assert.Equal(-40, temp.listCaliGridDate[0].ShowValue, 0);
             Assert.True(shown.Count >= 7);
+        }
+
+        static CaliChannel RuleChl(int chlID)
+        {
+            var box = new CailBox(DevType.type.ZWJ, 1, 1, new Device { IP = "127.0.0.199" });
+            box.CVRangeHigh.Add(0, 5);
+            box.CCRangeHigh.Add(0, 6);
+            return new CaliChannel(box, chlID);
+        }
+
+        [Fact]
+        public void AccuracyRule_ToleranceSignAndToolErrorBranches()
+        {
+            CaliChannel chl = RuleChl(1);
+            var prec = new DoCalculatePrec(new CaliSystemConfig { ToolErrPassAdjust = true });
+            var errs = new Dictionary<string, bool>();
+            prec.UpdateInitSeg(chl, CaliType.TYPE_CV, 0);
+            // 5V量程3V点：允许 0.5‰×5V + 0.5‰×3V = 4mV
+            prec.CalculatePrec(3.0, 3.0035, 3.0, ref errs);
+            Assert.Equal(0, prec.Err_code);
+            prec.CalculatePrec(3.0, 3.0045, 3.0045, ref errs);
+            Assert.Equal(12, prec.Err_code);
+            prec.CalculatePrec(3.0, 3.0, 3.0045, ref errs);
+            Assert.Equal(12, prec.Err_code);
+            prec.CalculatePrec(3.0, -3.0, 3.0, ref errs);
+            Assert.Equal(19, prec.Err_code);
+            Assert.Empty(errs);
+            // 偏差超过 5‰×量程：判为工装异常
+            prec.CalculatePrec(3.0, 3.03, 3.03, ref errs, true);
+            Assert.True(errs[BoxCalc.AutoCaliTypeToString(chl, 0, CaliType.TYPE_CV)]);
+
+            // 放电电流须为负
+            prec.UpdateInitSeg(chl, CaliType.TYPE_DC, 0);
+            prec.CalculatePrec(3.0, 3.0, 3.0, ref errs);
+            Assert.Equal(18, prec.Err_code);
+            prec.CalculatePrec(3.0, -3.0, -3.0, ref errs);
+            Assert.Equal(0, prec.Err_code);
+        }
+
+        [Fact]
+        public void KBRule_TwoPointsGiveKB_BadPointsAreRefused()
+        {
+            CaliChannel chl = RuleChl(2);
+            var calc = new DoCalculateKB(new CaliSystemConfig());
+            Func<double, double, double, CaliGridDate> row = (set, show, meter) =>
+            {
+                CaliGridDate r = CaliCallMethod.GetInitCaliDate(chl, null, null, 0, 0, CaliType.TYPE_CV, set < 2 ? PointLoc.LowPoint : PointLoc.HighPoint, set);
+                r.ShowValue = show;
+                r.MeterValue = meter;
+                return r;
+            };
+            // 输出偏大1%：DA的K = 标准K×3/3.03
+            Assert.True(calc.CalculateKB(row(1, 1.01, 1.01), row(4, 4.04, 4.04)), calc.errStr);
+            KBValue kb = BoxKBCalc.GetChlCVKBVal(chl.Box, 2, 0, 0);
+            Assert.Equal((int)(32768 / 1.01 + 0.5), kb.lDA_K);
+            Assert.Equal(32768, kb.lAD_K);
+
+            Assert.False(calc.CalculateKB(row(1, 1.0, 1.01), row(4, 1.0, 1.01)));
+            Assert.Equal(10, calc.err_code);
+            Assert.False(calc.CalculateKB(row(1, 1.0, -1.01), row(4, 4.0, -4.04)));
+            Assert.Equal(9, calc.err_code);
+            Assert.False(calc.CalculateKB(row(1, 1.0, 1.0), row(4, 1.5, 4.0)));
+            Assert.Equal(7, calc.err_code);
+            Assert.Equal(CailEnum.KBValueStatus.ERR, BoxKBCalc.GetChlCVKBVal(chl.Box, 2, 0, 0).nState);
         }
     }
 }
