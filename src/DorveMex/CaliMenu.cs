@@ -34,6 +34,8 @@ namespace DorveMex
                 a.Tempbox = GetTempBox();
                 a.IsTempcali = _frm.configCali.PrecTypeSel.bAuxTemp && a.Tempbox != null;
                 a.StartPrecisCali(chls, tools, GetMultBox(), SplitMutual(chls, tools, CailEnum.eToolRangeType.SecondMutualCali));
+                // 精度校准结束：上传校准任务完成
+                MesMenu.UpTaskFinished(chls);
             }, () => _frm.caliAccu.Stop()));
             m.DropDownItems.Add("Retest failed", null, (s, e) => RunCali(() =>
             {
@@ -87,7 +89,7 @@ namespace DorveMex
                     auxTemperatureCali.UpdateEvent = () => ShowCaliRows(auxTemperatureCali.listCaliGridDate);
                 }
                 CailBox tempBox = GetTempBox();
-                if (tempBox == null) { ShowMessage(Common.Resource.Resource.temp + " IP ?"); return; }
+                if (tempBox == null) { ShowMessage("No temperature calibrator online."); return; }
                 auxTemperatureCali.StartLine(GetCheckedChls(), tempBox);
             }, null));
             _frm.menu.Items.Add(m);
@@ -135,7 +137,7 @@ namespace DorveMex
         {
             if (_threadCali != null && _threadCali.IsAlive)
             {
-                ShowMessage(Common.Resource.Resource.status + ": " + Common.Resource.Resource.Sampling);
+                ShowMessage("A calibration is running; stop it first.");
                 return;
             }
             _actStopCali = stop;
@@ -292,7 +294,7 @@ namespace DorveMex
         private void ShowManual(bool bAdjust)
         {
             List<CaliChannel> chls = GetCheckedChls();
-            if (chls.Count < 1) { ShowMessage(Common.Resource.Resource.chlID + " ?"); return; }
+            if (chls.Count < 1) { ShowMessage("Check a channel in the device tree first."); return; }
             CaliChannel chl = chls[0];
             var param = new ManualCaliParam();
             var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = param };

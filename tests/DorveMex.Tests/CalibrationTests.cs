@@ -40,6 +40,8 @@ namespace DorveMex.Tests
             lock (_lock)
             {
                 if (_listClient != null) return;
+                // 这些测试不上传MES（有Token时每个点都进上传队列）
+                CaliRTData_Upload.WriteIni_GetCaliTaskID("Token", "");
                 InstrMeter34461A.Start(JToken.Parse("{'ip':'" + MeterIP + "','port':5025,'webPort':18092}"), "MY60012399");
                 InstrTempCalibrator.Start(JToken.Parse("{'ip':'" + TempIP + "','port':8080}"));
                 BtsServer.Start(JToken.Parse("{'port':" + BtsPort + ",'servers':[{'ip':'" + SvrIP + "','units':[{'ip':'" + UnitIP + "','devID':5,'boxes':[" +

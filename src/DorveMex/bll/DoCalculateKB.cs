@@ -138,6 +138,7 @@ namespace DorveMex.BLL
                     tempkbVal.lAD_K = calAD_K;
                     tempkbVal.lAD_B = (int)dB;
                     tempkbVal.bError = bError;
+                    tempkbVal.err_code = err_code;
 
                     tempkbVal.byCaliType = _caliType;
                     tempkbVal.rangeVal = rangeVal;
@@ -312,6 +313,7 @@ namespace DorveMex.BLL
                     tempkbVal.lDA_B = (int)dwCalDA_B;
                     tempkbVal.lAD_B = (int)dwCalAD_B;
                     tempkbVal.bError = bError;
+                    tempkbVal.err_code = err_code;
 
                     tempkbVal.byCaliType = _caliType;
                     tempkbVal.rangeVal = rangeVal;
