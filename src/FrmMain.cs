@@ -114,7 +114,13 @@ namespace DorveMex
         /// </summary>
         public void ShowLog(string msg)
         {
-            if (txtLog.InvokeRequired) { txtLog.BeginInvoke(new Action<string>(ShowLog), msg); return; }
+            if (txtLog.InvokeRequired)
+            {
+                // 窗口关闭后后台线程的提示只写日志文件
+                if (!txtLog.IsDisposed && txtLog.IsHandleCreated)
+                    try { txtLog.BeginInvoke(new Action<string>(ShowLog), msg); } catch (InvalidOperationException) { }
+                return;
+            }
             txtLog.AppendText(DateTime.Now.ToString("HH:mm:ss ") + msg + Environment.NewLine);
         }
     }

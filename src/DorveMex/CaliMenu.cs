@@ -99,7 +99,11 @@ namespace DorveMex
         {
             if (_multimeter == null)
             {
-                _multimeter = new MultKeySight_34461A(_frm.configCali, _frm.caliFunction, _frm.logInfo);
+                // 设置中选定的万用表
+                if (_frm.configCali.Multimetertype == MultimeterDefine.Multimetertype.Multimeter3458A)
+                    _multimeter = new MultKeySight_3458A(_frm.configCali, _frm.caliFunction, _frm.logInfo);
+                else
+                    _multimeter = new MultKeySight_34461A(_frm.configCali, _frm.caliFunction, _frm.logInfo);
             }
             return _multimeter;
         }

@@ -66,7 +66,7 @@ namespace DorveMex.Methods
                 {
                     var listZwjDev = client.LookForAllDev(DevType.type.ZWJ);
                     if (listZwjDev == null)
-                        continue;
+                        return;
                     foreach (var dev in listZwjDev)
                     {
                         if (dev.IP == "127.0.0.1")
@@ -212,7 +212,7 @@ namespace DorveMex.Methods
                 {
                     var listZwjDev = client.LookForAllDev(DevType.type.ZWJ);
                     if (listZwjDev == null)
-                        continue;
+                        return;
                     foreach (var dev in listZwjDev)
                     {
                         if (dev.IP == "127.0.0.1")
