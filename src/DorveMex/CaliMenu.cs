@@ -277,7 +277,7 @@ namespace DorveMex
             if (_frm.dgvResult.InvokeRequired) { _frm.dgvResult.BeginInvoke(new Action(() => ShowCaliRows(rows, bSegm))); return; }
             if (_frm.dgvResult.Columns.Count == 0)
             {
-                foreach (string col in new[] { "Channel", "Type", "Range", "Point", "SetValue", "ShowValue", "MeterValue", "Result", "Error" })
+                foreach (string col in new[] { "Channel", "Type", "Range", "Point", "SetValue", "ShowValue", "MeterValue", "CurrSample", "VoltSample", "Result", "Error" })
                     _frm.dgvResult.Columns.Add(col, col);
             }
             _frm.dgvResult.Rows.Clear();
@@ -288,6 +288,7 @@ namespace DorveMex
                     CaliType.byCaliTypeDisplayValue_Unit(r.byCaliType, r.SetValue),
                     CaliType.byCaliTypeDisplayValue_Unit(r.byCaliType, r.ShowValue),
                     CaliType.byCaliTypeDisplayValue_Unit(r.byCaliType, r.MeterValue),
+                    r.CurrSampleValue.ToString("F4") + "A", r.VolSampleValue.ToString("F4") + "V", // 线序检测的采样值
                     r.bError ? "NG" : "OK", r.strErr);
             }
         }

@@ -86,7 +86,7 @@ namespace DorveMex
             menu.DropDownItems.Add(text, null, (s, e) =>
             {
                 try { act(); }
-                catch (Exception ex) { MessageBox.Show(_frm, ex.Message, text); }
+                catch (Exception ex) { Common.LogNC.LogErr(ex.ToString()); MessageBox.Show(_frm, ex.Message, text); }
             });
         }
 

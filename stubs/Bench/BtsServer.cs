@@ -65,21 +65,6 @@ namespace Bench
             }
         }
 
-        /// <summary>Stops every server (tests).</summary>
-        public static void StopAll()
-        {
-            lock (_servers)
-            {
-                foreach (var srv in _servers)
-                {
-                    srv._listener.Stop();
-                    lock (srv._sessions)
-                        foreach (var ss in srv._sessions) ss.Close();
-                }
-                _servers.Clear();
-            }
-        }
-
         /// <summary>Takes a unit offline or back; the servers push the change.</summary>
         public static bool SetOnline(string devIp, bool online)
         {

@@ -26,7 +26,6 @@ namespace Bench
         readonly HashSet<string> _tokens = new HashSet<string>();
         // 任务ID -> 子任务ID(通道1..N)
         readonly Dictionary<long, List<long>> _tasks = new Dictionary<long, List<long>>();
-        readonly HashSet<long> _finished = new HashSet<long>();
         long _nextTaskId = 10001;
         int _seq;
 
@@ -206,7 +205,6 @@ namespace Bench
                     long taskId = (long)t["task_id"];
                     if (!_tasks.ContainsKey(taskId))
                         return Res(false, $"task_id {taskId} unknown");
-                    _finished.Add(taskId);
                 }
             }
             return Res(true, "finished");

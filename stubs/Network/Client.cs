@@ -31,7 +31,6 @@ namespace Network
     {
         public NetMsgType MsgType { get; set; }
         public object Msg1 { get; set; }
-        public object Msg2 { get; set; }
     }
 
     public partial class Client

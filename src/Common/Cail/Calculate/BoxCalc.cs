@@ -167,9 +167,7 @@ namespace Common.Cail.Calculate
         public static double GetBoxMaxVoltRangeVal(this CailBox box) { return BoxCalc.GetBoxMaxVoltRangeVal(box); }
         public static double GetRangeVal(this CailBox box, int nRangeIndex, byte byCaliType) { return BoxCalc.GetRangeVal(box, nRangeIndex, byCaliType); }
         public static string GetRangeValstr(this CailBox box, int nRangeIndex, byte byCaliType) { return BoxCalc.GetRangeValstr(box, nRangeIndex, byCaliType); }
-        public static int GetUserRange(this CailBox box, int caliType, double setValue) { return BoxCalc.GetUserRange(box, caliType, setValue); }
         public static bool IsMultRangeTool(this CailBox box) { return BoxCalc.IsMultRangeTool(box); }
         public static bool DVSupport(this CailBox box) { return BoxCalc.DVSupport(box); }
-        public static string GetBoxTypeStr(this CailBox box) { return BoxCalc.GetBoxTypeStr(box); }
     }
 }
