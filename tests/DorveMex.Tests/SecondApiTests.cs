@@ -200,19 +200,18 @@ namespace DorveMex.Tests
         }
 
         [Fact]
-        public void AldetorTableAndResultRow()
+        public void AldetorTableCreated()
         {
             Online();
             var conf = Config();
             conf.IsALDETORMode = true;
-            new CaliProcess(conf);
-            Assert.True(MySqlHelper.ExecuteNonQuery("127.0.0.1",
-                "REPLACE INTO aldetor_cali(dev_uid,unit_id,chl_id,cali_result,cali_time) VALUES(8,1,3,1,NOW())") > 0);
             using (var conn = new MySqlConnection(MySqlHelper.ConnString("127.0.0.1")))
             {
                 conn.Open();
-                var cmd = new MySqlCommand("SELECT cali_result FROM aldetor_cali WHERE dev_uid=8 AND unit_id=1 AND chl_id=3", conn);
-                Assert.Equal(1, Convert.ToInt32(cmd.ExecuteScalar()));
+                new MySqlCommand("DROP TABLE IF EXISTS aldetor_cali", conn).ExecuteNonQuery();
+                new CaliProcess(conf);
+                var cmd = new MySqlCommand("SELECT COUNT(*) FROM information_schema.columns WHERE table_schema='bts63' AND table_name='aldetor_cali'", conn);
+                Assert.Equal(7, Convert.ToInt32(cmd.ExecuteScalar()));
             }
         }
     }
