@@ -110,6 +110,22 @@ namespace DorveMex
         #endregion
 
         /// <summary>
+        /// 在属性表中编辑参数：确定返回该对象，取消返回null
+        /// </summary>
+        public T EditParam<T>(T obj, string title = null) where T : class
+        {
+            using (var dlg = new Form { Text = title ?? typeof(T).Name, Width = 420, Height = 480, StartPosition = FormStartPosition.CenterParent })
+            {
+                var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = obj };
+                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+                dlg.Controls.Add(grid);
+                dlg.Controls.Add(ok);
+                dlg.AcceptButton = ok;
+                return dlg.ShowDialog(this) == DialogResult.OK ? obj : null;
+            }
+        }
+
+        /// <summary>
         /// 日志显示（可跨线程调用）
         /// </summary>
         public void ShowLog(string msg)

@@ -28,7 +28,7 @@ namespace DorveMex
             var menu = new ToolStripMenuItem("Box");
             Add(menu, "Modify configuration...", box =>
             {
-                var p = Edit(new BoxConfigParam(box));
+                var p = _frm.EditParam(new BoxConfigParam(box));
                 if (p == null) return null;
                 return () =>
                 {
@@ -50,7 +50,7 @@ namespace DorveMex
             });
             Add(menu, "Zero-point calibration...", box =>
             {
-                var p = Edit(new ZeroParam());
+                var p = _frm.EditParam(new ZeroParam());
                 if (p == null) return null;
                 return () => InCaliMode(box, () =>
                 {
@@ -65,19 +65,19 @@ namespace DorveMex
             });
             Add(menu, "Set resistor value...", box =>
             {
-                var p = Edit(new ResisParam());
+                var p = _frm.EditParam(new ResisParam());
                 if (p == null) return null;
                 return () => box + " " + Resource.chl + p.ChlID + ": " + (_modify.SetBoxResisValue(box, p.RangeIndex, p.Ohm, p.ChlID) ? Resource.success : Resource.failed);
             });
             Add(menu, "Read resistor value...", box =>
             {
-                var p = Edit(new ResisParam());
+                var p = _frm.EditParam(new ResisParam());
                 if (p == null) return null;
                 return () => box + " " + Resource.chl + p.ChlID + ": " + (_modify.GetBoxResisValue(box, p.RangeIndex, p.ChlID) ? box.SplitFlow + " Ω" : Resource.failed);
             });
             Add(menu, "Temperature-resistance table...", box =>
             {
-                var p = Edit(new TempTableParam());
+                var p = _frm.EditParam(new TempTableParam());
                 if (p == null) return null;
                 // CSV：每行 温度,值
                 var table = File.ReadAllLines(p.CsvFile).Select(f => f.Split(',')).Where(f => f.Length >= 2)
@@ -190,19 +190,6 @@ namespace DorveMex
                     return false;
             }
             return true;
-        }
-
-        private T Edit<T>(T obj) where T : class
-        {
-            using (var dlg = new Form { Text = typeof(T).Name, Width = 420, Height = 480, StartPosition = FormStartPosition.CenterParent })
-            {
-                var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = obj };
-                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-                dlg.Controls.Add(grid);
-                dlg.Controls.Add(ok);
-                dlg.AcceptButton = ok;
-                return dlg.ShowDialog(_frm) == DialogResult.OK ? obj : null;
-            }
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace DorveMex
                 Account = CaliRTData_Upload.ReadIni_GetCaliTaskID("account"),
                 Password = CaliRTData_Upload.ReadIni_GetCaliTaskID("password")
             };
-            if (!Edit(p))
+            if (_frm.EditParam(p, "ERP") == null)
                 return;
             CaliRTData_Upload.WriteIni_GetCaliTaskID("account", p.Account);
             CaliRTData_Upload.WriteIni_GetCaliTaskID("password", p.Password);
@@ -99,19 +99,6 @@ namespace DorveMex
                 list.AddRange(CheckedNodes(node.Nodes));
             }
             return list;
-        }
-
-        private bool Edit(object obj)
-        {
-            using (var dlg = new Form { Text = "ERP", Width = 420, Height = 300, StartPosition = FormStartPosition.CenterParent })
-            {
-                var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = obj };
-                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-                dlg.Controls.Add(grid);
-                dlg.Controls.Add(ok);
-                dlg.AcceptButton = ok;
-                return dlg.ShowDialog(_frm) == DialogResult.OK;
-            }
         }
 
         public class ErpParam

@@ -31,16 +31,8 @@ namespace DorveMex
                 Gpib = int.Parse("0" + Regex.Replace(cfg.VISA_InterfaceID ?? "", "[^0-9]", "")),
                 Address = int.Parse("0" + cfg.VISA_Address),
             };
-            using (var dlg = new Form { Text = "Multimeter", Width = 420, Height = 320, StartPosition = FormStartPosition.CenterParent })
-            {
-                var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = p };
-                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-                dlg.Controls.Add(grid);
-                dlg.Controls.Add(ok);
-                dlg.AcceptButton = ok;
-                if (dlg.ShowDialog(_frm) != DialogResult.OK)
-                    return;
-            }
+            if (_frm.EditParam(p, "Multimeter") == null)
+                return;
             new Thread(() =>
             {
                 IMultimeter meter = p.MeterType == MultimeterEnum.MeterTypes.KeySight_3458A ? (IMultimeter)new KeySight_3458A(p.Gpib, p.Address) : new KeySight_34461A(p.Ip);

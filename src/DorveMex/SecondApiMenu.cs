@@ -28,17 +28,17 @@ namespace DorveMex
             Add(menu, "ERP login...", ErpLogin);
             Add(menu, "Add calibration task...", () =>
             {
-                var p = Edit(new TaskParam());
+                var p = _frm.EditParam(new TaskParam());
                 if (p != null) _frm.ShowLog("Task " + Proc().AddCaliTask(p.TaskID));
             });
             Add(menu, "Modify box configuration...", () => Box(box =>
             {
-                var conf = Edit(new CaliXwjConfig(box));
+                var conf = _frm.EditParam(new CaliXwjConfig(box));
                 if (conf != null) _xwj.StartModifyThread(box, conf);
             }));
             Add(menu, "Shunt impedance...", () => Box(box =>
             {
-                var p = Edit(new ShuntParam());
+                var p = _frm.EditParam(new ShuntParam());
                 if (p != null) _xwj.ModifyImpedance(box, new Dictionary<int, double> { { p.RangeIndex, p.Ohm } });
             }));
             Add(menu, "Clear EEPROM", () => Box(box =>
@@ -59,19 +59,19 @@ namespace DorveMex
             Add(menu, "Aux temperature offset...", () => Box(box =>
             {
                 _xwj.GetAuxTempOffset(box);
-                var p = Edit(new AuxOffsetParam { Offsets = box.AuxTempOffset.ToArray() });
+                var p = _frm.EditParam(new AuxOffsetParam { Offsets = box.AuxTempOffset.ToArray() });
                 if (p != null) _frm.ShowLog(box + " aux temperature offset: " + (_xwj.SetAuxTempOffset(box, p.Offsets) ? "OK" : "failed"));
             }));
             Add(menu, "Occupancy query/release", () => Box(box =>
                 _xwj.QueryXwjOccupy(box, Enumerable.Range(0, box.ChlCount).Select(i => _proc.LookForCaliChl(box, i)).ToList())));
             Add(menu, "Zero-point calibration...", () => Box(box =>
             {
-                var p = Edit(new ZeroParam());
+                var p = _frm.EditParam(new ZeroParam());
                 if (p != null) _xwj.StartZeroPointCali(box, p.ZeroCaliType);
             }));
             Add(menu, "Temperature table...", () => Box(box =>
             {
-                var p = Edit(new TempTableParam());
+                var p = _frm.EditParam(new TempTableParam());
                 if (p == null) return;
                 // CSV：每行 温度,值
                 var table = File.ReadAllLines(p.CsvFile).Select(f => f.Split(',')).Where(f => f.Length >= 2)
@@ -159,22 +159,9 @@ namespace DorveMex
             act(box);
         }
 
-        private T Edit<T>(T obj) where T : class
-        {
-            using (var dlg = new Form { Text = typeof(T).Name, Width = 420, Height = 480, StartPosition = FormStartPosition.CenterParent })
-            {
-                var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = obj };
-                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-                dlg.Controls.Add(grid);
-                dlg.Controls.Add(ok);
-                dlg.AcceptButton = ok;
-                return dlg.ShowDialog(_frm) == DialogResult.OK ? obj : null;
-            }
-        }
-
         private void ErpLogin()
         {
-            var p = Edit(new LoginParam());
+            var p = _frm.EditParam(new LoginParam());
             if (p != null) Proc().ErpLogin(p.User, p.Password);
         }
 
