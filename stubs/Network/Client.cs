@@ -198,18 +198,33 @@ namespace Network
         public List<CailBox> LookForBox(DevType.type devType, ushort devID)
         {
             lock (_listDev)
+                return DevBoxes(_dicBox, devType, devID, (dev, xwjID) => new CailBox(devType, devID, xwjID, dev));
+        }
+
+        /// <summary>中位机的下位机对象，两套接口共用（同一下位机始终是同一对象）；调用方持_listDev锁</summary>
+        private List<T> DevBoxes<T>(Dictionary<Device, List<T>> cache, DevType.type devType, ushort devID, Func<Device, int, T> create)
+        {
+            var dev = _listDev.FirstOrDefault(f => f.DevType == devType && f.DevID == devID);
+            if (dev == null)
+                return new List<T>();
+            List<T> list;
+            if (!cache.TryGetValue(dev, out list))
+                cache[dev] = list = _dicDevBoxID[dev].Select(f => create(dev, f)).ToList();
+            return list.ToList();
+        }
+
+        /// <summary>下位机的通道对象表，按通道数扩容，两套接口共用；调用方持_listDev锁</summary>
+        private static TChl[] ChlSlots<TBox, TChl>(Dictionary<TBox, TChl[]> cache, TBox box, int chlCount, int chlIndex)
+        {
+            TChl[] chls;
+            if (!cache.TryGetValue(box, out chls) || chls.Length < chlCount)
             {
-                var dev = _listDev.FirstOrDefault(f => f.DevType == devType && f.DevID == devID);
-                if (dev == null)
-                    return new List<CailBox>();
-                List<CailBox> list;
-                if (!_dicBox.TryGetValue(dev, out list))
-                {
-                    list = _dicDevBoxID[dev].Select(f => new CailBox(devType, devID, f, dev)).ToList();
-                    _dicBox[dev] = list;
-                }
-                return list.ToList();
+                var old = chls;
+                chls = new TChl[Math.Max(chlCount, chlIndex + 1)];
+                if (old != null) Array.Copy(old, chls, old.Length);
+                cache[box] = chls;
             }
+            return chls;
         }
 
         private CailBox FindBox(DevType.type devType, ushort devID, int xwjID)
@@ -222,14 +237,7 @@ namespace Network
         {
             lock (_listDev)
             {
-                CaliChannel[] chls;
-                if (!_dicChl.TryGetValue(box, out chls) || chls.Length < box.LogicChannelNum)
-                {
-                    var old = chls;
-                    chls = new CaliChannel[Math.Max(box.LogicChannelNum, chlIndex + 1)];
-                    if (old != null) Array.Copy(old, chls, old.Length);
-                    _dicChl[box] = chls;
-                }
+                CaliChannel[] chls = ChlSlots(_dicChl, box, box.LogicChannelNum, chlIndex);
                 if (chlIndex >= chls.Length)
                     return null;
                 if (chls[chlIndex] == null)

@@ -26,18 +26,7 @@ namespace Network
         public IEnumerable<CaliXwjBox> LookForAllXwjBox(DevType.type devType, ushort devID)
         {
             lock (_listDev)
-            {
-                var dev = _listDev.FirstOrDefault(f => f.DevType == devType && f.DevID == devID);
-                if (dev == null)
-                    return new List<CaliXwjBox>();
-                List<CaliXwjBox> list;
-                if (!_dicXwj.TryGetValue(dev, out list))
-                {
-                    list = _dicDevBoxID[dev].Select(f => new CaliXwjBox(dev, f, f)).ToList();
-                    _dicXwj[dev] = list;
-                }
-                return list.ToList();
-            }
+                return DevBoxes(_dicXwj, devType, devID, (dev, xwjID) => new CaliXwjBox(dev, xwjID, xwjID));
         }
 
         private CaliXwjBox FindXwj(DevType.type devType, ushort devID, int xwjID)
@@ -50,14 +39,7 @@ namespace Network
         {
             lock (_listDev)
             {
-                CaliChannel[] chls;
-                if (!_dicXwjChl.TryGetValue(box, out chls) || chls.Length < box.ChlCount)
-                {
-                    var old = chls;
-                    chls = new CaliChannel[Math.Max(box.ChlCount, nChlIndex + 1)];
-                    if (old != null) Array.Copy(old, chls, old.Length);
-                    _dicXwjChl[box] = chls;
-                }
+                CaliChannel[] chls = ChlSlots(_dicXwjChl, box, box.ChlCount, nChlIndex);
                 if (nChlIndex < 0 || nChlIndex >= chls.Length)
                     return null;
                 return chls[nChlIndex] ?? (chls[nChlIndex] = new CaliChannel(box, nChlIndex + 1));
