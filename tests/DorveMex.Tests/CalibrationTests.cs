@@ -68,7 +68,7 @@ namespace DorveMex.Tests
         {
             var cfg = new CaliSystemConfig
             {
-                ToolWaitTime = 0, VoltOutputWait = 200, ChlSwitchWaitTime = 0, RetestWaitTimeInter = 150, nTestOKInterval = 50,
+                ToolWaitTime = 0, VoltOutputWait = 500, ChlSwitchWaitTime = 0, RetestWaitTimeInter = 150, nTestOKInterval = 50,
                 MaxRetestCount = 4, nCranialCount = 0, IsGetDCI = true,
                 listCaliAccuNeedCaliRange = new List<int> { 2 }, listEquipAdjustNeedCaliRange = new List<int> { 2 },
             };
