@@ -79,9 +79,7 @@ namespace DorveMex
             {
                 var p = _frm.EditParam(new TempTableParam());
                 if (p == null) return null;
-                // CSV：每行 温度,值
-                var table = File.ReadAllLines(p.CsvFile).Select(f => f.Split(',')).Where(f => f.Length >= 2)
-                    .Select(f => new TempeTable { Temperature = double.Parse(f[0]), value = double.Parse(f[1]) }).ToList();
+                var table = p.ReadTable();
                 return () => InCaliMode(box, () => SetTable(box, p, table) ? Resource.CompleLoadingTempCompTable : Resource.FailedToLoadTemperatureComparTable);
             });
             Add(menu, "Occupy channels", box => { var chl = SelectedChl(); return () => Occupy(box, chl, true); });
@@ -254,6 +252,18 @@ namespace DorveMex
 
         public class ZeroParam { public byte ZeroCaliType { get; set; } = 1; }
         public class ResisParam { public int ChlID { get; set; } = 1; public byte RangeIndex { get; set; } public double Ohm { get; set; } = 0.001; }
-        public class TempTableParam { public bool Thermocouple { get; set; } = true; public double Interval { get; set; } = 10; public string CsvFile { get; set; } = string.Empty; }
+        public class TempTableParam
+        {
+            public bool Thermocouple { get; set; } = true;
+            public double Interval { get; set; } = 10;
+            public string CsvFile { get; set; } = string.Empty;
+
+            /// <summary>CSV：每行 温度,值</summary>
+            public List<TempeTable> ReadTable()
+            {
+                return File.ReadAllLines(CsvFile).Select(f => f.Split(',')).Where(f => f.Length >= 2)
+                    .Select(f => new TempeTable { Temperature = double.Parse(f[0]), value = double.Parse(f[1]) }).ToList();
+            }
+        }
     }
 }

@@ -25,18 +25,12 @@ namespace DorveMex
         {
             _frm = frm;
             var m = new ToolStripMenuItem("Calibration");
-            m.DropDownItems.Add("Accuracy check", null, (s, e) => RunCali(() =>
+            m.DropDownItems.Add("Accuracy check", null, (s, e) =>
             {
-                var chls = GetCheckedChls();
-                var tools = GetToolBoxes(chls);
-                CaliAccu a = GetCaliAccu();
-                a.CurrAccuTestType = CailEnum.AutoCaliType.FirstCaliAccu;
-                a.Tempbox = GetTempBox();
-                a.IsTempcali = _frm.configCali.PrecTypeSel.bAuxTemp && a.Tempbox != null;
-                a.StartPrecisCali(chls, tools, GetMultBox(), SplitMutual(chls, tools, CailEnum.eToolRangeType.SecondMutualCali));
-                // 精度校准结束：上传校准任务完成
-                MesMenu.UpTaskFinished(chls);
-            }, () => _frm.caliAccu.Stop()));
+                // 先编辑精度测试选项（复校 Retest、LAB、C模板、多次采样等）
+                var p = _frm.EditParam(new CaliAccuParam(GetCaliAccu()), "Accuracy check");
+                if (p != null) RunCali(() => StartCaliAccu(p), () => _frm.caliAccu.Stop());
+            });
             m.DropDownItems.Add("Retest failed", null, (s, e) => RunCali(() =>
             {
                 CaliAccu a = GetCaliAccu();
@@ -93,6 +87,22 @@ namespace DorveMex
                 auxTemperatureCali.StartLine(GetCheckedChls(), tempBox);
             }, null));
             _frm.menu.Items.Add(m);
+        }
+
+        /// <summary>
+        /// 精度测试：设置选项后对勾选通道开始；结束时上传校准任务完成
+        /// </summary>
+        private void StartCaliAccu(CaliAccuParam p)
+        {
+            var chls = GetCheckedChls();
+            var tools = GetToolBoxes(chls);
+            CaliAccu a = GetCaliAccu();
+            p.SetTo(a);
+            a.Tempbox = GetTempBox();
+            a.IsTempcali = _frm.configCali.PrecTypeSel.bAuxTemp && a.Tempbox != null;
+            a.StartPrecisCali(chls, tools, GetMultBox(), SplitMutual(chls, tools, CailEnum.eToolRangeType.SecondMutualCali));
+            // 精度校准结束：上传校准任务完成
+            MesMenu.UpTaskFinished(chls);
         }
 
         private MultimeterImp GetMultimeter()
@@ -194,7 +204,7 @@ namespace DorveMex
             return list;
         }
 
-        private static List<T> CollectNodes<T>(TreeNodeCollection nodes, bool onlyChecked) where T : TreeNode
+        internal static List<T> CollectNodes<T>(TreeNodeCollection nodes, bool onlyChecked) where T : TreeNode
         {
             var list = new List<T>();
             foreach (TreeNode node in nodes)
@@ -303,7 +313,8 @@ namespace DorveMex
             CaliChannel chl = chls[0];
             var param = new ManualCaliParam();
             var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = param };
-            var frm = new Form { Text = (bAdjust ? "Manual adjust " : "Manual accuracy ") + chl, Width = 420, Height = 520 };
+            string title = (bAdjust ? "Manual adjust " : "Manual accuracy ") + chl;
+            var frm = new Form { Text = title, Width = 420, Height = 520 };
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36 };
             frm.Controls.Add(grid);
             frm.Controls.Add(buttons);
@@ -321,7 +332,9 @@ namespace DorveMex
             Action<CaliGridDate> actShow = cgd => grid.BeginInvoke(new Action(() =>
             {
                 if (cgd.loc == PointLoc.HighPoint) param.ShowHigh = cgd.ShowValue; else param.ShowValue = cgd.ShowValue;
-                grid.Refresh();
+                // 正在属性表中输入时不刷新（刷新会丢掉输入），采样值显示在标题上
+                if (grid.ContainsFocus) frm.Text = title + "  " + CaliType.byCaliTypeDisplayValue_Unit(cgd.byCaliType, cgd.ShowValue);
+                else grid.Refresh();
             }));
             if (!bAdjust)
             {
@@ -392,6 +405,50 @@ namespace DorveMex
                 frm.FormClosed += (s, e) => ThreadPool.QueueUserWorkItem(o => manual.Stop(chl));
             }
             frm.Show(_frm);
+        }
+    }
+
+    /// <summary>
+    /// 精度测试的选项，初值取自CaliAccu
+    /// </summary>
+    public class CaliAccuParam
+    {
+        public CaliAccuParam(CaliAccu a)
+        {
+            CurrAccuTestType = a.CurrAccuTestType;
+            IsCaliLab = a.IsCaliLab;
+            CTemplate_ALDETOR = a.CTemplate_ALDETOR;
+            IsMoreSampling = a.IsMoreSampling;
+            nMoreSamplCount = a.nMoreSamplCount;
+            nMoreSamplInterval = a.nMoreSamplInterval;
+            OnlyCaliAccuErr = a.OnlyCaliAccuErr;
+            IsToolErrPassCali = a._IsToolErrPassCali;
+            IsClearOneCaliErr = a._IsClearOneCaliErr;
+        }
+
+        [System.ComponentModel.Description("FirstCaliAccu, or Retest: the re-check after equipment adjustment")]
+        public CailEnum.AutoCaliType CurrAccuTestType { get; set; }
+        public bool IsCaliLab { get; set; }
+        public bool CTemplate_ALDETOR { get; set; }
+        public bool IsMoreSampling { get; set; }
+        public int nMoreSamplCount { get; set; }
+        /// <summary>多次采样间隔(ms)</summary>
+        public int nMoreSamplInterval { get; set; }
+        public bool OnlyCaliAccuErr { get; set; }
+        public bool IsToolErrPassCali { get; set; }
+        public bool IsClearOneCaliErr { get; set; }
+
+        public void SetTo(CaliAccu a)
+        {
+            a.CurrAccuTestType = CurrAccuTestType;
+            a.IsCaliLab = IsCaliLab;
+            a.CTemplate_ALDETOR = CTemplate_ALDETOR;
+            a.IsMoreSampling = IsMoreSampling;
+            a.nMoreSamplCount = nMoreSamplCount;
+            a.nMoreSamplInterval = nMoreSamplInterval;
+            a.OnlyCaliAccuErr = OnlyCaliAccuErr;
+            a._IsToolErrPassCali = IsToolErrPassCali;
+            a._IsClearOneCaliErr = IsClearOneCaliErr;
         }
     }
 

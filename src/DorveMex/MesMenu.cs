@@ -51,7 +51,7 @@ namespace DorveMex
                 return;
             CaliRTData_Upload.WriteIni_GetCaliTaskID("account", p.Account);
             CaliRTData_Upload.WriteIni_GetCaliTaskID("password", p.Password);
-            List<CailBox> boxes = CheckedNodes(_frm.tvBox.Nodes).Select(f => f.caliChl.Box).Distinct().ToList();
+            List<CailBox> boxes = CaliMenu.CollectNodes<CaliChlNode>(_frm.tvBox.Nodes, true).Select(f => f.caliChl.Box).Distinct().ToList();
             new Thread(() =>
             {
                 BTS.RefreshLanguage(_frm.configCali.Language, null, true);
@@ -87,18 +87,6 @@ namespace DorveMex
         {
             foreach (var item in dic)
                 _frm.ShowLog(string.Format("Multimeter {0}: asset {1} {2} {3}", item.Key, item.Value.AssetsNo, item.Value.AssetsName, item.Value.Model));
-        }
-
-        private static List<CaliChlNode> CheckedNodes(TreeNodeCollection nodes)
-        {
-            var list = new List<CaliChlNode>();
-            foreach (TreeNode node in nodes)
-            {
-                if (node is CaliChlNode chl && node.Checked)
-                    list.Add(chl);
-                list.AddRange(CheckedNodes(node.Nodes));
-            }
-            return list;
         }
 
         public class ErpParam

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Common.Cail;
@@ -66,17 +65,13 @@ namespace DorveMex
                 _xwj.QueryXwjOccupy(box, Enumerable.Range(0, box.ChlCount).Select(i => _proc.LookForCaliChl(box, i)).ToList())));
             Add(menu, "Zero-point calibration...", () => Box(box =>
             {
-                var p = _frm.EditParam(new ZeroParam());
+                var p = _frm.EditParam(new BoxInfoMenu.ZeroParam());
                 if (p != null) _xwj.StartZeroPointCali(box, p.ZeroCaliType);
             }));
             Add(menu, "Temperature table...", () => Box(box =>
             {
-                var p = _frm.EditParam(new TempTableParam());
-                if (p == null) return;
-                // CSV：每行 温度,值
-                var table = File.ReadAllLines(p.CsvFile).Select(f => f.Split(',')).Where(f => f.Length >= 2)
-                    .Select(f => new TempeTable { Temperature = double.Parse(f[0]), value = double.Parse(f[1]) }).ToList();
-                _xwj.SetComparisonTable(box, p.Thermocouple, table, p.Interval);
+                var p = _frm.EditParam(new BoxInfoMenu.TempTableParam());
+                if (p != null) _xwj.SetComparisonTable(box, p.Thermocouple, p.ReadTable(), p.Interval);
             }));
             frm.menu.Items.Add(menu);
         }
@@ -169,7 +164,5 @@ namespace DorveMex
         public class TaskParam { public int TaskID { get; set; } }
         public class ShuntParam { public byte RangeIndex { get; set; } public double Ohm { get; set; } = 0.001; }
         public class AuxOffsetParam { public short[] Offsets { get; set; } = new short[8]; }
-        public class ZeroParam { public byte ZeroCaliType { get; set; } = 1; }
-        public class TempTableParam { public bool Thermocouple { get; set; } = true; public double Interval { get; set; } = 10; public string CsvFile { get; set; } = string.Empty; }
     }
 }

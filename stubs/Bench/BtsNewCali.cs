@@ -66,8 +66,10 @@ namespace Bench
                 case "SendCaliXWJBeginCali":
                     box.Handle(cmd, req, reply);
                     int chl = (int)req["chl"];
+                    // the channel's whole table: each type (CC, CV, DC, DV) and range, the standard K/B where none was written
                     if (chl >= 1 && chl <= box.Chls.Count)
-                        reply["kbs"] = new JArray(box.Chls[chl - 1].Kb.Select(p => KbJson(chl, p.Key, p.Value)));
+                        reply["kbs"] = new JArray(new[] { 0, 2, 4, 6 }.SelectMany(t => Enumerable.Range(0, (t == 0 ? box.ChgCurrRanges : t == 4 ? box.DisChgCurrRanges : box.VoltRanges).Length)
+                            .Select(r => KbJson(chl, t, r, box.Chls[chl - 1].GetKb(t, r, 0)))));
                     return true;
                 case "SendCaliXWJSetTresistorTable":
                     return TresistorTable(box, req, reply);
@@ -98,13 +100,11 @@ namespace Bench
             return true;
         }
 
-        private static JObject KbJson(int chl, string kindRange, int[] kb)
+        private static JObject KbJson(int chl, int type, int rng, int[] kb)
         {
-            string[] a = kindRange.Split('_');
-            int type = a[0] == "CC" ? 0 : a[0] == "CV" ? 2 : a[0] == "DC" ? 4 : 6;
             return new JObject
             {
-                ["chl"] = chl, ["type"] = type, ["seg"] = 0, ["rng"] = int.Parse(a[1]),
+                ["chl"] = chl, ["type"] = type, ["seg"] = 0, ["rng"] = rng,
                 ["DA_K"] = kb[0], ["DA_B"] = kb[1], ["AD_K"] = kb[2], ["AD_B"] = kb[3]
             };
         }

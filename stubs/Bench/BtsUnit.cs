@@ -124,7 +124,7 @@ namespace Bench
             var box = new BtsBox { Unit = unit, XwjID = (int)b["xwjID"], BoxType = (string)b["boxType"] ?? "Std" };
             if (b["voltRanges"] != null) box.VoltRanges = b["voltRanges"].ToObject<double[]>();
             if (b["chgCurrRanges"] != null) box.ChgCurrRanges = b["chgCurrRanges"].ToObject<double[]>();
-            box.DisChgCurrRanges = b["disChgCurrRanges"] != null ? b["disChgCurrRanges"].ToObject<double[]>() : box.ChgCurrRanges;
+            box.DisChgCurrRanges = b["disChgCurrRanges"] != null ? b["disChgCurrRanges"].ToObject<double[]>() : (double[])box.ChgCurrRanges.Clone();
             if (b["wires"] != null) box.Wires = b["wires"].ToObject<string[]>();
             if (b["batteryVolt"] != null) box.BatteryVolt = (double)b["batteryVolt"];
             box.Serial = (string)b["serial"] ?? string.Format("SN{0:D3}{1:D2}", unit.DevID, box.XwjID);

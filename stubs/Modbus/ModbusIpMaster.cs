@@ -8,7 +8,7 @@ using System.Net.Sockets;
 namespace Modbus.Device
 {
     /// <summary>Modbus TCP 主站</summary>
-    public class ModbusIpMaster : IDisposable
+    public class ModbusIpMaster
     {
         private const byte DefaultUnitId = 0;
         private readonly TcpClient _tcpClient;
@@ -122,10 +122,5 @@ namespace Modbus.Device
 
         private static byte Hi(ushort v) { return (byte)(v >> 8); }
         private static byte Lo(ushort v) { return (byte)(v & 0xFF); }
-
-        public void Dispose()
-        {
-            _tcpClient?.Close();
-        }
     }
 }

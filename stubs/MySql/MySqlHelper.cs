@@ -9,14 +9,12 @@ namespace Common
         public static string DbName = string.Empty;
         public static string UserName = string.Empty;
         public static string Pwd = string.Empty;
-        public static uint Port = 3306;
 
         public static string ConnString(string host)
         {
             var b = new MySqlConnectionStringBuilder
             {
                 Server = host,
-                Port = Port,
                 Database = DbName,
                 UserID = UserName,
                 Password = Pwd,

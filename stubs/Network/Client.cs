@@ -167,7 +167,7 @@ namespace Network
                     _listDev.Add(dev);
                 }
                 dev.IP = (string)d["IP"];
-                dev.ZwjGuid = (string)d["ZwjGuid"];
+                dev.ZwjGuid = dev.DevUid = (string)d["ZwjGuid"];
                 dev.ZwjVer = (string)d["ZwjVer"];
                 _dicDevBoxID[dev] = d["boxes"].ToObject<List<int>>();
             }

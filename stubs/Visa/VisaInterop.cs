@@ -79,8 +79,6 @@ namespace Ivi.Visa.Interop
         private readonly TcpClient _client;
         private readonly int _termChar = '\n';
 
-        public int Timeout = 3000;
-
         public TcpSession(TcpClient client, string options)
         {
             _client = client;
@@ -119,7 +117,7 @@ namespace Ivi.Visa.Interop
         /// <summary>读到终止符为止(跳过上一应答留下的 CR/LF)</summary>
         public string ReadString(int count)
         {
-            _client.ReceiveTimeout = Timeout;
+            _client.ReceiveTimeout = 3000;
             var stream = _client.GetStream();
             var sb = new StringBuilder();
             while (sb.Length < count)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Bench;
@@ -9,6 +10,7 @@ using Common.Cail;
 using Common.Cail.Calculate;
 using Common.Log;
 using DorveMex.BLL;
+using DorveMex.BLL.Export;
 using Network;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -157,10 +159,20 @@ namespace DorveMex.Tests
             KBValue kb = BoxKBCalc.GetChlCVKBVal(chl.Box, 2, 0, 0);
             Assert.Equal(new[] { kb.lDA_K, kb.lDA_B, kb.lAD_K, kb.lAD_B }, benchChl.Kb["CV_0"]);
 
+            // 调整后的复校（窗口的精度测试选项 Retest）：结果进第二张表，导出 Accuracy2
             var accu = NewCaliAccu(cfg, log);
+            var p = new CaliAccuParam(accu) { CurrAccuTestType = CailEnum.AutoCaliType.Retest };
+            p.SetTo(accu);
             accu.StartPrecisCali(new List<CaliChannel> { chl }, Tools(cfg, chl), MultBox());
-            Assert.True(10 == accu.listCaliGridDate.Count, string.Join("\n", log.Lines));
-            Assert.All(accu.listCaliGridDate, r => Assert.False(r.bError, r.strErr + " " + r.SetValue + " " + r.ShowValue + " " + r.MeterValue));
+            Assert.True(10 == accu.listSecondCaliGridDate.Count, string.Join("\n", log.Lines));
+            Assert.Empty(accu.listCaliGridDate);
+            Assert.All(accu.listSecondCaliGridDate, r => Assert.False(r.bError, r.strErr + " " + r.SetValue + " " + r.ShowValue + " " + r.MeterValue));
+
+            string dir = Path.Combine(Path.GetTempPath(), "recheck_" + Guid.NewGuid().ToString("N"));
+            cfg.listExConfigpItem.Add(new ExConfigpItem { caliTestType = CailEnum.CaliTestType.AutoCalibrationAccuracy_2, dirName = dir, fileName = "accu2" });
+            var exp = new ExpMain(41, cfg, log, adjust, accu, null, null) { listCaliChl = new List<CaliChannel> { chl } };
+            exp.StartExport(CailEnum.CaliTestType.AutoCalibrationAccuracy_2);
+            Assert.True(File.Exists(Path.Combine(dir, "accu2.xlsx")), string.Join("\n", log.Lines));
         }
 
         [Fact]
@@ -198,7 +210,7 @@ namespace DorveMex.Tests
         {
             StartBench();
             var cfg = NewConfig();
-            CaliChannel chl = Chl(_mainBox, 4);
+            CaliChannel chl = Chl(_mainBox, 3);
             var manual = new ManualCaliAccuracy(_listClient, cfg, _caliFunction, new Tips());
             var shown = new List<string>();
             manual.actAutoCaliSamp += f => { lock (shown) shown.Add(f); };
@@ -216,7 +228,7 @@ namespace DorveMex.Tests
             {
                 manual.Stop(chl);
             }
-            Assert.False(BtsServer.FindChl(UnitIP, 1, 4).Occupied);
+            Assert.False(BtsServer.FindChl(UnitIP, 1, 3).Occupied);
         }
 
         [Fact]
@@ -368,6 +380,9 @@ namespace DorveMex.Tests
             Assert.False(calc.CalculateKB(row(1, 1.0, 1.0), row(4, 1.5, 4.0)));
             Assert.Equal(7, calc.err_code);
             Assert.Equal(CailEnum.KBValueStatus.ERR, BoxKBCalc.GetChlCVKBVal(chl.Box, 2, 0, 0).nState);
+            // 同一实例：失败段之后的好段错误码归零
+            Assert.True(calc.CalculateKB(row(1, 1.01, 1.01), row(4, 4.04, 4.04)), calc.errStr);
+            Assert.Equal(0, calc.err_code);
         }
     }
 }

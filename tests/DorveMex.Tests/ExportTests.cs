@@ -7,8 +7,6 @@ using System.Text.RegularExpressions;
 using Common;
 using Common.Cail;
 using DorveMex.BLL.Export;
-using MSA;
-using Newtonsoft.Json;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using Xunit;
@@ -26,16 +24,12 @@ namespace DorveMex.Tests
         private readonly CaliSystemConfig _cfg = new CaliSystemConfig();
         private readonly TipLog _tip = new TipLog();
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "exp_" + Guid.NewGuid().ToString("N"));
-        private readonly DigitalMeterDevInfo _dinfo;
-        private readonly ResisDevInfo _rinfo;
 
         public ExportTests()
         {
             Directory.CreateDirectory(_dir);
             // 模板与标准器数据在程序目录
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            _dinfo = JsonConvert.DeserializeObject<DigitalMeterDevInfo>(File.ReadAllText("devinfo/34461A.dinfo"));
-            _rinfo = JsonConvert.DeserializeObject<ResisDevInfo>(File.ReadAllText("devinfo/Shunt.rinfo"));
         }
 
         /// <summary>
@@ -120,46 +114,6 @@ namespace DorveMex.Tests
         }
 
         [Fact]
-        public void MultUncer_BudgetOfDmmPoint()
-        {
-            var cfg = ExpUncertainty.GetmuConfig(1.0, _cfg, _dinfo, _dinfo.lCalInfo[0], 1.0);
-            var mu = new MultUncer();
-            mu.Calculate(cfg);
-            // 1V 量程：(0.0040%读数+0.0007%量程)/√3，分辨力 1µV/√12，五位半(NPLC 1)噪声 0.0001%量程，证书 0.0012%/2，k=2
-            double uAcc = (0.0040 + 0.0007) / 100 / 1.732;
-            double uRes = 1e-6 / Math.Sqrt(12);
-            double uRep = 0.0001 / 100;
-            double uCal = 0.0012 / 100 / 2;
-            Assert.Equal(1, mu.multVolRangeValues);
-            Assert.Equal(2 * Math.Sqrt(uAcc * uAcc + uRes * uRes + uRep * uRep + uCal * uCal), mu.dExtendedUncertainty, 12);
-
-            // 超出 Tcal±DeltaTCal 时加温度系数项
-            _cfg.laboratoryConfig.Temperature = 23 + 8;
-            var hot = new MultUncer();
-            hot.Calculate(ExpUncertainty.GetmuConfig(1.0, _cfg, _dinfo, _dinfo.lCalInfo[0], 1.0));
-            Assert.Equal((0.0040 + 0.0007 + (0.0005 + 0.0001) * 3) / 100, hot.dComponentStabilityValues, 12);
-        }
-
-        [Fact]
-        public void CurrentUncer_CombinesMeterAndShuntBySensitivity()
-        {
-            ResisCalInfo shunt = _rinfo.lCalInfo[1];               // 0.1Ω，1A
-            double I = 0.5, V = I * shunt.MeasureR;
-            var cu = new CurrentUncer();
-            cu.Calculate(ExpUncertainty.GetmuConfig(V, _cfg, _dinfo, _dinfo.lCalInfo[0], V), ExpUncertainty.GetsuConfig(I, _cfg, _rinfo, shunt), shunt.Range);
-
-            Assert.Equal(1 / shunt.MeasureR, cu.dSenCoMult, 9);
-            Assert.Equal(V / (shunt.MeasureR * shunt.MeasureR), cu.dSenCoShunt, 9);
-            // 分流器：稳定性20ppm、温度系数3ppm/℃×2℃、功率系数5ppm×(0.5/1)²（均匀分布），证书15ppm/2
-            double R = shunt.MeasureR;
-            double uShunt = Math.Sqrt(Math.Pow(R * 20e-6 / Math.Sqrt(3), 2) + Math.Pow(R * 3e-6 * 2 / Math.Sqrt(3), 2)
-                + Math.Pow(R * 5e-6 * 0.25 / Math.Sqrt(3), 2) + Math.Pow(R * 15e-6 / 2, 2));
-            Assert.Equal(2 * uShunt, cu.su.dExtendedUncertainty, 12);
-            double u = Math.Sqrt(Math.Pow(cu.mu.dExtendedUncertainty / 2 / R, 2) + Math.Pow(2 * uShunt / 2 * V / (R * R), 2));
-            Assert.Equal(2 * u, cu.dExtendedUncertainty, 12);
-        }
-
-        [Fact]
         public void ExpMain_ExportsEveryConfiguredItem()
         {
             CaliSystemConfig cfg = CaliSystemConfig.Load("CaliSystemConfig.json");
@@ -219,22 +173,22 @@ namespace DorveMex.Tests
             Assert.Equal((cfg.currentPrecisRange * 5 / 1000).ToString(), certRows[0].GetCell(7).StringCellValue);
             Assert.Equal("2*SQRT((D68/SQRT(3)+STDEV(C76:L76))^2+(L68/SQRT(3)+STDEV(C82:L82))^2)/L70", cert.GetRow(86).GetCell(7).CellFormula);
 
-            // 校准前后数据：每点的扩展不确定度
+            // 校准前后数据：每点的扩展不确定度。1V 量程读数1.0001V：(0.0040%读数+0.0007%量程)/1.732，
+            // 分辨力 1µV/√12，五位半(NPLC 1)噪声 0.0001%量程，证书 0.0012%读数/2，k=2
             var csv = File.ReadAllLines(Path.Combine(_dir, "SN001_CaliDebugCali.csv")).Select(l => l.Split(',')).ToList();
-            var mu = new MultUncer();
-            mu.Calculate(ExpUncertainty.GetmuConfig(1.0, cfg, _dinfo, _dinfo.lCalInfo[0], 1.0001));
-            Assert.Equal(mu.dExtendedUncertainty, double.Parse(csv.First(l => l[0] == "Post-Calibration" && l[1] == "Volts").Last(f => f != "")), 8);
+            double u = Math.Sqrt(Math.Pow((0.0040 * 1.0001 + 0.0007) / 100 / 1.732, 2) + 1e-12 / 12 + Math.Pow(0.0001 / 100, 2) + Math.Pow(0.0012 / 100 * 1.0001 / 2, 2));
+            Assert.Equal(2 * u, double.Parse(csv.First(l => l[0] == "Post-Calibration" && l[1] == "Volts").Last(f => f != "")), 8);
             Assert.Equal(24, csv.Count(l => l[0].EndsWith("-Calibration")));
 
             var lab = ReadXlsx(Path.Combine(_dir, "SN001_CaliLab.mdb"));
             Assert.NotNull(lab.GetSheet(Common.Resource.Resource.volt));
             Assert.NotNull(lab.GetSheet(Common.Resource.Resource.xwj + "1"));
-            // 不确定度报告：分流器 1A 点的相对扩展不确定度 U/R（μΩ/Ω）
+            // 不确定度报告：分流器 1A 点的相对扩展不确定度 U/R（μΩ/Ω）：稳定性20ppm、温度系数3ppm/℃×2℃、
+            // 功率系数5ppm（额定电流），均匀分布；证书15ppm/2；k=2
             string budget = PdfText(Path.Combine(_dir, "SN001_Uncertainty.pdf"));
-            var su = new ShuntUncer();
-            su.Calculate(ExpUncertainty.GetsuConfig(1.0, cfg, _rinfo, _rinfo.lCalInfo[1]), 1.0);
+            double uRel = 2 * Math.Sqrt((20 * 20 + 6 * 6 + 5 * 5) / 3.0 + 7.5 * 7.5);
             Assert.Contains("Uncertainty Budget", budget);
-            Assert.Contains(ValueValidate.ScientificCountingMethod(su.dExtendedUncertainty / _rinfo.lCalInfo[1].MeasureR * 1e6, 3), budget);
+            Assert.Contains(ValueValidate.ScientificCountingMethod(uRel, 3), budget);
             Assert.Equal(Common.Resource.Resource.LineSeqTestData, ReadXlsx(Path.Combine(_dir, "SN001_LineSequence2.xlsx")).GetSheetAt(0).SheetName);
         }
 

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Windows.Forms;
 using Bench;
 using Common;
 using Common.Cail;
@@ -122,11 +124,32 @@ namespace DorveMex.Tests
         }
 
         [Fact]
-        public void GetSerialNumberFromNet_ReadsTheSerialFromTheMeterWebPage()
+        public void Multimeter_SerialFromItsWebPage_ThenAssetRecordFromTheAssetErp()
         {
             StartBench();
-            var tree = new DorveMex.Methods.CaliMethodsEx.UpdateTreeViewBox(new List<Network.Client>(), null, new CaliSystemConfig());
-            Assert.Equal("MY60012345", tree.GetSerialNumberFromNet(MeterIP));
+            // 资产ERP的令牌密钥与程序的 CaliAssetCode.ini 相同
+            string key = IniFile.Read(BTS.ConfigDir() + "\\CaliAssetCode.ini", "BTS", "EncryKey", "", 1024);
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            var web = WebApi.Start(new BenchSettings { Root = JObject.Parse("{'meterSerial':'MY60012345','web':{'port':" + port + ",'encryKey':'" + key + "','assetsNo':'DMM-7'}}") });
+            CaliRTData_Upload.WriteIni_GetCaliTaskID("WebRoot", "http://127.0.0.1:" + port);
+            try
+            {
+                var cfg = new CaliSystemConfig();
+                cfg.listMultIP.Add(MeterIP);
+                var online = new CaliOnline(new List<Network.Client>(), cfg, null, new TipLog());
+                var assets = new BlockingCollection<Dictionary<string, AssetsDetailModel>>();
+                online.actdicMutiMeterAssetInfo = assets.Add;
+                new DorveMex.Methods.CaliMethodsEx.UpdateTreeViewBox(new List<Network.Client>(), new TreeView(), cfg, online).SearchMultiMeter();
+                Assert.True(assets.TryTake(out var dic, 20000));
+                Assert.Equal("DMM-7", dic["MY60012345"].AssetsNo);
+            }
+            finally
+            {
+                web.Stop();
+            }
         }
 
         [Fact]

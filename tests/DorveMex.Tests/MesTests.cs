@@ -140,6 +140,26 @@ namespace DorveMex.Tests
         }
 
         [Fact]
+        public void TaskFinished_AfterAccuracyCheck_UploadsEachBoxTaskOnce()
+        {
+            CailBox box = NewBox();
+            Assert.True(new GetCaliTaskID(new CaliSystemConfig()).GetCaliTaskID_Upload(new List<CailBox> { box }));
+            var up = new Thread(CaliTaskFinished_Up.RunThreadUploadCaliTaskFinished) { IsBackground = true };
+            up.Start();
+            try
+            {
+                MesMenu.UpTaskFinished(new[] { new CaliChannel(box, 1), new CaliChannel(box, 2) });
+                Assert.True(SpinWait.SpinUntil(() => Received(_web, "complete_conclusion_betch").Count > 0, 10000));
+                var body = JArray.Parse(Received(_web, "complete_conclusion_betch").Single().Value);
+                Assert.Equal(box.dicCaliTaskID["127.0.0.2_3"], (long)body.Single()["task_id"]);
+            }
+            finally
+            {
+                up.Abort();
+            }
+        }
+
+        [Fact]
         public void AuxZeroPointResult_LogsInAndUploads()
         {
             CailBox box = NewBox();

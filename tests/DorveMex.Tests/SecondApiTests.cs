@@ -90,6 +90,7 @@ namespace DorveMex.Tests
             var proc = Online();
             var dev = Assert.Single(proc.TreeInfo.ListDev);
             Assert.Equal(UnitIP, dev.Dev.IP);
+            Assert.False(dev.Text.EndsWith("()"), dev.Text);
             var xwj = dev.ListNode.ToList();
             Assert.Equal(new[] { 4, 2 }, xwj.Select(f => f.ListChild.Count).ToArray());
             Assert.Equal(5.0, xwj[0].Xwj.DicVoltRange[0]);
@@ -140,15 +141,17 @@ namespace DorveMex.Tests
             Assert.Equal(1, (int)bench.Info["TempType"]);
             Assert.DoesNotContain(bench.Chls, f => f.Occupied || f.CaliMode);
 
-            // 读KB、导出KB
+            // 读KB；导出未调整过的下位机的KB：每个通道整张表（CC、CV、DC、DV 各量程）
             bench.Chls[0].SetKb(2, 0, 0, false, 33000, 12);
             h.Xwj.StartReadKB(box);
-            SpinWait.SpinUntil(() => box.DicChlKB.ContainsKey(0) && !bench.Chls.Any(f => f.Occupied), 10000);
-            Assert.Contains(box.DicChlKB[0], f => f.StepType == CaliEnum.StepADTypes.VoltFactor && f.IntAfterKB.DA_K == 33000);
+            Assert.True(SpinWait.SpinUntil(() => box.DicChlKB.ContainsKey(0) && box.DicChlKB[0].Any(f => f.StepType == CaliEnum.StepADTypes.VoltFactor
+                && f.IntAfterKB.DA_K == 33000) && !bench.Chls.Any(f => f.Occupied), 10000));
             string path = Path.Combine(Path.GetTempPath(), "h6_kb.bin");
             File.Delete(path);
-            h.Xwj.StartExportKB(box, path);
+            h.Xwj.StartExportKB(Box(2), path);
             Assert.True(SpinWait.SpinUntil(() => File.Exists(path) && new FileInfo(path).Length > 0, 10000));
+            var kbs = Serializer.DeserializeBinary<Dictionary<int, List<CaliXwjKB>>>(path, null, "test");
+            Assert.Equal(new[] { 4, 4 }, kbs.Values.Select(f => f.Count(k => k.IntAfterKB.DA_K == 32768)).ToArray());
 
             // 清EEPROM并保留箱号
             h.Xwj.StartClearEEThread(box);

@@ -26,7 +26,6 @@ namespace BTSDALib.Export
     {
         private readonly List<KeyValuePair<XSSFSheet, WriteSheetEventHandle>> _listSheetWriter = new List<KeyValuePair<XSSFSheet, WriteSheetEventHandle>>();
         private readonly Dictionary<StreamWriter, XSSFSheet> _dicWriterSheet = new Dictionary<StreamWriter, XSSFSheet>();
-        private HorizontalAlignment _defaultAlign = HorizontalAlignment.Right;
 
         public XSSFWorkbook CreateWorkBook(string title, string subject, HorizontalAlignment defaultAlign)
         {
@@ -35,7 +34,6 @@ namespace BTSDALib.Export
             props.Title = title;
             props.Subject = subject;
             props.Creator = title;
-            _defaultAlign = defaultAlign;
             return wb;
         }
 

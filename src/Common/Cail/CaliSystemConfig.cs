@@ -37,18 +37,6 @@ namespace Common.Cail
             }
             return new CaliSystemConfig();
         }
-
-        public void Save(string path = null)
-        {
-            try
-            {
-                File.WriteAllText(path ?? FilePath(), JsonConvert.SerializeObject(this, Formatting.Indented));
-            }
-            catch (Exception ex)
-            {
-                LogNC.LogErr("CaliSystemConfig.Save:" + ex.Message);
-            }
-        }
         #endregion
 
         public LanguageType Language = LanguageType.English;

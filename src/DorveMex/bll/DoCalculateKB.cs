@@ -53,6 +53,7 @@ namespace DorveMex.BLL
             _higShowValue = highCaliDate.ShowValue;
             _higMeterValue = highCaliDate.MeterValue;
             bError = false;
+            err_code = 0;
             if (_caliType == 33)//对台式表的轻载进行校准数据处理
             {
                 return DoAccountAuxKB(bWriteKB);

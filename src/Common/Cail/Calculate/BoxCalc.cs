@@ -45,12 +45,10 @@ namespace Common.Cail.Calculate
             return GetBoxVoltRangeVal(box, nRangeIndex);
         }
 
-        /// <summary>量程显示：电压量程/电流量程，nRangeIndex &lt; 0 时取最大量程</summary>
+        /// <summary>量程显示：校准类型对应量的量程值与单位（如 5V、6A），nRangeIndex &lt; 0 时取最大量程</summary>
         public static string GetRangeValstr(CailBox box, int nRangeIndex, byte byCaliType)
         {
-            double volt = nRangeIndex < 0 ? GetBoxMaxVoltRangeVal(box) : GetBoxVoltRangeVal(box, 0);
-            double curr = nRangeIndex < 0 ? GetBoxMaxCurrRangeVal(box) : GetBoxCurrRangeVal(box, nRangeIndex);
-            return volt + "V" + curr + "A";
+            return GetRangeVal(box, nRangeIndex, byCaliType) + CaliType.Unit(byCaliType);
         }
 
         /// <summary>
@@ -167,7 +165,6 @@ namespace Common.Cail.Calculate
         public static double GetBoxMaxVoltRangeVal(this CailBox box) { return BoxCalc.GetBoxMaxVoltRangeVal(box); }
         public static double GetRangeVal(this CailBox box, int nRangeIndex, byte byCaliType) { return BoxCalc.GetRangeVal(box, nRangeIndex, byCaliType); }
         public static string GetRangeValstr(this CailBox box, int nRangeIndex, byte byCaliType) { return BoxCalc.GetRangeValstr(box, nRangeIndex, byCaliType); }
-        public static bool IsMultRangeTool(this CailBox box) { return BoxCalc.IsMultRangeTool(box); }
         public static bool DVSupport(this CailBox box) { return BoxCalc.DVSupport(box); }
     }
 }
