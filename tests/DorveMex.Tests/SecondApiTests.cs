@@ -40,13 +40,14 @@ namespace DorveMex.Tests
             lock (_lock)
             {
                 Network.Client.Port = BtsPort;
+                // 其他测试也指向各自的web接口
+                IniFile.Write(BTS.ConfigDir() + "\\GetCaliTaskID.ini", "BTS", "WebRoot", "http://127.0.0.1:" + WebPort);
                 if (_proc != null)
                     return _proc;
                 BtsServer.Start(JToken.Parse("{'servers':[{'ip':'" + SvrIP + "','port':" + BtsPort + ",'units':[{'ip':'" + UnitIP + "','devID':8,'devType':2,'boxes':[" +
                     "{'xwjID':1,'chls':4,'chgCurrRanges':[1,6]},{'xwjID':2,'chls':2}]}]}]}"));
                 WebApi.Start(new BenchSettings { Root = JObject.Parse("{'meterSerial':'MY1','web':{'port':" + WebPort +
                     ",'account':'cali','password':'pw','encryKey':'k','assetsNo':'A1','assetsName':'DMM','model':'34461A'}}") });
-                IniFile.Write(BTS.ConfigDir() + "\\GetCaliTaskID.ini", "BTS", "WebRoot", "http://127.0.0.1:" + WebPort);
                 var proc = new CaliProcess(Config());
                 var done = new ManualResetEvent(false);
                 proc.OnlineFinishEvent += () => done.Set();
