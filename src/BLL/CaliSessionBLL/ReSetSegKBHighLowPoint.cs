@@ -37,14 +37,14 @@ namespace DorveMex.BLL
             int lowPoint = BoxKBCalc.CurrentFloatToLong(caliChl.Box, lowSetValue, val, CailEnum.DA_ADType.DA);
             int lowPointAD = BoxKBCalc.CurrentFloatToLong(caliChl.Box, lowSetValue, val, CailEnum.DA_ADType.AD);
 
-            BoxKBCalc.SetCCKBDALowPoint(caliChl.Box, caliChl.ChlID, nRangeIndex, segIndex, lowPointAD);
-            BoxKBCalc.SetCCKBADLowPoint(caliChl.Box, caliChl.ChlID, nRangeIndex, segIndex, lowPoint);
+            BoxKBCalc.SetCCKBDALowPoint(caliChl.Box, caliChl.ChlID, nRangeIndex, segIndex, lowPoint);
+            BoxKBCalc.SetCCKBADLowPoint(caliChl.Box, caliChl.ChlID, nRangeIndex, segIndex, lowPointAD);
 
             int highPoint = BoxKBCalc.CurrentFloatToLong(caliChl.Box, highSetValue, val, CailEnum.DA_ADType.DA);
             int highPointAD = BoxKBCalc.CurrentFloatToLong(caliChl.Box, highSetValue, val, CailEnum.DA_ADType.AD);
 
-            BoxKBCalc.SetCCKBDAHighPoint(caliChl.Box, caliChl.ChlID, nRangeIndex, segIndex, highPointAD);
-            BoxKBCalc.SetCCKBADHighPoint(caliChl.Box, caliChl.ChlID, nRangeIndex, segIndex, highPoint);
+            BoxKBCalc.SetCCKBDAHighPoint(caliChl.Box, caliChl.ChlID, nRangeIndex, segIndex, highPoint);
+            BoxKBCalc.SetCCKBADHighPoint(caliChl.Box, caliChl.ChlID, nRangeIndex, segIndex, highPointAD);
         }
 
         private void ReSetDCHighLowPoint(CaliChannel caliChl, int nRangeIndex, int segIndex, double lowSetValue, double highSetValue)
