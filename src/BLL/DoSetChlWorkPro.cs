@@ -35,6 +35,7 @@ namespace DorveMex.BLL
             catch (Exception ex)
             {
                 Common.LogNC.LogErr("DoSetChlWorkProcessMr Exception:" + ex.ToString());
+                return false;
             }
             return true;
         }
