@@ -211,7 +211,7 @@ namespace DorveMex.BLL.Export
                     string[] rowTableValue2 = { listString[i] };
                     _btsExcel.AddRow(sw, iStartRow + 1 + i, 7, rowTableValue2, styleIDValueBase2);
                 }
-                _btsExcel.AddRow(sw, iStartRowTable, 7, new string[0], styleIDValueBase2); //第八行为空
+                _btsExcel.AddRow(sw, iStartRowTable - 1, 7, new string[0], styleIDValueBase2); //第七行为空
 
                 //线性表
                 string[] rowTableValue3 = { Resource.LineSeqTestData }; //线性校准数据
@@ -359,7 +359,7 @@ namespace DorveMex.BLL.Export
                     string[] rowTableValue2 = { listString[i] };
                     _btsExcel.AddRow(sw, iStartRow + 1 + i, 8, rowTableValue2, styleIDValueBase2);
                 }
-                _btsExcel.AddRow(sw, iStartRowTable, 8, new string[0], styleIDValueBase2); //第八行为空
+                _btsExcel.AddRow(sw, iStartRowTable - 1, 8, new string[0], styleIDValueBase2); //第七行为空
 
                 //线性表
                 string[] rowTableValue3 = { Resource.LineSeqTestData }; //线性校准数据
