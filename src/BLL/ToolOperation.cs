@@ -462,6 +462,7 @@ namespace DorveMex.BLL
 					if (!this.IGBTToolStatusCheck(IGBT_ToolDefine.ToolStatus.CALI_COMPLETE, mbus, out num))
 					{
 						this._logInfo.SendTip(Leaver.Error, string.Format(Resource1.CaliTaskComSentTip6, num));
+						return false;
 					}
 				}
 			}
