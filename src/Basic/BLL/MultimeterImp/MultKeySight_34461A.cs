@@ -18,7 +18,7 @@ namespace DorveMex.BLL
     public class MultKeySight_34461A : MultimeterImp 
     { 
         private TcpNega _TcpNega;
-        private string _strRecv;
+        private volatile string _strRecv;
         private string _multiBoxIP;
 
         /// <summary>
@@ -123,9 +123,10 @@ namespace DorveMex.BLL
             decimal dc;
             if (_strRecv == null)
             {
+                var ctsTimeout = new CancellationTokenSource();
                 Task taskTimeout = Task.Run(() =>
                 {
-                    while (_strRecv == null)
+                    while (_strRecv == null && !ctsTimeout.IsCancellationRequested)
                     {
                         Thread.Sleep(1);
                     }
@@ -149,6 +150,7 @@ namespace DorveMex.BLL
                 {
                     taskTimeout.Wait(1200);
                 }
+                ctsTimeout.Cancel();
             }
             /********TCP********/
             if (_strRecv == null)
