@@ -59,16 +59,22 @@ namespace DorveMex.BLL
 
         public void CaliCmdThread_UnLock(int cmdID)
         {
-            if (_dicCaliLock.ContainsKey(cmdID))
+            lock (this)
             {
-                _dicCaliLock[cmdID].ReleaseLock();
+                if (_dicCaliLock.ContainsKey(cmdID))
+                {
+                    _dicCaliLock[cmdID].ReleaseLock();
+                }
             }
         }
         public void dicCaliLock_RemoveCmdID(int cmdID)
         {
-            if (_dicCaliLock.ContainsKey(cmdID))
+            lock (this)
             {
-                _dicCaliLock.Remove(cmdID);
+                if (_dicCaliLock.ContainsKey(cmdID))
+                {
+                    _dicCaliLock.Remove(cmdID);
+                }
             }
         }
 
@@ -85,17 +91,21 @@ namespace DorveMex.BLL
 
         public void UpdateReply(int cmdID, Common.Cail.CailEnum.Reply reply, Common.Cail.CailMessage cailMessage)
         {
-            if (!_dicReply.ContainsKey(cmdID))
+            lock (this)
             {
-                _dicReply[cmdID] = new ReplyMessage();
+                if (!_dicReply.ContainsKey(cmdID))
+                {
+                    _dicReply[cmdID] = new ReplyMessage();
+                }
+                _dicReply[cmdID].reply = reply;
+                _dicReply[cmdID].cailMessage = cailMessage;
             }
-            _dicReply[cmdID].reply = reply;
-            _dicReply[cmdID].cailMessage = cailMessage;
         }
 
         public ReplyMessage GetReply(int cmdID, bool bTimeout)
         {
             ReplyMessage replyMessage = new ReplyMessage();
+            lock (this)
             {
                 Common.Cail.CailEnum.Reply reply = 0;
                 Common.Cail.CailMessage cailMessage = null;
