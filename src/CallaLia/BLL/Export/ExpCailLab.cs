@@ -876,7 +876,7 @@ namespace DorveMex.BLL.Export
                     var resisCalInfo = _dicResisCalInfo[nRangeIndex];
                     double dMeterDisValue = SystemUnit.ToDisplayValue(dMeterValue, UnitIndex.Amps_DCA);
                     double setVolt = dMeterDisValue * resisCalInfo.MeasureR;
-                    var mmConfig = ExpUncertainty.GetmuConfig(SystemUnit.ToDisplayValue(dSetValue, UnitIndex.Volt_DC) * resisCalInfo.MeasureR, _configCali, _digitalMeterDevInfo, _meterCalInfo, setVolt);
+                    var mmConfig = ExpUncertainty.GetmuConfig(SystemUnit.ToDisplayValue(dSetValue, UnitIndex.Amps_DCA) * resisCalInfo.MeasureR, _configCali, _digitalMeterDevInfo, _meterCalInfo, setVolt);
                     var suConfig = ExpUncertainty.GetsuConfig(dMeterDisValue, _configCali, resisDevInfo, resisCalInfo);
                     CurrentUncer cu = new CurrentUncer();
 
