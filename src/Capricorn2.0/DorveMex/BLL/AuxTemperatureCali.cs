@@ -69,6 +69,7 @@ namespace DorveMex.BLL
 
         public void StartLine(List<CaliChannel> listCaliChl, CailBox tempBox)
         {
+            CaliChannel occupiedChl = null;
             try
             {
                 _logInfo.SendTip(Leaver.I, Common.Resource.Resource.StartTempCali);
@@ -82,6 +83,7 @@ namespace DorveMex.BLL
                         _logInfo.SendTip(Leaver.E, string.Format(Common.Resource.Resource1.FailToOccupyChannelEndTypeOfCalibration, chl.ToString()));
                         return;
                     }
+                    occupiedChl = chl;
                     int indPoints = 0;
                     foreach (PrecisionPoint cpt in _listCaliPointValue)
                     {
@@ -101,6 +103,7 @@ namespace DorveMex.BLL
                     {
                         _logInfo.SendTip(Leaver.E, string.Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, chl.ToString()));
                     }
+                    occupiedChl = null;
                     int _waitTime = ToolWaitTime.GetChlSwitchWaitTime(_configCali);
                     _logInfo.SendTip(Leaver.I, string.Format(Common.Resource.Resource2.ChannelSwitchingWaitingTimeBetweenChannelsMs, chl.ToString(), _waitTime));
                     System.Threading.Thread.Sleep(_waitTime);
@@ -111,6 +114,19 @@ namespace DorveMex.BLL
             {
                 LogNC.LogErr("LineSequence Exception:" + ex.ToString());
                 _logInfo.SendTip(Leaver.E, ex.Message);
+                try
+                {
+                    if (occupiedChl != null)
+                    {
+                        _chlQccupy.ChlShut(occupiedChl);
+                        _chlQccupy.Release(occupiedChl);
+                    }
+                    _TemperatureCaliTool.Close();
+                }
+                catch (Exception exClean)
+                {
+                    LogNC.LogErr("LineSequence Exception:" + exClean.ToString());
+                }
             }
         }
 
