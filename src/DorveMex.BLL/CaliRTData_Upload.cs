@@ -305,10 +305,10 @@ namespace DorveMex.BLL
 
                                 CaliRTData_Upload.SaveCaliUpFailedData(posJson);
 
-                                break;
+                                continue;
                             }
-                            RTData_Upload(listOutPutData, ref dicSeqId);
-                            break;
+                            CaliRTData_Upload.SaveCaliUpFailedData(posJson);
+                            continue;
                         }
                         else
                         {
@@ -325,7 +325,7 @@ namespace DorveMex.BLL
                                     var errMsg = string.Format(Resource1.caliCmdTipFormat2 , resss.message);
                                     _logInfo.SendTip(Leaver.Utility, errMsg);
                                     CaliRTData_Upload.SaveCaliUpFailedData(posJson);
-                                    break;
+                                    continue;
                                 }
 
                             }
@@ -334,7 +334,7 @@ namespace DorveMex.BLL
                                 var errMsg = string.Format(Resource1.caliCmdTipFormat3, response.StatusCode);
                                 _logInfo.SendTip(Leaver.Utility, errMsg);
                                 CaliRTData_Upload.SaveCaliUpFailedData(posJson);
-                                break;
+                                continue;
                             }
 
 
@@ -346,7 +346,7 @@ namespace DorveMex.BLL
                         string msg = string.Format(Resource1.caliCmdTipFormat4, ex.ToString());
                         _logInfo.SendTip(Leaver.Utility, msg);
                         CaliRTData_Upload.SaveCaliUpFailedData(posJson);
-                        break;
+                        continue;
                     }
                 }
                 return true;
@@ -566,6 +566,15 @@ namespace DorveMex.BLL
             }
         }
 
+        private static void ResaveCaliUpFailedData(string calidata)
+        {
+            lock (_lockSaveFailedData)
+            {
+                _listUpFailedData.Remove(calidata);
+                SaveCaliUpFailedData(calidata);
+            }
+        }
+
         public static void RunThreadUpFailedData()
         {
             try
@@ -611,26 +620,23 @@ namespace DorveMex.BLL
                                                 {
                                                     var errMsg = string.Format(Resource.upOfflineDataSuccess );
                                                     _logInfo.SendTip(Leaver.Info, errMsg);
-                                                    _listUpFailedData.Remove(json);
+                                                    lock (_lockSaveFailedData)
+                                                    {
+                                                        _listUpFailedData.Remove(json);
+                                                    }
                                                 }
                                                 else
                                                 {
                                                     var errMsg = string.Format(Resource1.caliCmdTipFormat5 ,resss.message);
                                                     _logInfo.SendTip(Leaver.Utility, errMsg);
-                                                    if (!_listUpFailedData.Contains(json))
-                                                    {
-                                                        CaliRTData_Upload.SaveCaliUpFailedData(json);
-                                                    }
+                                                    CaliRTData_Upload.ResaveCaliUpFailedData(json);
                                                 }
                                             }
                                             else
                                             {
                                                 var errMsg = string.Format(Resource1.caliCmdTipFormat6 ,response.StatusCode);
                                                 _logInfo.SendTip(Leaver.Utility, errMsg);
-                                                if (!_listUpFailedData.Contains(json))
-                                                {
-                                                    CaliRTData_Upload.SaveCaliUpFailedData(json);
-                                                }
+                                                CaliRTData_Upload.ResaveCaliUpFailedData(json);
                                             }
 
                                         }
@@ -638,10 +644,7 @@ namespace DorveMex.BLL
                                         {
                                             var errMsg = string.Format(Resource1.caliCmdTipFormat7 , ex.ToString());
                                             _logInfo.SendTip(Leaver.Utility, errMsg);
-                                            if (!_listUpFailedData.Contains(json))
-                                            {
-                                                CaliRTData_Upload.SaveCaliUpFailedData(json);
-                                            }
+                                            CaliRTData_Upload.ResaveCaliUpFailedData(json);
                                         }
                                     }
                                     NextFolder.Delete();

@@ -173,18 +173,21 @@ namespace DorveMex.Tests
         [Fact]
         public void Upload_ServerDown_SavedAndResentOnceServerAnswers()
         {
-            CailBox box = NewBox();
-            Assert.True(new GetCaliTaskID(new CaliSystemConfig()).GetCaliTaskID_Upload(new List<CailBox> { box }));
+            CailBox box = NewBox(), other = NewBox("127.0.0.3");
+            Assert.True(new GetCaliTaskID(new CaliSystemConfig()).GetCaliTaskID_Upload(new List<CailBox> { box, other }));
             var row = new CaliGridDate { caliChl = new CaliChannel(box, 1), byCaliType = (byte)CAIL_STEP_NAME.CAIL_Step_Vol, dRangeVal = 5, SetValue = 1, StartTime = DateTime.Now };
+            var rowOther = new CaliGridDate { caliChl = new CaliChannel(other, 1), byCaliType = (byte)CAIL_STEP_NAME.CAIL_Step_Vol, dRangeVal = 5, SetValue = 1, StartTime = DateTime.Now };
             string dir = BTS.ConfigDir() + "/CaliUpFailedData";
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
             CaliRTData_Upload.WriteIni_GetCaliTaskID("RTDataTime", DateTime.MinValue.ToString());
 
             _web.Stop();
             var seq = new Dictionary<long, short>();
-            CaliRTData_Upload.RTData_Upload(new List<CaliGridDate> { row }, ref seq);
+            CaliRTData_Upload.RTData_Upload(new List<CaliGridDate> { row, rowOther }, ref seq);
             string saved = Directory.GetFiles(dir).Single();
-            string failedJson = Serializer.DeserializeBinary<List<string>>(saved, null, "test").Single();
+            // 每个箱子的数据都存下
+            List<string> failedJson = Serializer.DeserializeBinary<List<string>>(saved, null, "test");
+            Assert.Equal(2, failedJson.Count);
 
             _web.Run();
             var retry = new Thread(CaliRTData_Upload.RunThreadUpFailedData) { IsBackground = true };
@@ -196,7 +199,7 @@ namespace DorveMex.Tests
                 CaliRTData_Upload.RTData_Upload(new List<CaliGridDate> { row }, ref seq);
                 for (int i = 0; i < 100 && Directory.GetFiles(dir).Length > 0; i++) Thread.Sleep(100);
                 Assert.Empty(Directory.GetFiles(dir));
-                Assert.Contains(Received(_web, "v4/sample"), f => f.Value == failedJson);
+                Assert.Contains(Received(_web, "v4/sample"), f => f.Value == failedJson[1]);
             }
             finally
             {
