@@ -141,12 +141,12 @@ namespace DorveMex.BLL
                                 string strTipLog1 = string.Format(Resource.getTokenFailErpLoginFail);
                                 _logInfo.SendTip(Leaver.SERIAL, strTipLog1);
                                 SaveCaliUpFailedKBData(strSampleData);
-                                break;
+                                continue;
                             }
 
                             //重新上传数据
-                            KBValue_Upload(listOutPutData);                         
-                            break;
+                            SaveCaliUpFailedKBData(strSampleData);
+                            continue;
                         }
                         else if (GetToken_res != null)
                         {
@@ -161,7 +161,7 @@ namespace DorveMex.BLL
                                 string strTipLog = string.Format(Resource1.caliCmdTipFormat9, GetToken_res.message);
                                 _logInfo.SendTip(Leaver.SERIAL, strTipLog);
                                 SaveCaliUpFailedKBData(strSampleData);
-                                break;
+                                continue;
                             }
                         }
                         else
@@ -169,7 +169,7 @@ namespace DorveMex.BLL
                             string strTipLog = string.Format(Resource1.caliCmdTipFormat10, response_task.StatusCode);
                             _logInfo.SendTip(Leaver.SERIAL, strTipLog);
                             SaveCaliUpFailedKBData(strSampleData);
-                            break;
+                            continue;
                         }
                     }
                     catch (Exception e1)
@@ -177,7 +177,7 @@ namespace DorveMex.BLL
                         string strTipLog = string.Format(Resource1.caliCmdTipFormat11, e1.ToString());
                         _logInfo.SendTip(Leaver.SERIAL, strTipLog);
                         SaveCaliUpFailedKBData(strSampleData);
-                        break;
+                        continue;
                     }
                     #endregion
                 }
@@ -216,7 +216,8 @@ namespace DorveMex.BLL
   
                     DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("KBValueTime", DateTime.MinValue.ToString()));
                     string strFilePath = CaliKBDataDir + string.Format("\\CaliKBData{0}.ini", dtTime.ToString("yyyyMMddHHmmss"));
-                    _listUpFailedKBData.Add(calidata);
+                    if (!_listUpFailedKBData.Contains(calidata))
+                        _listUpFailedKBData.Add(calidata);
                     Serializer.SerializeBinary(_listUpFailedKBData, strFilePath, System.Text.Encoding.UTF8);
                 }
             }
@@ -271,17 +272,14 @@ namespace DorveMex.BLL
                                                 {
                                                     string strTipLog = string.Format(Resource.upOfflineKbValSuccess);
                                                     _logInfo.SendTip(Leaver.STEP, strTipLog);
-                                                    _listUpFailedKBData.Remove(item);
+                                                    lock (_lockSaveFailedKBData) { _listUpFailedKBData.Remove(item); }
                                                 }
                                                 else
                                                 {
                                                     string strTipLog = string.Format(Resource1.caliCmdTipFormat12, GetToken_res.message);
                                                     _logInfo.SendTip(Leaver.SERIAL, strTipLog);
 
-                                                    if (!_listUpFailedKBData.Contains(item))
-                                                    {
-                                                        SaveCaliUpFailedKBData(item);
-                                                    }
+                                                    SaveCaliUpFailedKBData(item);
                                                 }
 
                                             }
@@ -290,10 +288,7 @@ namespace DorveMex.BLL
                                                 string strTipLog = string.Format(Resource1.caliCmdTipFormat13, response_task.StatusCode);
                                                 _logInfo.SendTip(Leaver.SERIAL, strTipLog);
 
-                                                if (!_listUpFailedKBData.Contains(item))
-                                                {
-                                                    SaveCaliUpFailedKBData(item);
-                                                }
+                                                SaveCaliUpFailedKBData(item);
                                             }
                                         }
                                         catch (Exception e1)
@@ -301,10 +296,7 @@ namespace DorveMex.BLL
                                             string strTipLog = string.Format(Resource1.caliCmdTipFormat14, e1.ToString());
                                             _logInfo.SendTip(Leaver.SERIAL, strTipLog);
 
-                                            if (!_listUpFailedKBData.Contains(item))
-                                            {
-                                                SaveCaliUpFailedKBData(item);
-                                            }
+                                            SaveCaliUpFailedKBData(item);
                                         }
                                     }
                                     //处理完成后，删除文件
