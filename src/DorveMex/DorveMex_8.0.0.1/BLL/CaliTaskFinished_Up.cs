@@ -73,6 +73,7 @@ namespace DorveMex.BLL
         /// <returns></returns>
         public static bool TaskFinished_Upload(List<long> listtaskid)
         {
+            string strSampleData = null;
             try
             {
                 List<CaliTaskFinishedReq> evtlist = new List<CaliTaskFinishedReq>();
@@ -83,7 +84,7 @@ namespace DorveMex.BLL
                     req.task_id = item;
                     evtlist.Add(req);
                 }
-                string strSampleData = Newtonsoft.Json.JsonConvert.SerializeObject(evtlist);
+                strSampleData = Newtonsoft.Json.JsonConvert.SerializeObject(evtlist);
                 string url = WebRoot.Url("https://api.calibration.example/calibration/api/Calibration/complete_conclusion_betch");
                 LogNC.LogHit(string.Format("校准任务完成接口:{0}\n上传参数为:{1}", url, strSampleData));
 
@@ -138,6 +139,8 @@ namespace DorveMex.BLL
             catch (Exception e1)
             {
                 LogNC.LogErr("上传校准任务ID完成标志失败" + e1.ToString());
+                if (strSampleData != null)
+                    SaveCaliUpFailedCaliFinished(strSampleData);
                 return false;
             }
         }
@@ -184,6 +187,8 @@ namespace DorveMex.BLL
                 BTS.RefreshLanguage(BTS.Language, null, false);
                 while (true)
                 {
+                    try
+                    {
                     lock (_lockUploadFailedCaliFinished)
                     {
                         if (System.IO.Directory.Exists(CaliFinishedDir))
@@ -221,7 +226,10 @@ namespace DorveMex.BLL
                                                 else
                                                     LogNC.LogHit(strTipLog);
 
-                                                _listUpFailedCaliFinished.Remove(item);
+                                                lock (_lockSaveFailedCaliFinished)
+                                                {
+                                                    _listUpFailedCaliFinished.Remove(item);
+                                                }
                                             }
                                             else
                                             {
@@ -231,8 +239,9 @@ namespace DorveMex.BLL
                                                 else
                                                     LogNC.LogErr(strTipLog);
 
-                                                if (!_listUpFailedCaliFinished.Contains(item))
+                                                lock (_lockSaveFailedCaliFinished)
                                                 {
+                                                    _listUpFailedCaliFinished.Remove(item);
                                                     SaveCaliUpFailedCaliFinished(item);
                                                 }
                                             }
@@ -246,8 +255,9 @@ namespace DorveMex.BLL
                                             else
                                                 LogNC.LogErr(strTipLog);
 
-                                            if (!_listUpFailedCaliFinished.Contains(item))
+                                            lock (_lockSaveFailedCaliFinished)
                                             {
+                                                _listUpFailedCaliFinished.Remove(item);
                                                 SaveCaliUpFailedCaliFinished(item);
                                             }
                                         }
@@ -257,6 +267,11 @@ namespace DorveMex.BLL
                                 }
                             }
                         }
+                    }
+                    }
+                    catch (Exception exLoop)
+                    {
+                        LogNC.LogErr(string.Format(Resource1.caliCmdTipFormat20, exLoop.ToString()));
                     }
                     System.Threading.Thread.Sleep(1000);//1s
                 }
