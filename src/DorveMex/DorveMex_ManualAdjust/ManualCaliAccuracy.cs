@@ -89,12 +89,14 @@ namespace DorveMex.BLL
             {
                 _logInfo.SendTip(Leaver.Err,
                     string.Format(Resource1.ChlFailedOccupyEndAdjustment, caliChl.ToString()));
+                return;
             }
 
             if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID))
             {
                 _logInfo.SendTip(Leaver.Err,
                    string.Format(Resource1.ChlFailedEnterEndAdjustment, caliChl.ToString()));
+                return;
             }
 
             if (caliChl.Box.boxType != BoxType.BOX_SOLE)
