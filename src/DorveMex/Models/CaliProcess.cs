@@ -656,6 +656,16 @@ namespace DorveMex.Models
         /// </summary>
         const int PintTimeout = 500;
 
+        private readonly object _pingLock = new object();
+
+        private List<string> CopyOKIpList(IEnumerable<string> list)
+        {
+            lock (_pingLock)
+            {
+                return list.ToList();
+            }
+        }
+
         private bool _isOnlineState = false;
 
         public void StartOnline(CaliOnlineTypes t = CaliOnlineTypes.All)
@@ -1408,7 +1418,7 @@ namespace DorveMex.Models
                 {
                     if (d.EndInvoke(bResult))
                     {
-                        switch (t)
+                        lock (_pingLock) switch (t)
                         {
                             case CaliNodeTypes.MultimeterInfo:
                                 break;
@@ -1440,7 +1450,7 @@ namespace DorveMex.Models
             {
                 LogNC.LogHit("ping 万用表IP");
                 OnlineTip(Common.Log.Leaver.CaliClient, "ping 万用表IP");
-                _configCali.listOKMultIP.Clear();
+                lock (_pingLock) _configCali.listOKMultIP.Clear();
                 foreach (string strIP in _configCali.listMultIP)
                 {
                     IsPingIpOK(strIP, CaliNodeTypes.MultimeterManage, PintTimeout);
@@ -1455,7 +1465,7 @@ namespace DorveMex.Models
         {
             try
             {
-                foreach (string strIP in _configCali.listOKMultIP)
+                foreach (string strIP in CopyOKIpList(_configCali.listOKMultIP))
                 {
                     _treeInfo.MultimeterManage.AddChildNode(new MultimeterNodeInfo(new KeySight_34461A(strIP)));
                 }
@@ -1472,7 +1482,7 @@ namespace DorveMex.Models
             {
                 LogNC.LogHit("ping 温度仪IP");
                 OnlineTip(Common.Log.Leaver.CaliClient, "ping 温度仪IP");
-                _configCali.listOKTempIP.Clear();
+                lock (_pingLock) _configCali.listOKTempIP.Clear();
                 foreach (string strIP in _configCali.listTempIP)
                 {
                     IsPingIpOK(strIP, CaliNodeTypes.TempInstrumentManage, PintTimeout);
@@ -1487,7 +1497,7 @@ namespace DorveMex.Models
         {
             try
             {
-                foreach (string strIP in _configCali.listOKTempIP)
+                foreach (string strIP in CopyOKIpList(_configCali.listOKTempIP))
                 {
                     _treeInfo.TempInstrumentManage.AddChildNode(new TempInstrumentNodeInfo(new TempCalibratorJY_951(strIP)));
                 }
@@ -1504,7 +1514,7 @@ namespace DorveMex.Models
             {
                 LogNC.LogHit("ping IGBT工装IP");
                 OnlineTip(Common.Log.Leaver.CaliClient, "ping IGBT工装IP");
-                _configCali.listOKIGBT_ToolIp.Clear();
+                lock (_pingLock) _configCali.listOKIGBT_ToolIp.Clear();
                 foreach (string strIP in _configCali.listIGBT_ToolIp)
                 {
                     IsPingIpOK(strIP, CaliNodeTypes.IGBT_Tool, PintTimeout);
@@ -1520,10 +1530,11 @@ namespace DorveMex.Models
         {
             try
             {
-                int n = _configCali.listOKIGBT_ToolIp.Count;
+                List<string> listOKIp = CopyOKIpList(_configCali.listOKIGBT_ToolIp);
+                int n = listOKIp.Count;
                 for (int i = 0; i < n; i++)
                 {
-                    string strIP = _configCali.listOKIGBT_ToolIp[i];
+                    string strIP = listOKIp[i];
                     _treeInfo.IGBT_Tools.AddChildNode(new IGBT_ToolNodeInfo(new Common.NewCali.IGBT_Tool(i, strIP)));
                 }
             }
