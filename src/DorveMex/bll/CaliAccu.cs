@@ -733,6 +733,8 @@ namespace DorveMex.BLL
             {
                 if (!_toolOperation.SetToolStatusDisChargeCurMode(ipMaster, caliChl, caliDate))
                 {
+                    strError = Resource.FailedToSwitchTooling;
+                    caliDate.err_code = (short)ErrCode.Tool_CALI_FAIL;
                     return;
                 }
             }
@@ -1209,7 +1211,9 @@ namespace DorveMex.BLL
                             _logInfo.SendTip(Leaver.Normal, string.Format(Resource2.SetChannelWorkingStatus, lcc[0].ToString(), CaliWorkType.WorkProcessType.CV.ToString()));
                             if (!_doSetChlWorkPro.DoSetChl(CaliWorkType.WorkProcessType.CV, lcc[0].Box, lcc[0].ChlID, curr_rangeIndex, workSetVal))
                             {
-                                _logInfo.SendTip(Leaver.Warning, string.Format(Resource2.ChlSetWork + " " + Resource.failed, lcc[0].ToString(), CaliWorkType.WorkProcessType.CV.ToString()));
+                                strError = string.Format(Resource2.ChlSetWork + " " + Resource.failed, lcc[0].ToString(), CaliWorkType.WorkProcessType.CV.ToString());
+                                caliDate.err_code = (short)ErrCode.CHLSETWORK_DAC;
+                                _logInfo.SendTip(Leaver.Warning, strError);
                                 return;
                             }
                             Thread.Sleep(50);
@@ -1220,7 +1224,9 @@ namespace DorveMex.BLL
                             _logInfo.SendTip(Leaver.Normal, string.Format(Resource2.SetChannelWorkingStatus, lcc[0].ToString(), CaliWorkType.WorkProcessType.DCDischg.ToString()));
                             if (!_doSetChlWorkPro.DoSetChl(CaliWorkType.WorkProcessType.DCDischg, lcc[0].Box, lcc[0].ChlID, curr_rangeIndex, workSetVal))
                             {
-                                _logInfo.SendTip(Leaver.Warning, string.Format(Resource2.ChlSetWork + " " + Resource.failed, lcc[0].ToString(), CaliWorkType.WorkProcessType.DCDischg.ToString()));
+                                strError = string.Format(Resource2.ChlSetWork + " " + Resource.failed, lcc[0].ToString(), CaliWorkType.WorkProcessType.DCDischg.ToString());
+                                caliDate.err_code = (short)ErrCode.CHLSETWORK_DAC;
+                                _logInfo.SendTip(Leaver.Warning, strError);
                                 return;
                             }
                             Thread.Sleep(50);
