@@ -380,6 +380,11 @@ namespace DorveMex.Tests
             Assert.False(calc.CalculateKB(row(1, 1.0, 1.0), row(4, 1.5, 4.0)));
             Assert.Equal(7, calc.err_code);
             Assert.Equal(CailEnum.KBValueStatus.ERR, BoxKBCalc.GetChlCVKBVal(chl.Box, 2, 0, 0).nState);
+            // 多量程电压同样按电压KB处理
+            CaliGridDate low = row(1, 1.0, 1.01), high = row(4, 1.0, 1.01);
+            low.byCaliType = high.byCaliType = CaliType.TYPE_CV_MULTI;
+            Assert.False(calc.CalculateKB(low, high));
+            Assert.Equal(10, calc.err_code);
             // 同一实例：失败段之后的好段错误码归零
             Assert.True(calc.CalculateKB(row(1, 1.01, 1.01), row(4, 4.04, 4.04)), calc.errStr);
             Assert.Equal(0, calc.err_code);

@@ -706,6 +706,7 @@ namespace DorveMex.BLL
             switch (_caliType)
             {
                 case 17:
+                case 49:
                     Common.Cail.Calculate.KBValue kbValue1 = Common.Cail.Calculate.BoxKBCalc.GetChlCVKBVal(_caliChl.Box, _caliChl.ChlID, _rangeIndex, _segIndex);
                     kbValue1.nState = nState;
                     Common.Cail.Calculate.BoxKBCalc.SetChlCVKBVal(_caliChl.Box, _caliChl.ChlID, _rangeIndex, _segIndex, kbValue1);
@@ -732,6 +733,7 @@ namespace DorveMex.BLL
                     break;
                 case 19:
                 case 33:
+                case 50:
                     Common.Cail.Calculate.KBValue kbValue5 = Common.Cail.Calculate.BoxKBCalc.GetChlDVKBVal(_caliChl.Box, _caliChl.ChlID, _rangeIndex, _segIndex);
                     kbValue5.nState = nState;
                     Common.Cail.Calculate.BoxKBCalc.SetChlDVKBVal(_caliChl.Box, _caliChl.ChlID, _rangeIndex, _segIndex, kbValue5);
