@@ -118,6 +118,7 @@ namespace DorveMex.Tests
         {
             CaliSystemConfig cfg = CaliSystemConfig.Load("CaliSystemConfig.json");
             Assert.True(cfg.listExConfigpItem.Count > 20);
+            cfg.voltagePrecisRange = 1;
             foreach (ExConfigpItem item in cfg.listExConfigpItem)
             {
                 item.dirName = _dir;
@@ -170,7 +171,8 @@ namespace DorveMex.Tests
             var certRows = Enumerable.Range(50, 12).Select(r => cert.GetRow(r)).ToList();
             Assert.Equal("FAIL", certRows[11].GetCell(9).StringCellValue);
             Assert.Equal(11, certRows.Count(r => r.GetCell(9).StringCellValue == "PASS"));
-            Assert.Equal((cfg.currentPrecisRange * 5 / 1000).ToString(), certRows[0].GetCell(7).StringCellValue);
+            Assert.Equal((cfg.voltagePrecisRange * 5 / 1000).ToString(), certRows[0].GetCell(7).StringCellValue);
+            Assert.Equal((cfg.currentPrecisRange * 1 / 1000).ToString(), certRows[1].GetCell(7).StringCellValue);
             Assert.Equal("2*SQRT((D68/SQRT(3)+STDEV(C76:L76))^2+(L68/SQRT(3)+STDEV(C82:L82))^2)/L70", cert.GetRow(86).GetCell(7).CellFormula);
 
             // 校准前后数据：每点的扩展不确定度。1V 量程读数1.0001V：(0.0040%读数+0.0007%量程)/1.732，

@@ -304,7 +304,7 @@ namespace DorveMex.BLL.Export
                     cell.SetCellValue(CaliType.byCaliTypeDisplayValue_A(listCaliGridDateTemp[i].byCaliType, listCaliGridDateTemp[i].MeterValue).ToString("f6"));
                     cell = this.GetCell(sheet, 51 + i, 7);
                     cell.SetCellValue(CaliType.byCaliTypeDisplayValue_A(listCaliGridDateTemp[i].byCaliType, PreciCalc.CalcMeterDiff(listCaliGridDateTemp[i])).ToString("f6"));
-                    string tab = (this._configCali.currentPrecisRange * this.GetRangeValue(box, listCaliGridDateTemp[i].nRangeIndex, listCaliGridDateTemp[i].byCaliType) / 1000.0).ToString();
+                    string tab = (CaliCallMethod.GetCaliTypePrecisRange(this._configCali, listCaliGridDateTemp[i].byCaliType) * this.GetRangeValue(box, listCaliGridDateTemp[i].nRangeIndex, listCaliGridDateTemp[i].byCaliType) / 1000.0).ToString();
                     cell = this.GetCell(sheet, 51 + i, 8);
                     cell.SetCellValue(tab);
                     sheet.AddMergedRegion(new CellRangeAddress(50 + i, 50 + i, 7, 8));
@@ -325,6 +325,7 @@ namespace DorveMex.BLL.Export
             catch (Exception ex)
             {
                 LogNC.LogErr("Export_excel_Experiment_Home Exception:" + ex.ToString());
+                throw;
             }
         }
 
@@ -1017,7 +1018,7 @@ namespace DorveMex.BLL.Export
                 };
                 this._btsExcel.AddRow(sw, num + 1 + l, 13, rowData, num6, null);
             }
-            this._btsExcel.AddRow(sw, 8, 13, new string[0], num6, null);
+            this._btsExcel.AddRow(sw, num2 - 1, 13, new string[0], num6, null);
             rowData = new string[]
             {
                 Common.Resource.Resource.AccuracyData
