@@ -123,20 +123,20 @@ namespace DorveMex.BLL.Export
 		/// </summary>
 		public void StartExport(CailEnum.CaliTestType caliTestType)
 		{
-			try
+			foreach (ExConfigpItem expItem in (from f in _configCali.listExConfigpItem
+								 where f.caliTestType == caliTestType
+								 select f).ToList())
 			{
-				foreach (ExConfigpItem expItem in (from f in _configCali.listExConfigpItem
-									 where f.caliTestType == caliTestType
-									 select f).ToList())
+				try
 				{
 					ExportItem(expItem);
 				}
-			}
-			catch (Exception ex)
-			{
-				LogNC.LogErr(ex.ToString());
-				_logInfo.SendTip(Common.Log.Leaver.SystemException, string.Format(Common.Resource.Resource2.ExportException,
-					CailEnum.Text(caliTestType), ex.Message));
+				catch (Exception ex)
+				{
+					LogNC.LogErr(ex.ToString());
+					_logInfo.SendTip(Common.Log.Leaver.SystemException, string.Format(Common.Resource.Resource2.ExportException,
+						CailEnum.Text(caliTestType), ex.Message));
+				}
 			}
 
 		}
@@ -263,6 +263,7 @@ namespace DorveMex.BLL.Export
 			catch (Exception ex)
 			{
 				LogNC.LogErr("ExportItem_LineSequence1 Exception:" + ex.ToString());
+				throw;
 			}
 		}
 		private void ExportItem_LineSequence2(ExConfigpItem expItem)
@@ -282,6 +283,7 @@ namespace DorveMex.BLL.Export
 			catch (Exception ex)
 			{
 				LogNC.LogErr("ExportItem_LineSequence2 Exception:" + ex.ToString());
+				throw;
 			}
 		}
 		private void ExportItem_CaliAdjustCali(ExConfigpItem expItem)
@@ -312,21 +314,21 @@ namespace DorveMex.BLL.Export
 				if(expItem.customExpTemplate== CailEnum.CustomExpTemplate.错表统一版)
                 {
 					ecdc._customExpTemplate = CailEnum.CustomExpTemplate.错表统一版;
-					ecdc.ExportCaliDebugCali_excel_C(GetMergedExportPath(expItem), _autoCaliAccu.listSecondCaliGridDate);
+					ecdc.ExportCaliDebugCali_excel_C(GetMergedExportPath(expItem), listSecondCaliGridDate);
 				}
 				else
                 {
-					ecdc.ExportCaliDebugCali_Excel(GetMergedExportPath(expItem), _autoCaliAccu.listSecondCaliGridDate, _autoCaliAccu.listCaliGridDate);
+					ecdc.ExportCaliDebugCali_Excel(GetMergedExportPath(expItem), listSecondCaliGridDate, listCaliGridDate);
 				}
 
 			}
 			else if (expItem.exportType == CailEnum.eExportType.Txt)
 			{
-				ecdc.ExportCaliDebugCali_Txt(GetMergedExportPath(expItem), _autoCaliAccu.listSecondCaliGridDate, _autoCaliAccu.listCaliGridDate);
+				ecdc.ExportCaliDebugCali_Txt(GetMergedExportPath(expItem), listSecondCaliGridDate, listCaliGridDate);
 			}
 			else if (expItem.exportType == CailEnum.eExportType.CSV)
 			{
-				ecdc.ExportCaliDebugCali_csv(GetMergedExportPath(expItem), _autoCaliAccu.listSecondCaliGridDate, _autoCaliAccu.listCaliGridDate);
+				ecdc.ExportCaliDebugCali_csv(GetMergedExportPath(expItem), listSecondCaliGridDate, listCaliGridDate);
 			}
 		}
 		private void ExportItem_CaliLab(ExConfigpItem expItem)
