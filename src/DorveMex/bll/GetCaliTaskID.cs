@@ -184,6 +184,7 @@ namespace DorveMex.BLL
                     {
                         if (!GetCaliTaskID_login())
                         {
+                            _calltokentimes_GetTaskID = 1;
                             string strUrl2 = WebRoot.Url(string.Format("https://erpgateway.example/api/Check/Login"));
                             string strLogFriendly = string.Format("获取校准任务ID失败:ERP登录获取token失败,返回码:{0},返回信息:{1};接口地址:{2}", response.StatusCode, allCaliTaskIDRes != null ? allCaliTaskIDRes.message : "", strUrl2);
                             LogNC.LogErr(strLogFriendly);
@@ -192,7 +193,9 @@ namespace DorveMex.BLL
                         }
                         else
                         {
-                            return GetCaliTaskID_Upload(listCailBox);
+                            bool bRetry = GetCaliTaskID_Upload(listCailBox);
+                            _calltokentimes_GetTaskID = 1;
+                            return bRetry;
                         }
                     }
                     else
