@@ -475,7 +475,8 @@ namespace DorveMex.BLL
             for (int i = 0; i < _configCali.MaxRetestCount; ++i)
             {
 
-                if (!torsaLixDoSampleMr(caliChl, byCaliType, nRangeIndex, ref fShowValue))
+                bool bSampleOK = torsaLixDoSampleMr(caliChl, byCaliType, nRangeIndex, ref fShowValue);
+                if (!bSampleOK)
                 {
                     _logInfo.SendTip(Leaver.ErrorDemo, string.Format(Resource2.ChannelNumberOfSamplingChannelSamplingFailed, caliChl.ToString(), i + 1));
                 }
@@ -502,7 +503,7 @@ namespace DorveMex.BLL
                 //ui显示表显
                 actSampleEvent?.BeginInvoke(fShowValue, fPLCValue, null, null);
 
-                if (fucIsOK_show_Meter != null && fucIsOK_show_Meter(fShowValue, fPLCValue)) //设定值和测试值是否OK
+                if (bSampleOK && fucIsOK_show_Meter != null && fucIsOK_show_Meter(fShowValue, fPLCValue)) //设定值和测试值是否OK
                 {
                     ++nTestOKCount;
                     if (nTestOKCount >= _configCali.nTestOKCount)
@@ -653,7 +654,23 @@ namespace DorveMex.BLL
                                 _logInfo.SendTip(Leaver.ErrorDemo, string.Format(Resource2.ChannelNumberOfSamplingChannelSamplingFailed, caliChl.ToString(), i + 1));
                             }
 
-                            fPLCValue = _Multimeter.GetMultValues(caliToolBox, MultiBox, nToolRangeIndex, byCaliType, caliChl.ChlID);
+                            if (!_configCali.NoToolAutoCaliMode)
+                            {
+                                fPLCValue = _Multimeter.GetMultValues(caliToolBox, MultiBox, nToolRangeIndex, byCaliType, caliChl.ChlID);
+                            }
+                            else
+                            {
+                                fPLCValue = _Multimeter.GetMultValues(caliChl.Box, nRangeIndex, byCaliType);
+                            }
+
+                            if (_configCali.IsGetChl1OppositeMutiValue && caliToolBox.toolTempChlID == 1 && CaliType.GetMultType(byCaliType) == CailEnum.MultType.I)
+                            {
+                                fPLCValue = -fPLCValue;
+                            }
+                            if (_configCali.IsGetChl2OppositeMutiValue && caliToolBox.toolTempChlID == 2 && CaliType.GetMultType(byCaliType) == CailEnum.MultType.I)
+                            {
+                                fPLCValue = -fPLCValue;
+                            }
 
                             actSampleEvent?.BeginInvoke(fShowValue, fPLCValue, null, null);
 
@@ -721,7 +738,8 @@ namespace DorveMex.BLL
             for (int i = 0; i < _configCali.MaxRetestCount; ++i)
             {
 
-                if (!torsaLixDoSampleMr(caliChl, byCaliType, nRangeIndex, ref fShowValue))
+                bool bSampleOK = torsaLixDoSampleMr(caliChl, byCaliType, nRangeIndex, ref fShowValue);
+                if (!bSampleOK)
                 {
                     _logInfo.SendTip(Leaver.ErrorDemo, string.Format(Resource2.ChannelNumberOfSamplingChannelSamplingFailed, caliChl.ToString(), i + 1));
                 }
@@ -747,7 +765,7 @@ namespace DorveMex.BLL
                 //ui显示表显
                 actSampleEvent?.BeginInvoke(fShowValue, fPLCValue, null, null);
 
-                if (fucIsOK_show_Meter != null && fucIsOK_show_Meter(fShowValue, fPLCValue)) //设定值和测试值是否OK
+                if (bSampleOK && fucIsOK_show_Meter != null && fucIsOK_show_Meter(fShowValue, fPLCValue)) //设定值和测试值是否OK
                 {
                     ++nTestOKCount;
                     if (nTestOKCount >= _configCali.nTestOKCount)
