@@ -256,15 +256,15 @@ namespace DorveMex.BLL
                 CailBox toolBox = null;
                 if (!_configCali.NoToolAutoCaliMode)
                 {
-                    toolBox = dicToolBox[listCaliChl[0].ToString()];//找该设备的工装
+                    dicToolBox.TryGetValue(listCaliChl[0].ToString(), out toolBox);//找该设备的工装
                 }
 
-                if (!_configCali.NoToolAutoCaliMode && toolBox.RangeType == CailEnum.eToolRangeType.ForestTwoTool)//如果工装类型为3通道2TOOL类型(双功率类型) ，则批量调整所有通道
+                if (!_configCali.NoToolAutoCaliMode && toolBox?.RangeType == CailEnum.eToolRangeType.ForestTwoTool)//如果工装类型为3通道2TOOL类型(双功率类型) ，则批量调整所有通道
                 {
                     _currListCaliChl = listCaliChl;
                     EquipAdjustAllChl(listCaliChl, toolBox, multiBox);
                 }
-                else if (!_configCali.NoToolAutoCaliMode && toolBox.RangeType == CailEnum.eToolRangeType.CommonMutillTool)//如果工装类型为通用多通道工装 ，则批量调整所有通道
+                else if (!_configCali.NoToolAutoCaliMode && toolBox?.RangeType == CailEnum.eToolRangeType.CommonMutillTool)//如果工装类型为通用多通道工装 ，则批量调整所有通道
                 {
                     _currListCaliChl = listCaliChl;
                     _currListMutualCaliChl = MutualCaliChl;
@@ -2409,7 +2409,10 @@ namespace DorveMex.BLL
             thredWriteKbClass.segIndex = lowCaliDate.segIndex;
             thredWriteKbClass.strError = strError;
             thredWriteKbClass.toolBox = lowCaliDate.toolBox;
-            _listThredWriteKbClass.Add(thredWriteKbClass);
+            lock (_listThredWriteKbClass)
+            {
+                _listThredWriteKbClass.Add(thredWriteKbClass);
+            }
 
         }
         private void UpdatelistCaliGridDate(CaliGridDate cgd)
@@ -2512,7 +2515,6 @@ namespace DorveMex.BLL
         private void ThredWriteKb_MultiChl()
         {
             Common.BTS.RefreshLanguage(_configCali.Language, null);
-            object obj = new object();
             try
             {
                 List<ThredWriteKbClass> listTemp = new List<ThredWriteKbClass>();
@@ -2520,7 +2522,7 @@ namespace DorveMex.BLL
                 {
                     if (_listThredWriteKbClass.Count > 0)
                     {
-                        lock (obj)
+                        lock (_listThredWriteKbClass)
                         {
                             listTemp.AddRange(_listThredWriteKbClass);
                             _listThredWriteKbClass.Clear();
@@ -2597,8 +2599,11 @@ namespace DorveMex.BLL
         private void EndWriteKb()
         {
             List<ThredWriteKbClass> listTemp = new List<ThredWriteKbClass>();
-            listTemp.AddRange(_listThredWriteKbClass);
-            _listThredWriteKbClass.Clear();
+            lock (_listThredWriteKbClass)
+            {
+                listTemp.AddRange(_listThredWriteKbClass);
+                _listThredWriteKbClass.Clear();
+            }
             foreach (ThredWriteKbClass thredWriteKbClass in listTemp)
             {
                 CaliChannel caliChl = thredWriteKbClass.caliChl;
