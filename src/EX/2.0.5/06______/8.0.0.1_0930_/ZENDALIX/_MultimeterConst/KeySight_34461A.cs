@@ -179,9 +179,10 @@ namespace DorveMex
                     return null;
                 }
 
-                byte[] data = new byte[_tcpClient.Available];
-                _tcpClient.GetStream().Read(data, 0, _tcpClient.Available);
-                return data;
+                int nAvailable = _tcpClient.Available;
+                byte[] data = new byte[nAvailable];
+                int nRead = _tcpClient.GetStream().Read(data, 0, nAvailable);
+                return (nRead == nAvailable) ? data : data.Take(nRead).ToArray();
             }
             catch (Exception ex)
             {
@@ -205,12 +206,17 @@ namespace DorveMex
                     if (Send(sendData))
                     {
                         System.DateTime startTime = DateTime.Now;
+                        byte[] recvData = new byte[0];
                         for (; ; )
                         {
                             byte[] temData2 = Receive();
                             if ((temData2 != null) && (temData2.Length != 0))
                             {
-                                return temData2;
+                                recvData = recvData.Concat(temData2).ToArray();
+                                if (recvData[recvData.Length - 1] == (byte)'\n')
+                                {
+                                    return recvData;
+                                }
                             }
 
                             if ((DateTime.Now - startTime).TotalMilliseconds > nReceiveTimeOut)
@@ -368,12 +374,13 @@ namespace DorveMex
             try
             {
                 // 发送配置配置
-                SetConf(MultimeterEnum.MeasureTypes.Volt, et, rt);
+                if (!SetConf(MultimeterEnum.MeasureTypes.Volt, et, rt))
+                {
+                    return false;
+                }
 
                 // 发送配置NPLC
-                SetNPLC(MultimeterEnum.MeasureTypes.Volt, et, nt);
-
-                return true;
+                return SetNPLC(MultimeterEnum.MeasureTypes.Volt, et, nt);
             }
             catch (Exception ex)
             {
@@ -387,12 +394,13 @@ namespace DorveMex
             try
             {
                 // 发送配置配置
-                SetConf(MultimeterEnum.MeasureTypes.Curr, et, rt);
+                if (!SetConf(MultimeterEnum.MeasureTypes.Curr, et, rt))
+                {
+                    return false;
+                }
 
                 // 发送配置NPLC
-                SetNPLC(MultimeterEnum.MeasureTypes.Curr, et, nt);
-
-                return true;
+                return SetNPLC(MultimeterEnum.MeasureTypes.Curr, et, nt);
             }
             catch (Exception ex)
             {
