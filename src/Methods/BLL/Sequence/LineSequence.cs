@@ -64,6 +64,7 @@ namespace DorveMex.BLL
 
         public void StartLine(List<CaliChannel> listCaliChl)
         {
+            CaliChannel occupiedChl = null;
             try
             {
                 _startLineSequenceTime = DateTime.Now;
@@ -77,6 +78,7 @@ namespace DorveMex.BLL
                         _logInfo.SendTip(Leaver.POINT_ERR, string.Format(Resource1.FailToOccupyChannelEndTypeOfCalibration, caliChl.ToString()));
                         return;
                     }
+                    occupiedChl = caliChl;
 
                     if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID))
                     {
@@ -108,6 +110,7 @@ namespace DorveMex.BLL
                     {
                         _logInfo.SendTip(Leaver.POINT_ERR, string.Format(Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString()));
                     }
+                    occupiedChl = null;
 
                     int iChlSwitchWaitTime = ToolWaitTime.GetChlSwitchWaitTime(_configCali);
                     _logInfo.SendTip(Leaver.INFO, string.Format(Resource2.ChannelSwitchingWaitingTimeBetweenChannelsMs, caliChl.ToString(), iChlSwitchWaitTime));
@@ -120,6 +123,17 @@ namespace DorveMex.BLL
             {
                 LogNC.LogErr("LineSequence Exception:" + ex.ToString());
                 _logInfo.SendTip(Leaver.POINT_ERR, ex.Message);
+            }
+            finally
+            {
+                if (occupiedChl != null)
+                {
+                    _chlQccupy.ChlShut(occupiedChl);
+                    if (!_chlQccupy.Release(occupiedChl))
+                    {
+                        _logInfo.SendTip(Leaver.POINT_ERR, string.Format(Resource1.QccupyReleaseFailedEndAdjus, occupiedChl.ToString()));
+                    }
+                }
             }
         }
 
