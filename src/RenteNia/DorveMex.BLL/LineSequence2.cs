@@ -183,6 +183,7 @@ namespace DorveMex.BLL
                 foreach (var caliChl in mainBoxList)
                 {
                     string strError = string.Empty;
+                    _caliDateTemp = null;
 
                     if (_configCali.CheckWireSeqTestByCC)
                     {
@@ -262,6 +263,7 @@ namespace DorveMex.BLL
                 {
                     setV = _configCali.WireSeqCurSetValue;
                     string strError = String.Empty;
+                    _caliDateTemp = null;
                     if (auxBoxList.Count == 0)
                     {
                         CaliOneChnlCCNoAux(caliChl, dicToolBox, setV, (byte)CaliType.EnumType.StdCurr, iPrecIndex, ref strError);
@@ -317,6 +319,11 @@ namespace DorveMex.BLL
            int precIndex, List<CaliChannel> listCaliMainChlUncheck
            )
         {
+            if (caliType == (byte)CaliType.EnumType.Aux && _caliDateTemp == null)
+            {
+                return;
+            }
+
             int chlRange = Common.Cail.Calculate.BoxCalc.
                 GetUserRange(caliChl.Box, (int)caliType, setValue);
             if (chlRange == -1)
@@ -343,6 +350,9 @@ namespace DorveMex.BLL
                 return;
             }
 
+            bool chlOccupied = true;
+            try
+            {
             if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID))
             {
                 _logInfo.SendTip(Common.Log.Leaver.Err, string.Format(Common.Resource.Resource1.
@@ -489,11 +499,21 @@ namespace DorveMex.BLL
                 }
             }
 
+            chlOccupied = false;
             _chlQccupy.ChlShut(caliChl);
             if (!_chlQccupy.Release(caliChl))
             {
                 _logInfo.SendTip(Common.Log.Leaver.Err,
                     string.Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString()));
+            }
+            }
+            finally
+            {
+                if (chlOccupied)
+                {
+                    _chlQccupy.ChlShut(caliChl);
+                    _chlQccupy.Release(caliChl);
+                }
             }
 
             int iChlSwitchTime = ToolWaitTime.GetChlSwitchWaitTime(_configCali);
@@ -532,12 +552,20 @@ namespace DorveMex.BLL
             CailBox toolBoxTemp = dicToolBox[caliChl.ToString()];
             toolBoxTemp.toolTempChlID = _configCali.dicDevChlAndToolChlMap[caliChl.ToString()];
 
-            if (!_chlQccupy.Qccupy(caliChl) || !_chlQccupy.Qccupy(caliChlAux))
+            bool chlOccupied = _chlQccupy.Qccupy(caliChl);
+            if (!chlOccupied || !_chlQccupy.Qccupy(caliChlAux))
             {
+                if (chlOccupied)
+                {
+                    _chlQccupy.Release(caliChl);
+                }
                 strErr = string.Format(Common.Resource.Resource1.FailToOccupyChannelEndTypeOfCalibration, caliChl.ToString());
                 _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
                 return;
             }
+
+            try
+            {
 
             if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID) ||
                !_caliFunction.ChlEndCali(caliChlAux.Box, caliChlAux.ChlID))
@@ -599,6 +627,7 @@ namespace DorveMex.BLL
             Thread.Sleep(VoltOuputWait);
 
             _sample.DlgSampleMr_LineSequence2CC(ref _caliDateTemp, caliChlAux, chlRange);
+            chlOccupied = false;
             _chlQccupy.ChlShut(caliChl);
             _chlQccupy.ChlShut(caliChlAux);
             if (!_chlQccupy.Release(caliChl) || !_chlQccupy.Release(caliChlAux))
@@ -606,6 +635,17 @@ namespace DorveMex.BLL
                 strErr = string.Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString());
                 _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
                 return;
+            }
+            }
+            finally
+            {
+                if (chlOccupied)
+                {
+                    _chlQccupy.ChlShut(caliChl);
+                    _chlQccupy.ChlShut(caliChlAux);
+                    _chlQccupy.Release(caliChl);
+                    _chlQccupy.Release(caliChlAux);
+                }
             }
 
             int iChlSwitchTime = ToolWaitTime.GetChlSwitchWaitTime(_configCali);
@@ -650,6 +690,10 @@ namespace DorveMex.BLL
                 _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
                 return;
             }
+
+            bool chlOccupied = true;
+            try
+            {
 
             if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID))
             {
@@ -698,12 +742,22 @@ namespace DorveMex.BLL
             CaliChannel caliChlAux = null;
 
             _sample.DlgSampleMr_LineSequence2CC(ref _caliDateTemp, caliChlAux, chlRange);
+            chlOccupied = false;
             _chlQccupy.ChlShut(caliChl);
             if (!_chlQccupy.Release(caliChl))
             {
                 strErr = string.Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString());
                 _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
                 return;
+            }
+            }
+            finally
+            {
+                if (chlOccupied)
+                {
+                    _chlQccupy.ChlShut(caliChl);
+                    _chlQccupy.Release(caliChl);
+                }
             }
 
             int iChlSwitchTime = ToolWaitTime.GetChlSwitchWaitTime(_configCali);
