@@ -565,7 +565,7 @@ namespace DorveMex.BLL.Export
                     //误差值示值的误差值，根据设定值和设备值计算的误差。
                     rowCell.SetCellValue(CaliType.byCaliTypeDisplayValue_A(listCaliGridDateTemp[i].byCaliType, PreciCalc.CalcMeterDiff(listCaliGridDateTemp[i])).ToString("f6"));
                     //示值误差及器具误差保留6位小数。
-                    string strAllowDeviation = (_configCali.currentPrecisRange * GetRangeValue(box, listCaliGridDateTemp[i].nRangeIndex, listCaliGridDateTemp[i].byCaliType) / 1000).ToString();
+                    string strAllowDeviation = (CaliCallMethod.GetCaliTypePrecisRange(_configCali, listCaliGridDateTemp[i].byCaliType) * GetRangeValue(box, listCaliGridDateTemp[i].nRangeIndex, listCaliGridDateTemp[i].byCaliType) / 1000).ToString();
 
                     rowCell = GetCell(sheet, 51 + i, 8);
                     rowCell.SetCellValue(strAllowDeviation);
@@ -587,6 +587,7 @@ namespace DorveMex.BLL.Export
             catch (Exception ex)
             {
                 LogNC.LogErr("Export_excel_Experiment_Home Exception:" + ex.ToString());
+                throw;
             }
         }
 
