@@ -65,7 +65,7 @@ namespace DorveMex.BLL
                 {
                     if (d.EndInvoke(bResult))
                     {
-                        switch (t)
+                        lock (_configCali) switch (t)
                         {
                             case ExternalInstrumentType.multimeter:
                                 _configCali.listOKMultIP.Add(strIP);
