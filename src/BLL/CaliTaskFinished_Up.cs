@@ -189,51 +189,67 @@ namespace DorveMex.BLL
                 {
                     try
                     {
-                    lock (_lockUploadFailedCaliFinished)
-                    {
-                        if (System.IO.Directory.Exists(CaliFinishedDir))
+                        lock (_lockUploadFailedCaliFinished)
                         {
-                            System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(CaliFinishedDir);
-                            foreach (System.IO.FileInfo fileitem in di.GetFiles())
+                            if (System.IO.Directory.Exists(CaliFinishedDir))
                             {
-                                List<string> files = new List<string>();
-                                DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("CaliTaskFinishedTime", DateTime.MinValue.ToString()));
-                                string name = string.Format("CaliTaskFinished{0}.ini", dtTime.ToString("yyyyMMddHHmmss"));
-                                if (fileitem.Name != name)
+                                System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(CaliFinishedDir);
+                                foreach (System.IO.FileInfo fileitem in di.GetFiles())
                                 {
-                                    files = Serializer.DeserializeBinary<List<string>>(CaliFinishedDir + "\\" + fileitem.Name, System.Text.Encoding.UTF8, "CaliTaskFinished_Upload.RunThreadUpFailedCaliFinished");
-
-                                    foreach (string item in files)
+                                    List<string> files = new List<string>();
+                                    DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("CaliTaskFinishedTime", DateTime.MinValue.ToString()));
+                                    string name = string.Format("CaliTaskFinished{0}.ini", dtTime.ToString("yyyyMMddHHmmss"));
+                                    if (fileitem.Name != name)
                                     {
-                                        string UpESAppearance = WebRoot.Url("https://api.calibration.example/calibration/api/Calibration/complete_conclusion_betch");
-                                        LogNC.LogHit(string.Format("上传离线校准任务完成标志接口:{0}\n上传参数为:{1}", UpESAppearance, item));
+                                        files = Serializer.DeserializeBinary<List<string>>(CaliFinishedDir + "\\" + fileitem.Name, System.Text.Encoding.UTF8, "CaliTaskFinished_Upload.RunThreadUpFailedCaliFinished");
 
-                                        RestSharp.RestClient cc = new RestSharp.RestClient(UpESAppearance);
-                                        cc.Timeout = 3000;
-                                        RestSharp.RestRequest request = new RestSharp.RestRequest(Method.POST);
-                                        string token = ReadIni_GetCaliTaskID("Token", "");
-                                        request.AddHeader("X-Token", token);
-                                        request.AddParameter("application/json", item, ParameterType.RequestBody);
-                                        RestSharp.IRestResponse response_task = cc.Execute(request);
-                                        var finishedRes = Newtonsoft.Json.JsonConvert.DeserializeObject<CaliTaskFinishedRes>(response_task.Content);
-                                        if (finishedRes != null)
+                                        foreach (string item in files)
                                         {
-                                            if (finishedRes.success)
-                                            {
-                                                string strTipLog = string.Format(Resource.upOfflineCaliTaskFlagSuccess);
-                                                if (_logInfo != null)
-                                                    _logInfo.SendTip(Leaver.STEP, strTipLog);
-                                                else
-                                                    LogNC.LogHit(strTipLog);
+                                            string UpESAppearance = WebRoot.Url("https://api.calibration.example/calibration/api/Calibration/complete_conclusion_betch");
+                                            LogNC.LogHit(string.Format("上传离线校准任务完成标志接口:{0}\n上传参数为:{1}", UpESAppearance, item));
 
-                                                lock (_lockSaveFailedCaliFinished)
+                                            RestSharp.RestClient cc = new RestSharp.RestClient(UpESAppearance);
+                                            cc.Timeout = 3000;
+                                            RestSharp.RestRequest request = new RestSharp.RestRequest(Method.POST);
+                                            string token = ReadIni_GetCaliTaskID("Token", "");
+                                            request.AddHeader("X-Token", token);
+                                            request.AddParameter("application/json", item, ParameterType.RequestBody);
+                                            RestSharp.IRestResponse response_task = cc.Execute(request);
+                                            var finishedRes = Newtonsoft.Json.JsonConvert.DeserializeObject<CaliTaskFinishedRes>(response_task.Content);
+                                            if (finishedRes != null)
+                                            {
+                                                if (finishedRes.success)
                                                 {
-                                                    _listUpFailedCaliFinished.Remove(item);
+                                                    string strTipLog = string.Format(Resource.upOfflineCaliTaskFlagSuccess);
+                                                    if (_logInfo != null)
+                                                        _logInfo.SendTip(Leaver.STEP, strTipLog);
+                                                    else
+                                                        LogNC.LogHit(strTipLog);
+
+                                                    lock (_lockSaveFailedCaliFinished)
+                                                    {
+                                                        _listUpFailedCaliFinished.Remove(item);
+                                                    }
                                                 }
+                                                else
+                                                {
+                                                    string strTipLog = string.Format(Resource1.caliCmdTipFormat18, finishedRes.message);
+                                                    if (_logInfo != null)
+                                                        _logInfo.SendTip(Leaver.SERIAL, strTipLog);
+                                                    else
+                                                        LogNC.LogErr(strTipLog);
+
+                                                    lock (_lockSaveFailedCaliFinished)
+                                                    {
+                                                        _listUpFailedCaliFinished.Remove(item);
+                                                        SaveCaliUpFailedCaliFinished(item);
+                                                    }
+                                                }
+
                                             }
                                             else
                                             {
-                                                string strTipLog = string.Format(Resource1.caliCmdTipFormat18, finishedRes.message);
+                                                string strTipLog = string.Format(Resource1.caliCmdTipFormat19, response_task.StatusCode);                                            
                                                 if (_logInfo != null)
                                                     _logInfo.SendTip(Leaver.SERIAL, strTipLog);
                                                 else
@@ -245,29 +261,13 @@ namespace DorveMex.BLL
                                                     SaveCaliUpFailedCaliFinished(item);
                                                 }
                                             }
-
                                         }
-                                        else
-                                        {
-                                            string strTipLog = string.Format(Resource1.caliCmdTipFormat19, response_task.StatusCode);                                            
-                                            if (_logInfo != null)
-                                                _logInfo.SendTip(Leaver.SERIAL, strTipLog);
-                                            else
-                                                LogNC.LogErr(strTipLog);
-
-                                            lock (_lockSaveFailedCaliFinished)
-                                            {
-                                                _listUpFailedCaliFinished.Remove(item);
-                                                SaveCaliUpFailedCaliFinished(item);
-                                            }
-                                        }
+                                        //处理完成后，删除文件
+                                        fileitem.Delete();
                                     }
-                                    //处理完成后，删除文件
-                                    fileitem.Delete();
                                 }
                             }
                         }
-                    }
                     }
                     catch (Exception exLoop)
                     {

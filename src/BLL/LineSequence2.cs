@@ -353,159 +353,159 @@ namespace DorveMex.BLL
             bool chlOccupied = true;
             try
             {
-            if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID))
-            {
-                _logInfo.SendTip(Common.Log.Leaver.Err, string.Format(Common.Resource.Resource1.
-                    TheChannelExitsCaliModeAndFailsTypeOfCaliEnds, caliChl.ToString()));
-                return;
-            }
-
-            bool multTool = true;
-            if (!_toolOperation.SwitchTool(caliChl,
-                toolBoxTemp, chlRange, caliType, true, ref multTool, setValue))
-            {
-                _logInfo.SendTip(Common.Log.Leaver.Err, string.Format(Common.Resource.Resource.FailedToSwitchTooling, caliChl.ToString()));
-                return;
-            }
-
-            double RangeSetValue = 0.0;
-            if (setValue >= Common.Cail.Calculate.BoxCalc.GetBoxMaxVoltRangeVal(caliChl.Box))
-                RangeSetValue = Common.Cail.Calculate.BoxCalc.GetBoxMaxVoltRangeVal(caliChl.Box) - 0.001f;
-            else
-                RangeSetValue = setValue;
-
-            int toolRange = _toolOperation.GetToolRange(caliChl, toolBoxTemp, chlRange, caliType);
-            if (toolRange == -1)
-            {
-                string strError = Common.Resource.Resource.ToolCCRangeUnsupportedTheXwj;
-                _logInfo.SendTip(Common.Log.Leaver.Err, strError);
-                return;
-            }
-            if (!Common.Cail.Calculate.BoxCalc.IsMultRangeTool(toolBoxTemp))
-            {
-                if (!_caliFunction.
-                        SetToolCaliModelByCaliType(toolBoxTemp,
-                        toolBoxTemp.toolTempChlID,
-                        (byte)toolRange,
-                        caliType,
-                        -2.147483648e+10,
-                        0))
+                if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID))
                 {
-                    throw new Exception(Common.Resource.Resource.FailedToSetToolingCalibrationMode);
-                }
-                System.Threading.Thread.Sleep(ToolWaitTime.GetToolWaitTime(_configCali));
-            }
-
-            if (caliType == (byte)CaliType.EnumType.StdVolt && Common.Cail.Calculate.BoxCalc.DVSupport(caliChl.Box))
-            {
-                if (!toolBoxTemp.MutiChlTool)
-                {
-                    if (!_caliFunction.SetToolOutputVolt(toolBoxTemp, toolBoxTemp.toolTempChlID, setValue, 1))
-                    {
-                        throw new Exception(Common.Resource.Resource.FailedToSetOutputVoltageOfTooling);
-                    }
-                }
-            }
-
-            if (caliType == (byte)CaliType.EnumType.Aux)
-            {
-                _caliDateTemp.byCaliType = (byte)CaliType.EnumType.Aux;
-                _caliDateTemp.caliChl = caliChl;
-                _caliDateTemp.toolBox = toolBoxTemp;
-            }
-            else
-            {
-                _caliDateTemp = Common.Cail.CaliCallMethod.GetInitCaliDate(caliChl,
-                    toolBoxTemp, null, chlRange, precIndex, caliType, setValue);
-                _caliDateTemp.StartTime = DateTime.Now;
-            }
-
-            Common.Cail.CaliWorkType.GetStepAndMeterMode(ref _caliDateTemp);
-
-            if (caliType == (byte)CaliType.EnumType.Aux)
-            {
-                if (_configCali.AuxEquipAdjustMode == CailEnum.AuxAutoCali.Aux2Std)
-                {
-                    double VoltValue = (setValue > RangeSetValue) ? RangeSetValue : setValue;
-                    if (!toolBoxTemp.MutiChlTool)
-                    {
-                        _caliFunction.SetToolOutputVolt(toolBoxTemp,
-                            toolBoxTemp.toolTempChlID, VoltValue, 0);
-                    }
-
-                    if (!Common.Cail.Calculate.BoxCalc.IsMultRangeTool(toolBoxTemp))
-                    {
-                        if (!_caliFunction.
-                         SetToolCaliModelByCaliType(toolBoxTemp,
-                         toolBoxTemp.toolTempChlID,
-                         (byte)toolRange,
-                         (byte)CaliType.EnumType.StdVolt,
-                         -2.147483648e+10,
-                         0))
-                        {
-                            throw new Exception(Common.Resource.Resource.FailedToSetToolingCalibrationMode);
-                        }
-                        System.Threading.Thread.Sleep(ToolWaitTime.GetToolWaitTime(_configCali));
-                    }
-                }
-                else if (_configCali.AuxEquipAdjustMode == CailEnum.AuxAutoCali.Std2Aux)
-                {
-                    var caliMainChl = Oter.GetMainChl(DorveMex.Methods.CaliMethodsEx.ClientSelect.GetClient(_listClient, caliChl.Box.dev.SvrIP), caliChl, _logInfo);
-                    if (caliMainChl == null)
-                    {
-                        return;
-                    }
-                    if (!_doSetChlWorkPro.DoSetChl(CaliWorkType.WorkProcessType.Standard,
-                       caliMainChl.Box, caliMainChl.ChlID, chlRange, setValue))
-                    {
-                        throw new Exception(Common.Resource.Resource.FailedSetTheToolVoltageValueCorrespondMainChlCharging);
-                    }
-                }
-            }
-            else
-            {
-                if (!_doSetChlWorkPro.DoSetChl(_caliDateTemp.cmdMode, caliChl.Box, caliChl.ChlID, chlRange, setValue))
-                {
-                    _logInfo.SendTip(Common.Log.Leaver.Err, string.Format(Common.Resource.
-                        Resource1.FailedToSetChannelWorkingStatus, default(CaliWorkType.WorkProcessType)));
+                    _logInfo.SendTip(Common.Log.Leaver.Err, string.Format(Common.Resource.Resource1.
+                        TheChannelExitsCaliModeAndFailsTypeOfCaliEnds, caliChl.ToString()));
                     return;
                 }
-            }
 
-
-            int VoltOuputWait = ToolWaitTime.GetVoltOutputWait(_configCali);
-            _logInfo.SendTip(Common.Log.Leaver.Info, string.
-                Format(Common.Resource.Resource2.VoltageStabilizationTimeMs, caliChl.ToString(), VoltOuputWait));
-            //true延时等待通道输出稳定
-            Thread.Sleep(VoltOuputWait);
-            _sample.DlgSampleMr_LineSequence2(ref _caliDateTemp, caliType);
-
-            if (caliType == (byte)CaliType.EnumType.StdVolt)
-            {
-                foreach (var meterCaliChl in listCaliMainChlUncheck)
+                bool multTool = true;
+                if (!_toolOperation.SwitchTool(caliChl,
+                    toolBoxTemp, chlRange, caliType, true, ref multTool, setValue))
                 {
-                    if (!_chlQccupy.Qccupy(meterCaliChl))
+                    _logInfo.SendTip(Common.Log.Leaver.Err, string.Format(Common.Resource.Resource.FailedToSwitchTooling, caliChl.ToString()));
+                    return;
+                }
+
+                double RangeSetValue = 0.0;
+                if (setValue >= Common.Cail.Calculate.BoxCalc.GetBoxMaxVoltRangeVal(caliChl.Box))
+                    RangeSetValue = Common.Cail.Calculate.BoxCalc.GetBoxMaxVoltRangeVal(caliChl.Box) - 0.001f;
+                else
+                    RangeSetValue = setValue;
+
+                int toolRange = _toolOperation.GetToolRange(caliChl, toolBoxTemp, chlRange, caliType);
+                if (toolRange == -1)
+                {
+                    string strError = Common.Resource.Resource.ToolCCRangeUnsupportedTheXwj;
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strError);
+                    return;
+                }
+                if (!Common.Cail.Calculate.BoxCalc.IsMultRangeTool(toolBoxTemp))
+                {
+                    if (!_caliFunction.
+                            SetToolCaliModelByCaliType(toolBoxTemp,
+                            toolBoxTemp.toolTempChlID,
+                            (byte)toolRange,
+                            caliType,
+                            -2.147483648e+10,
+                            0))
                     {
-                        _logInfo.SendTip(Common.Log.Leaver.Err, string.
-                            Format(Common.Resource.Resource1.FailToOccupyChannelEndTypeOfCalibration, caliChl.ToString()));
-                        return;
+                        throw new Exception(Common.Resource.Resource.FailedToSetToolingCalibrationMode);
                     }
-                    _sample.DlgSampleMr_LineSequence2_UncheckChls(ref _caliDateTemp, meterCaliChl);
-                    if (!_chlQccupy.Release(meterCaliChl))
+                    System.Threading.Thread.Sleep(ToolWaitTime.GetToolWaitTime(_configCali));
+                }
+
+                if (caliType == (byte)CaliType.EnumType.StdVolt && Common.Cail.Calculate.BoxCalc.DVSupport(caliChl.Box))
+                {
+                    if (!toolBoxTemp.MutiChlTool)
                     {
-                        _logInfo.SendTip(Common.Log.Leaver.Err, string.
-                            Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString()));
+                        if (!_caliFunction.SetToolOutputVolt(toolBoxTemp, toolBoxTemp.toolTempChlID, setValue, 1))
+                        {
+                            throw new Exception(Common.Resource.Resource.FailedToSetOutputVoltageOfTooling);
+                        }
                     }
                 }
-            }
 
-            chlOccupied = false;
-            _chlQccupy.ChlShut(caliChl);
-            if (!_chlQccupy.Release(caliChl))
-            {
-                _logInfo.SendTip(Common.Log.Leaver.Err,
-                    string.Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString()));
-            }
+                if (caliType == (byte)CaliType.EnumType.Aux)
+                {
+                    _caliDateTemp.byCaliType = (byte)CaliType.EnumType.Aux;
+                    _caliDateTemp.caliChl = caliChl;
+                    _caliDateTemp.toolBox = toolBoxTemp;
+                }
+                else
+                {
+                    _caliDateTemp = Common.Cail.CaliCallMethod.GetInitCaliDate(caliChl,
+                        toolBoxTemp, null, chlRange, precIndex, caliType, setValue);
+                    _caliDateTemp.StartTime = DateTime.Now;
+                }
+
+                Common.Cail.CaliWorkType.GetStepAndMeterMode(ref _caliDateTemp);
+
+                if (caliType == (byte)CaliType.EnumType.Aux)
+                {
+                    if (_configCali.AuxEquipAdjustMode == CailEnum.AuxAutoCali.Aux2Std)
+                    {
+                        double VoltValue = (setValue > RangeSetValue) ? RangeSetValue : setValue;
+                        if (!toolBoxTemp.MutiChlTool)
+                        {
+                            _caliFunction.SetToolOutputVolt(toolBoxTemp,
+                                toolBoxTemp.toolTempChlID, VoltValue, 0);
+                        }
+
+                        if (!Common.Cail.Calculate.BoxCalc.IsMultRangeTool(toolBoxTemp))
+                        {
+                            if (!_caliFunction.
+                             SetToolCaliModelByCaliType(toolBoxTemp,
+                             toolBoxTemp.toolTempChlID,
+                             (byte)toolRange,
+                             (byte)CaliType.EnumType.StdVolt,
+                             -2.147483648e+10,
+                             0))
+                            {
+                                throw new Exception(Common.Resource.Resource.FailedToSetToolingCalibrationMode);
+                            }
+                            System.Threading.Thread.Sleep(ToolWaitTime.GetToolWaitTime(_configCali));
+                        }
+                    }
+                    else if (_configCali.AuxEquipAdjustMode == CailEnum.AuxAutoCali.Std2Aux)
+                    {
+                        var caliMainChl = Oter.GetMainChl(DorveMex.Methods.CaliMethodsEx.ClientSelect.GetClient(_listClient, caliChl.Box.dev.SvrIP), caliChl, _logInfo);
+                        if (caliMainChl == null)
+                        {
+                            return;
+                        }
+                        if (!_doSetChlWorkPro.DoSetChl(CaliWorkType.WorkProcessType.Standard,
+                           caliMainChl.Box, caliMainChl.ChlID, chlRange, setValue))
+                        {
+                            throw new Exception(Common.Resource.Resource.FailedSetTheToolVoltageValueCorrespondMainChlCharging);
+                        }
+                    }
+                }
+                else
+                {
+                    if (!_doSetChlWorkPro.DoSetChl(_caliDateTemp.cmdMode, caliChl.Box, caliChl.ChlID, chlRange, setValue))
+                    {
+                        _logInfo.SendTip(Common.Log.Leaver.Err, string.Format(Common.Resource.
+                            Resource1.FailedToSetChannelWorkingStatus, default(CaliWorkType.WorkProcessType)));
+                        return;
+                    }
+                }
+
+
+                int VoltOuputWait = ToolWaitTime.GetVoltOutputWait(_configCali);
+                _logInfo.SendTip(Common.Log.Leaver.Info, string.
+                    Format(Common.Resource.Resource2.VoltageStabilizationTimeMs, caliChl.ToString(), VoltOuputWait));
+                //true延时等待通道输出稳定
+                Thread.Sleep(VoltOuputWait);
+                _sample.DlgSampleMr_LineSequence2(ref _caliDateTemp, caliType);
+
+                if (caliType == (byte)CaliType.EnumType.StdVolt)
+                {
+                    foreach (var meterCaliChl in listCaliMainChlUncheck)
+                    {
+                        if (!_chlQccupy.Qccupy(meterCaliChl))
+                        {
+                            _logInfo.SendTip(Common.Log.Leaver.Err, string.
+                                Format(Common.Resource.Resource1.FailToOccupyChannelEndTypeOfCalibration, caliChl.ToString()));
+                            return;
+                        }
+                        _sample.DlgSampleMr_LineSequence2_UncheckChls(ref _caliDateTemp, meterCaliChl);
+                        if (!_chlQccupy.Release(meterCaliChl))
+                        {
+                            _logInfo.SendTip(Common.Log.Leaver.Err, string.
+                                Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString()));
+                        }
+                    }
+                }
+
+                chlOccupied = false;
+                _chlQccupy.ChlShut(caliChl);
+                if (!_chlQccupy.Release(caliChl))
+                {
+                    _logInfo.SendTip(Common.Log.Leaver.Err,
+                        string.Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString()));
+                }
             }
             finally
             {
@@ -567,75 +567,75 @@ namespace DorveMex.BLL
             try
             {
 
-            if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID) ||
-               !_caliFunction.ChlEndCali(caliChlAux.Box, caliChlAux.ChlID))
-            {
-                strErr = string.Format(Common.Resource.Resource1.TheChannelExitsCaliModeAndFailsTypeOfCaliEnds, caliChl.ToString());
-                _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
-                return;
-            }
-
-            bool multTool = true;
-            if (!_toolOperation.SwitchTool(caliChl,
-                toolBoxTemp, chlRange, caliType, true, ref multTool, setValue))
-            {
-                strErr = Common.Resource.Resource.FailedToSwitchTooling;
-                _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
-                return;
-            }
-
-            int ToolChl2Rang = _toolOperation.GetToolRange(caliChl, toolBoxTemp, chlRange, caliType);
-            if (ToolChl2Rang == -1)
-            {
-                strErr = Common.Resource.Resource.ToolCCRangeUnsupportedTheXwj;
-                _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
-                return;
-            }
-            if (!Common.Cail.Calculate.BoxCalc.IsMultRangeTool(toolBoxTemp))
-            {
-                if (!_caliFunction.
-                         SetToolCaliModelByCaliType(toolBoxTemp,
-                         toolBoxTemp.toolTempChlID,
-                         (byte)ToolChl2Rang,
-                         caliType,
-                         -2.147483648e+10,
-                         0))
+                if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID) ||
+                   !_caliFunction.ChlEndCali(caliChlAux.Box, caliChlAux.ChlID))
                 {
-                    throw new Exception(Common.Resource.Resource.FailedToSetToolingCalibrationMode);
+                    strErr = string.Format(Common.Resource.Resource1.TheChannelExitsCaliModeAndFailsTypeOfCaliEnds, caliChl.ToString());
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
+                    return;
                 }
-                System.Threading.Thread.Sleep(ToolWaitTime.GetToolWaitTime(_configCali));
-            }
 
-            _caliDateTemp = Common.Cail.CaliCallMethod.GetInitCaliDate(caliChl,
-                toolBoxTemp, null, chlRange, precIndex, caliType, setValue);
-            _caliDateTemp.StartTime = DateTime.Now;
+                bool multTool = true;
+                if (!_toolOperation.SwitchTool(caliChl,
+                    toolBoxTemp, chlRange, caliType, true, ref multTool, setValue))
+                {
+                    strErr = Common.Resource.Resource.FailedToSwitchTooling;
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
+                    return;
+                }
 
-            Common.Cail.CaliWorkType.GetStepAndMeterMode(ref _caliDateTemp);
+                int ToolChl2Rang = _toolOperation.GetToolRange(caliChl, toolBoxTemp, chlRange, caliType);
+                if (ToolChl2Rang == -1)
+                {
+                    strErr = Common.Resource.Resource.ToolCCRangeUnsupportedTheXwj;
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
+                    return;
+                }
+                if (!Common.Cail.Calculate.BoxCalc.IsMultRangeTool(toolBoxTemp))
+                {
+                    if (!_caliFunction.
+                             SetToolCaliModelByCaliType(toolBoxTemp,
+                             toolBoxTemp.toolTempChlID,
+                             (byte)ToolChl2Rang,
+                             caliType,
+                             -2.147483648e+10,
+                             0))
+                    {
+                        throw new Exception(Common.Resource.Resource.FailedToSetToolingCalibrationMode);
+                    }
+                    System.Threading.Thread.Sleep(ToolWaitTime.GetToolWaitTime(_configCali));
+                }
 
-            if (!_doSetChlWorkPro.DoSetChl(_caliDateTemp.cmdMode, caliChl.Box, caliChl.ChlID, chlRange, setValue))
-            {
-                strErr = string.Format(Common.Resource.Resource1.FailedToSetChannelWorkingStatus, default(CaliWorkType.WorkProcessType));
-                _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
-                return;
-            }
+                _caliDateTemp = Common.Cail.CaliCallMethod.GetInitCaliDate(caliChl,
+                    toolBoxTemp, null, chlRange, precIndex, caliType, setValue);
+                _caliDateTemp.StartTime = DateTime.Now;
+
+                Common.Cail.CaliWorkType.GetStepAndMeterMode(ref _caliDateTemp);
+
+                if (!_doSetChlWorkPro.DoSetChl(_caliDateTemp.cmdMode, caliChl.Box, caliChl.ChlID, chlRange, setValue))
+                {
+                    strErr = string.Format(Common.Resource.Resource1.FailedToSetChannelWorkingStatus, default(CaliWorkType.WorkProcessType));
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
+                    return;
+                }
 
 
-            int VoltOuputWait = ToolWaitTime.GetVoltOutputWait(_configCali);
-            _logInfo.SendTip(Common.Log.Leaver.Info, string.Format(
-                Common.Resource.Resource2.VoltageStabilizationTimeMs, caliChl.ToString(), VoltOuputWait));
-            //true延时等待通道输出稳定
-            Thread.Sleep(VoltOuputWait);
+                int VoltOuputWait = ToolWaitTime.GetVoltOutputWait(_configCali);
+                _logInfo.SendTip(Common.Log.Leaver.Info, string.Format(
+                    Common.Resource.Resource2.VoltageStabilizationTimeMs, caliChl.ToString(), VoltOuputWait));
+                //true延时等待通道输出稳定
+                Thread.Sleep(VoltOuputWait);
 
-            _sample.DlgSampleMr_LineSequence2CC(ref _caliDateTemp, caliChlAux, chlRange);
-            chlOccupied = false;
-            _chlQccupy.ChlShut(caliChl);
-            _chlQccupy.ChlShut(caliChlAux);
-            if (!_chlQccupy.Release(caliChl) || !_chlQccupy.Release(caliChlAux))
-            {
-                strErr = string.Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString());
-                _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
-                return;
-            }
+                _sample.DlgSampleMr_LineSequence2CC(ref _caliDateTemp, caliChlAux, chlRange);
+                chlOccupied = false;
+                _chlQccupy.ChlShut(caliChl);
+                _chlQccupy.ChlShut(caliChlAux);
+                if (!_chlQccupy.Release(caliChl) || !_chlQccupy.Release(caliChlAux))
+                {
+                    strErr = string.Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString());
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
+                    return;
+                }
             }
             finally
             {
@@ -695,61 +695,61 @@ namespace DorveMex.BLL
             try
             {
 
-            if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID))
-            {
-                strErr = string.Format(Common.Resource.Resource1.TheChannelExitsCaliModeAndFailsTypeOfCaliEnds, caliChl.ToString());
-                _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
-                return;
-            }
+                if (!_caliFunction.ChlEndCali(caliChl.Box, caliChl.ChlID))
+                {
+                    strErr = string.Format(Common.Resource.Resource1.TheChannelExitsCaliModeAndFailsTypeOfCaliEnds, caliChl.ToString());
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
+                    return;
+                }
 
-            bool multTool = true;
-            if (!_toolOperation.SwitchTool(caliChl,
-                toolBoxTemp, chlRange, caliType, true, ref multTool, setValue))
-            {
-                strErr = Common.Resource.Resource.FailedToSwitchTooling;
-                _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
-                return;
-            }
+                bool multTool = true;
+                if (!_toolOperation.SwitchTool(caliChl,
+                    toolBoxTemp, chlRange, caliType, true, ref multTool, setValue))
+                {
+                    strErr = Common.Resource.Resource.FailedToSwitchTooling;
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
+                    return;
+                }
 
-            int ToolChl2Rang = _toolOperation.GetToolRange(caliChl, toolBoxTemp, chlRange, caliType);
-            if (ToolChl2Rang == -1)
-            {
-                strErr = Common.Resource.Resource.ToolCCRangeUnsupportedTheXwj;
-                _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
-                return;
-            }
+                int ToolChl2Rang = _toolOperation.GetToolRange(caliChl, toolBoxTemp, chlRange, caliType);
+                if (ToolChl2Rang == -1)
+                {
+                    strErr = Common.Resource.Resource.ToolCCRangeUnsupportedTheXwj;
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
+                    return;
+                }
 
-            _caliDateTemp = Common.Cail.CaliCallMethod.GetInitCaliDate(caliChl,
-                toolBoxTemp, null, chlRange, precIndex, caliType, setValue);
-            _caliDateTemp.StartTime = DateTime.Now;
+                _caliDateTemp = Common.Cail.CaliCallMethod.GetInitCaliDate(caliChl,
+                    toolBoxTemp, null, chlRange, precIndex, caliType, setValue);
+                _caliDateTemp.StartTime = DateTime.Now;
 
-            Common.Cail.CaliWorkType.GetStepAndMeterMode(ref _caliDateTemp);
+                Common.Cail.CaliWorkType.GetStepAndMeterMode(ref _caliDateTemp);
 
-            if (!_doSetChlWorkPro.DoSetChl(_caliDateTemp.cmdMode, caliChl.Box, caliChl.ChlID, chlRange, setValue))
-            {
-                strErr = string.Format(Common.Resource.Resource1.FailedToSetChannelWorkingStatus, default(CaliWorkType.WorkProcessType));
-                _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
-                return;
-            }
+                if (!_doSetChlWorkPro.DoSetChl(_caliDateTemp.cmdMode, caliChl.Box, caliChl.ChlID, chlRange, setValue))
+                {
+                    strErr = string.Format(Common.Resource.Resource1.FailedToSetChannelWorkingStatus, default(CaliWorkType.WorkProcessType));
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
+                    return;
+                }
 
 
-            int VoltOuputWait = ToolWaitTime.GetVoltOutputWait(_configCali);
-            _logInfo.SendTip(Common.Log.Leaver.Info, string.Format(
-                Common.Resource.Resource2.VoltageStabilizationTimeMs, caliChl.ToString(), VoltOuputWait));
-            //true延时等待通道输出稳定
-            Thread.Sleep(VoltOuputWait);
+                int VoltOuputWait = ToolWaitTime.GetVoltOutputWait(_configCali);
+                _logInfo.SendTip(Common.Log.Leaver.Info, string.Format(
+                    Common.Resource.Resource2.VoltageStabilizationTimeMs, caliChl.ToString(), VoltOuputWait));
+                //true延时等待通道输出稳定
+                Thread.Sleep(VoltOuputWait);
 
-            CaliChannel caliChlAux = null;
+                CaliChannel caliChlAux = null;
 
-            _sample.DlgSampleMr_LineSequence2CC(ref _caliDateTemp, caliChlAux, chlRange);
-            chlOccupied = false;
-            _chlQccupy.ChlShut(caliChl);
-            if (!_chlQccupy.Release(caliChl))
-            {
-                strErr = string.Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString());
-                _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
-                return;
-            }
+                _sample.DlgSampleMr_LineSequence2CC(ref _caliDateTemp, caliChlAux, chlRange);
+                chlOccupied = false;
+                _chlQccupy.ChlShut(caliChl);
+                if (!_chlQccupy.Release(caliChl))
+                {
+                    strErr = string.Format(Common.Resource.Resource1.QccupyReleaseFailedEndAdjus, caliChl.ToString());
+                    _logInfo.SendTip(Common.Log.Leaver.Err, strErr);
+                    return;
+                }
             }
             finally
             {
