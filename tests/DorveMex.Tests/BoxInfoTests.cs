@@ -13,7 +13,7 @@ using Xunit;
 namespace DorveMex.Tests
 {
     /// <summary>
-    /// J13: box configuration change and maintenance through ModifyBoxInfo (first interface) against the bench
+    /// Box configuration change and maintenance through ModifyBoxInfo (first interface) against the bench
     /// </summary>
     public class BoxInfoTests
     {

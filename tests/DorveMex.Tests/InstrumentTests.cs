@@ -18,7 +18,7 @@ using Xunit;
 namespace DorveMex.Tests
 {
     /// <summary>
-    /// J17/J18: the multimeter drivers, the IGBT fixture and the temperature calibrator against the bench
+    /// The multimeter drivers, the IGBT fixture and the temperature calibrator against the bench
     /// </summary>
     public class InstrumentTests
     {

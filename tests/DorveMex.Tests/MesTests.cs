@@ -15,7 +15,7 @@ using Xunit;
 
 namespace DorveMex.Tests
 {
-    /// <summary>J11/J12: ERP登录、校准任务ID、上传与失败重传 (对台架的web接口)</summary>
+    /// <summary>ERP登录、校准任务ID、上传与失败重传 (对台架的web接口)</summary>
     public class MesTests : IDisposable
     {
         const string Account = "cali", Password = "cali@2026";

@@ -17,7 +17,7 @@ using Xunit;
 namespace DorveMex.Tests
 {
     /// <summary>
-    /// J14-J16: the second calibration interface (CaliProcess, XwjHelper over CaliCmdManage) against the bench, and the ALDETOR table
+    /// The second calibration interface (CaliProcess, XwjHelper over CaliCmdManage) against the bench, and the ALDETOR table
     /// </summary>
     [Collection("Bench")]
     public class SecondApiTests
