@@ -274,7 +274,6 @@ namespace DorveMex.BLL.Export
 				string exportPath = GetMergedExportPath(expItem);
 				_autoCaliAccu.CaliAccuExportPath = exportPath;
 
-				ExpLineSequence expCaliAccu = new ExpLineSequence(_configCali, _logInfo);
 				if (!_autoLineSequence2.ExportLineSequence2(exportPath, out errMsg))
 				{
 					_logInfo.SendTip(Common.Log.Leaver.SystemException, string.Format(Common.Resource.Resource.ExportLineSeqTestError, errMsg));
