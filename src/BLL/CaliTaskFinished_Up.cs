@@ -166,7 +166,8 @@ namespace DorveMex.BLL
 
                     DateTime dtTime = Convert.ToDateTime(ReadIni_GetCaliTaskID("CaliTaskFinishedTime", DateTime.MinValue.ToString()));
                     string strFilePath = CaliFinishedDir + string.Format("\\CaliTaskFinished{0}.ini", dtTime.ToString("yyyyMMddHHmmss"));
-                    _listUpFailedCaliFinished.Add(calidata);
+                    if (!_listUpFailedCaliFinished.Contains(calidata))
+                        _listUpFailedCaliFinished.Add(calidata);
                     Serializer.SerializeBinary(_listUpFailedCaliFinished, strFilePath, System.Text.Encoding.UTF8);
                 }
             }
@@ -239,11 +240,7 @@ namespace DorveMex.BLL
                                                     else
                                                         LogNC.LogErr(strTipLog);
 
-                                                    lock (_lockSaveFailedCaliFinished)
-                                                    {
-                                                        _listUpFailedCaliFinished.Remove(item);
-                                                        SaveCaliUpFailedCaliFinished(item);
-                                                    }
+                                                    SaveCaliUpFailedCaliFinished(item);
                                                 }
 
                                             }
@@ -255,11 +252,7 @@ namespace DorveMex.BLL
                                                 else
                                                     LogNC.LogErr(strTipLog);
 
-                                                lock (_lockSaveFailedCaliFinished)
-                                                {
-                                                    _listUpFailedCaliFinished.Remove(item);
-                                                    SaveCaliUpFailedCaliFinished(item);
-                                                }
+                                                SaveCaliUpFailedCaliFinished(item);
                                             }
                                         }
                                         //处理完成后，删除文件

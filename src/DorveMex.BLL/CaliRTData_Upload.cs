@@ -553,7 +553,8 @@ namespace DorveMex.BLL
 
                     DateTime time = Convert.ToDateTime(ReadIni_GetCaliTaskID("RTDataTime", DateTime.MinValue.ToString()));
                     string filepath = CaliDataDir + $"\\CaliRTData{time.ToString("yyyyMMddHHmmss")}.ini";
-                    _listUpFailedData.Add(calidata);
+                    if (!_listUpFailedData.Contains(calidata))
+                        _listUpFailedData.Add(calidata);
                     Serializer.SerializeBinary(_listUpFailedData, filepath, Encoding.UTF8);
                 }
 
@@ -563,15 +564,6 @@ namespace DorveMex.BLL
             catch (Exception e)
             {
                 LogFile.LogErr(e.ToString());
-            }
-        }
-
-        private static void ResaveCaliUpFailedData(string calidata)
-        {
-            lock (_lockSaveFailedData)
-            {
-                _listUpFailedData.Remove(calidata);
-                SaveCaliUpFailedData(calidata);
             }
         }
 
@@ -629,14 +621,14 @@ namespace DorveMex.BLL
                                                 {
                                                     var errMsg = string.Format(Resource1.caliCmdTipFormat5 ,resss.message);
                                                     _logInfo.SendTip(Leaver.Utility, errMsg);
-                                                    CaliRTData_Upload.ResaveCaliUpFailedData(json);
+                                                    CaliRTData_Upload.SaveCaliUpFailedData(json);
                                                 }
                                             }
                                             else
                                             {
                                                 var errMsg = string.Format(Resource1.caliCmdTipFormat6 ,response.StatusCode);
                                                 _logInfo.SendTip(Leaver.Utility, errMsg);
-                                                CaliRTData_Upload.ResaveCaliUpFailedData(json);
+                                                CaliRTData_Upload.SaveCaliUpFailedData(json);
                                             }
 
                                         }
@@ -644,7 +636,7 @@ namespace DorveMex.BLL
                                         {
                                             var errMsg = string.Format(Resource1.caliCmdTipFormat7 , ex.ToString());
                                             _logInfo.SendTip(Leaver.Utility, errMsg);
-                                            CaliRTData_Upload.ResaveCaliUpFailedData(json);
+                                            CaliRTData_Upload.SaveCaliUpFailedData(json);
                                         }
                                     }
                                     NextFolder.Delete();
