@@ -33,7 +33,8 @@ namespace DorveMex.Tests
         class Tips : ITipLog
         {
             public List<string> Lines = new List<string>();
-            public void SendTip(Leaver level, string msg) { lock (Lines) Lines.Add(level + " " + msg); }
+            public Action<string> OnTip;
+            public void SendTip(Leaver level, string msg) { lock (Lines) Lines.Add(level + " " + msg); OnTip?.Invoke(msg); }
         }
 
         /// <summary>台架：一台中位机（主通道4个、辅助通道2个、工装），万用表，温度校准仪</summary>
@@ -279,6 +280,19 @@ namespace DorveMex.Tests
             Assert.True(2 == line.listCaliGridDate.Count, string.Join("\n", log.Lines));
             Assert.All(line.listCaliGridDate, r => Assert.False(r.bError, r.strErr + " " + r.CurrSampleValue + " " + r.VolSampleValue));
             Assert.InRange(line.listCaliGridDate[0].CurrSampleValue, 0.5, 0.7);
+
+            // 输出稳定后中位机不应答：采样失败记为错误，不把清零的值当采样值判合格
+            cfg.MaxRetestCount = 1;
+            log.OnTip = msg =>
+            {
+                if (msg.Contains("stabilization")) BtsServer.SetOnline(UnitIP, false);
+                if (msg.Contains("sampling failed")) BtsServer.SetOnline(UnitIP, true);
+            };
+            line.StartLine(new List<CaliChannel> { Chl(_mainBox, 1) });
+            log.OnTip = null;
+            BtsServer.SetOnline(UnitIP, true);
+            Assert.True(line.listCaliGridDate[0].bError, string.Join("\n", log.Lines));
+            Assert.Equal(Common.Resource.Resource.SamplingErr, line.listCaliGridDate[0].strErr);
         }
 
         [Fact]

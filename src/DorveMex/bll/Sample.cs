@@ -403,18 +403,21 @@ namespace DorveMex.BLL
         /// 电流电压校准之： 线性矫正序列
         /// </summary>
         /// <param name="cgd"></param>
-        public void DlgSampleMr_LineSequence(ref CaliGridDate cgd)
+        /// <returns>最后一次采样是否成功</returns>
+        public bool DlgSampleMr_LineSequence(ref CaliGridDate cgd)
         {
             CaliChannel caliChl = cgd.caliChl;
 
             double fCurrShowValue = 0;
             double fVolShowValue = 0;
             int nTestOKCount = 0;
+            bool bSampleOK = false;
 
             for (int i = 0; i < _configCali.MaxRetestCount; ++i)
             {
 
-                if (!GetSampleValue(caliChl, out fCurrShowValue, out fVolShowValue))
+                bSampleOK = GetSampleValue(caliChl, out fCurrShowValue, out fVolShowValue);
+                if (!bSampleOK)
                 {
                     _logInfo.SendTip(Leaver.ErrorDemo, string.Format(Resource2.ChannelNumberOfSamplingChannelSamplingFailed, caliChl.ToString(), i + 1));
                 }
@@ -422,7 +425,7 @@ namespace DorveMex.BLL
                 //ui显示表显
                 actSampleEvent?.BeginInvoke(fCurrShowValue, fVolShowValue, null, null);
 
-                if (fucIsOK_show_Meter != null && fucIsOK_show_Meter(fCurrShowValue, fVolShowValue)) //设定值和测试值是否OK
+                if (bSampleOK && fucIsOK_show_Meter != null && fucIsOK_show_Meter(fCurrShowValue, fVolShowValue)) //设定值和测试值是否OK
                 {
                     ++nTestOKCount;
                     if (nTestOKCount >= _configCali.nTestOKCount)
@@ -451,6 +454,7 @@ namespace DorveMex.BLL
 
             cgd.CurrSampleValue = fCurrShowValue;
             cgd.VolSampleValue = fVolShowValue;
+            return bSampleOK;
         }
 
         /// <summary>

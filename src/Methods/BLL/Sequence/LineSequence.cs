@@ -100,9 +100,9 @@ namespace DorveMex.BLL
                     _logInfo.SendTip(Leaver.INFO, string.Format(Resource2.VoltageStabilizationTimeMs, caliChl.ToString(), iDly));
                     Thread.Sleep(iDly);
                     _caliDateTemp = date;
-                    _sample.DlgSampleMr_LineSequence(ref date);
+                    bool bSampleOK = _sample.DlgSampleMr_LineSequence(ref date);
                     
-                    string strErr = fucIsOK_show_Meter(date.CurrSampleValue, date.VolSampleValue);
+                    string strErr = bSampleOK ? fucIsOK_show_Meter(date.CurrSampleValue, date.VolSampleValue) : Resource.SamplingErr;
                     EndCaliDateResult(date, strErr);
 
                     _chlQccupy.ChlShut(caliChl);
